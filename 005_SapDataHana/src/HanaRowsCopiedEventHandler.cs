@@ -1,0 +1,7 @@
+namespace Sap.Data.Hana
+{
+    /// <summary>
+    /// Reports bulk copy progress.
+    /// </summary>
+    public delegate void HanaRowsCopiedEventHandler(object sender, HanaRowsCopiedEventArgs rowsCopiedEventArgs);
+}
