@@ -144,11 +144,11 @@ namespace Sap.Data.Hana
                 new ConnectionOptions(c_SQLDBC_ChopBlanksInput, c_SQLDBC_ChopBlanksInput, null, ConnectionOptionType.Bool, false);
             // UInt16 with a default of 0, so the ConnectTimeout property can hold at most 65535.
             s_ConnOptions[c_SQLDBC_ConnectTimeout] =
-                new ConnectionOptions(c_SQLDBC_ConnectTimeout, c_SQLDBC_ConnectTimeout, null, ConnectionOptionType.UInt16, 0);
+                new ConnectionOptions(c_SQLDBC_ConnectTimeout, c_SQLDBC_ConnectTimeout, null, ConnectionOptionType.UInt16, (ushort)0);
             // UInt32 with a default of 0. The getter casts to uint, so this entry's type must stay
             // UInt32.
             s_ConnOptions[c_SQLDBC_CommunicationTimeout] =
-                new ConnectionOptions(c_SQLDBC_CommunicationTimeout, c_SQLDBC_CommunicationTimeout, null, ConnectionOptionType.UInt32, 0);
+                new ConnectionOptions(c_SQLDBC_CommunicationTimeout, c_SQLDBC_CommunicationTimeout, null, ConnectionOptionType.UInt32, (uint)0);
             s_ConnOptions[c_SQLDBC_Compress] =
                 new ConnectionOptions(c_SQLDBC_Compress, c_SQLDBC_Compress, null, ConnectionOptionType.Bool, false);
             s_ConnOptions[c_SQLDBC_ConnectDiagnosticInfo] =
@@ -173,11 +173,11 @@ namespace Sap.Data.Hana
                 new ConnectionOptions(c_SQLDBC_Locale, c_SQLDBC_Locale, null, ConnectionOptionType.String, "client locale");
             // Default 60000, read in milliseconds per the property summary, which is 60 seconds.
             s_ConnOptions[c_SQLDBC_NodeConnectTimeout] =
-                new ConnectionOptions(c_SQLDBC_NodeConnectTimeout, c_SQLDBC_NodeConnectTimeout, null, ConnectionOptionType.UInt32, 60000);
+                new ConnectionOptions(c_SQLDBC_NodeConnectTimeout, c_SQLDBC_NodeConnectTimeout, null, ConnectionOptionType.UInt32, (uint)60000);
             // Default 1048576 is 1024 * 1024. PacketSizeLimit above holds the larger bound of
             // 2147483647.
             s_ConnOptions[c_SQLDBC_PacketSize] =
-                new ConnectionOptions(c_SQLDBC_PacketSize, c_SQLDBC_PacketSize, null, ConnectionOptionType.UInt32, 1048576);
+                new ConnectionOptions(c_SQLDBC_PacketSize, c_SQLDBC_PacketSize, null, ConnectionOptionType.UInt32, (uint)1048576);
             // Declared as UInt32 but seeded with int.MaxValue, so the default is 2147483647, which
             // is half the UInt32 range. The PacketSizeLimit getter casts the stored value to uint.
             s_ConnOptions[c_SQLDBC_PacketSizeLimit] =
@@ -191,7 +191,7 @@ namespace Sap.Data.Hana
             // Default 1080 as UInt16. The getter casts to ushort, so this type and that cast must
             // change together.
             s_ConnOptions[c_SQLDBC_ProxyPort] =
-                new ConnectionOptions(c_SQLDBC_ProxyPort, c_SQLDBC_ProxyPort, null, ConnectionOptionType.UInt16, 1080);
+                new ConnectionOptions(c_SQLDBC_ProxyPort, c_SQLDBC_ProxyPort, null, ConnectionOptionType.UInt16, (ushort)1080);
             s_ConnOptions[c_SQLDBC_ProxyRegion] =
                 new ConnectionOptions(c_SQLDBC_ProxyRegion, c_SQLDBC_ProxyRegion, null, ConnectionOptionType.String, "");
             s_ConnOptions[c_SQLDBC_ProxySCPAccount] =
@@ -213,7 +213,7 @@ namespace Sap.Data.Hana
                 new ConnectionOptions(c_SQLDBC_SplitBatchCommands, c_SQLDBC_SplitBatchCommands, null, ConnectionOptionType.Bool, true);
             // UInt32 with a default of 0.
             s_ConnOptions[c_SQLDBC_StatementCacheSize] =
-                new ConnectionOptions(c_SQLDBC_StatementCacheSize, c_SQLDBC_StatementCacheSize, null, ConnectionOptionType.UInt32, 0);
+                new ConnectionOptions(c_SQLDBC_StatementCacheSize, c_SQLDBC_StatementCacheSize, null, ConnectionOptionType.UInt32, (uint)0);
             s_ConnOptions[c_SQLDBC_TraceFile] =
                 new ConnectionOptions(c_SQLDBC_TraceFile, c_SQLDBC_TraceFile, null, ConnectionOptionType.String, "");
             s_ConnOptions[c_SQLDBC_TraceOptions] =
