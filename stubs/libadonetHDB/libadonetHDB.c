@@ -1,0 +1,1148 @@
+/*
+ * Stand-in for the native client library libadonetHDB and the database server behind it.
+ *
+ * The real library talks to a database server over the network; neither is on these machines.
+ * This replacement exports the entry points that Sap.Data.Hana calls (PInvokeMethods64/32), with
+ * the provider's struct layouts and status protocol, and runs the SQL on SQLite files:
+ *   - a connection opens <HANA_STUB_DATA>/<server>/<database>.sqlite3, so every connection to the
+ *     same server and database sees the same data (HANA_STUB_DATA defaults to
+ *     <temp dir>/hana-stub; the database defaults to HDB);
+ *   - users and passwords are kept in <HANA_STUB_DATA>/<server>/users.sqlite3; the first user
+ *     to connect to a new server becomes its first user, and a wrong password is refused;
+ *   - statements of the server's dialect that SQLite lacks are run here: SET SCHEMA, SET
+ *     TRANSACTION, COMMIT, ROLLBACK, LOCK TABLE, ALTER USER ... PASSWORD, the DUMMY table,
+ *     CURRENT_IDENTITY_VALUE(), ::ROWCOUNT and SELECT TOP n.
+ * Status protocol: 0 is success, a positive value is the id of an exception object read with
+ * HanaException_*, and -1 from an execute asks the caller to prepare again.
+ */
+#include <ctype.h>
+#include <errno.h>
+#include <pthread.h>
+#include <sqlite3.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/stat.h>
+#include <time.h>
+
+#define API __attribute__((visibility("default")))
+
+/* Layouts shared with the managed side (005 HanaDataItem.cs and the files beside it). */
+typedef struct { int32_t HanaDataType, Length, IsNull, IsDefault; void *Value; int32_t BufferLength; } HanaDataItem;
+typedef struct { int32_t Ordinal; HanaDataItem Value; } HanaValue;
+typedef struct { int32_t Ordinal; char *Name; int32_t Direction, IsNullable, Size, Precision, Scale; HanaDataItem Value; } HanaParameterDM;
+typedef struct { int32_t Ordinal, HanaDataType; char *ColumnName; } HanaColumnName;
+typedef struct { char *Name; char *Value; } HanaConnectionProperty;
+typedef struct { int16_t Year; uint16_t Month, Day; } HanaDate;
+typedef struct { uint16_t Hour, Minute, Second; uint32_t Microsecond; } HanaTime;
+typedef struct { int16_t Year; uint16_t Month, Day, Hour, Minute, Second; uint32_t Microsecond; } HanaDateTime;
+typedef struct { uint32_t Lo, Mid, Hi; uint8_t Scale, Sign; } HanaInternalDecimal;
+typedef struct {
+    int32_t Ordinal, HanaDataType;
+    char *ColumnName, *BaseColumnName, *BaseTableName, *BaseSchemaName;
+    int32_t ColumnSize, Precision, Scale, AllowDBNull, IsKey, IsUnique, IsAutoIncrement, IsReadOnly;
+} HanaColumnInfo;
+typedef void (*MessageCallback)(uint8_t type, int32_t code, const char *text);
+
+/* HanaDbType numbers (005 HanaDbType.cs); values of the HANA_C_TYPE codes are the same. */
+enum { T_ALPHANUM = 1, T_BIGINT, T_BLOB, T_BOOLEAN, T_CLOB, T_DATE, T_DECIMAL, T_DOUBLE, T_INTEGER,
+       T_NCLOB, T_NVARCHAR, T_REAL, T_REALVECTOR, T_SECONDDATE, T_SHORTTEXT, T_SMALLDECIMAL, T_SMALLINT,
+       T_TEXT, T_TIME, T_TIMESTAMP, T_TINYINT, T_VARBINARY, T_VARCHAR };
+
+/* Native error numbers: the managed code reacts to 139 (cancelled) and 259 (no such table). */
+enum { E_GENERAL = 2, E_UNSUPPORTED = 7, E_TIMEOUT = 5, E_BUSY = 131, E_CANCELLED = 139,
+       E_SYNTAX = 257, E_NO_TABLE = 259, E_NO_COLUMN = 260, E_NOT_NULL = 287, E_UNIQUE = 301,
+       E_FOREIGN_KEY = 461, E_AUTH = -103, E_CLOSED = -308 };
+
+enum { K_FREE, K_EXCEPTION, K_CONNECTION, K_COMMAND, K_READER };
+enum { OP_SQL, OP_NOOP, OP_SET_SCHEMA, OP_COMMIT, OP_ROLLBACK, OP_ALTER_USER };
+
+typedef struct { int code; char state[6]; char *text; } Error;
+typedef struct { int kind; int count; Error *errors; } Exception;
+typedef struct {
+    int kind;
+    sqlite3 *db;
+    int autocommit;
+    char schema[256], user[256], users_path[4096];
+    MessageCallback callback;
+    volatile int cancelled, timed_out;
+    time_t deadline;
+} Connection;
+typedef struct {
+    int kind, conn, op, named;
+    char *sql, *arg1, *arg2;
+    sqlite3_stmt *stmt;
+} Command;
+typedef struct {
+    int kind, conn, ncols, pending, has_rows;
+    int *types;
+    sqlite3_stmt *stmt;
+} Reader;
+
+static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
+static void **g_objects;
+static int g_count, g_capacity;
+
+static int add_object(void *obj)
+{
+    pthread_mutex_lock(&g_lock);
+    if (g_count + 1 >= g_capacity) {
+        g_capacity = g_capacity ? g_capacity * 2 : 256;
+        g_objects = realloc(g_objects, sizeof(void *) * g_capacity);
+    }
+    int id = ++g_count; /* ids start at 1 and are never reused */
+    g_objects[id] = obj;
+    pthread_mutex_unlock(&g_lock);
+    return id;
+}
+
+static void *get_object(int id, int kind)
+{
+    void *obj = NULL;
+    pthread_mutex_lock(&g_lock);
+    if (id > 0 && id <= g_count && g_objects[id] && *(int *)g_objects[id] == kind)
+        obj = g_objects[id];
+    pthread_mutex_unlock(&g_lock);
+    return obj;
+}
+
+static void remove_object(int id)
+{
+    pthread_mutex_lock(&g_lock);
+    if (id > 0 && id <= g_count)
+        g_objects[id] = NULL;
+    pthread_mutex_unlock(&g_lock);
+}
+
+/* ---------------------------------------------------------------- errors */
+
+static int new_exception(int code, const char *state, const char *text)
+{
+    Exception *ex = calloc(1, sizeof *ex);
+    ex->kind = K_EXCEPTION;
+    ex->count = 1;
+    ex->errors = calloc(1, sizeof(Error));
+    ex->errors[0].code = code;
+    snprintf(ex->errors[0].state, sizeof ex->errors[0].state, "%s", state);
+    ex->errors[0].text = strdup(text);
+    return add_object(ex);
+}
+
+/* Turns the connection's last SQLite error into an exception object. */
+static int sqlite_exception(Connection *c)
+{
+    int rc = sqlite3_extended_errcode(c->db);
+    const char *text = sqlite3_errmsg(c->db);
+    int code = E_GENERAL;
+    const char *state = "HY000";
+    if ((rc & 0xff) == SQLITE_INTERRUPT) {
+        code = c->timed_out ? E_TIMEOUT : E_CANCELLED;
+        state = c->timed_out ? "HYT00" : "HY008";
+        text = c->timed_out ? "statement timeout" : "statement cancelled";
+    } else if (strstr(text, "no such table") || strstr(text, "no such view")) {
+        code = E_NO_TABLE; state = "42S02";
+    } else if (strstr(text, "no such column")) {
+        code = E_NO_COLUMN; state = "42S22";
+    } else if (strstr(text, "syntax error") || strstr(text, "incomplete input")) {
+        code = E_SYNTAX; state = "42000";
+    } else if (rc == SQLITE_CONSTRAINT_UNIQUE || rc == SQLITE_CONSTRAINT_PRIMARYKEY) {
+        code = E_UNIQUE; state = "23000";
+    } else if (rc == SQLITE_CONSTRAINT_NOTNULL) {
+        code = E_NOT_NULL; state = "23000";
+    } else if (rc == SQLITE_CONSTRAINT_FOREIGNKEY) {
+        code = E_FOREIGN_KEY; state = "23000";
+    } else if ((rc & 0xff) == SQLITE_BUSY || (rc & 0xff) == SQLITE_LOCKED) {
+        code = E_BUSY;
+    }
+    return new_exception(code, state, text);
+}
+
+static int closed_exception(void) { return new_exception(E_CLOSED, "08003", "connection already closed"); }
+
+API int32_t HanaException_Fini(int32_t id)
+{
+    Exception *ex = get_object(id, K_EXCEPTION);
+    if (!ex) return 0;
+    remove_object(id);
+    for (int i = 0; i < ex->count; i++) free(ex->errors[i].text);
+    free(ex->errors);
+    free(ex);
+    return 0;
+}
+
+API int32_t HanaException_GetErrorCount(int32_t id, int32_t *count)
+{
+    Exception *ex = get_object(id, K_EXCEPTION);
+    *count = ex ? ex->count : 0;
+    return 0;
+}
+
+static void copy_out(uint8_t *buf, int32_t cap, int32_t *len, const char *text)
+{
+    int32_t n = (int32_t)strlen(text);
+    *len = n;
+    if (buf && cap > 0) {
+        int32_t m = n < cap - 1 ? n : cap - 1;
+        memcpy(buf, text, m);
+        buf[m] = 0;
+    }
+}
+
+API int32_t HanaException_GetErrorInfo(int32_t id, int32_t index, int32_t *nativeError, uint8_t *bufState,
+                                       int32_t capState, int32_t *lenState, uint8_t *bufMsg, int32_t capMsg,
+                                       int32_t *lenMsg)
+{
+    Exception *ex = get_object(id, K_EXCEPTION);
+    if (!ex || index < 0 || index >= ex->count) return 0;
+    *nativeError = ex->errors[index].code;
+    copy_out(bufState, capState, lenState, ex->errors[index].state);
+    copy_out(bufMsg, capMsg, lenMsg, ex->errors[index].text);
+    return 0;
+}
+
+/* ---------------------------------------------------------------- memory and start-up */
+
+API void *Unmanaged_AllocMemory(int32_t size, void **buffer)
+{
+    *buffer = calloc(1, size > 0 ? (size_t)size : 1);
+    return *buffer;
+}
+
+API int32_t Unmanaged_FreeMemory(void *buffer) { free(buffer); return 0; }
+
+API int32_t Unmanaged_ZeroMemory(void *buffer, int32_t length)
+{
+    if (buffer && length > 0) memset(buffer, 0, (size_t)length);
+    return 0;
+}
+
+API int32_t Unmanaged_Init(uint16_t *bufError, int32_t bufLenError, int32_t clientType)
+{
+    (void)clientType;
+    if (sqlite3_initialize() == SQLITE_OK) return 0;
+    const char *text = "SQLite could not be initialised";
+    int32_t i = 0;
+    for (; text[i] && i < bufLenError - 1; i++) bufError[i] = (uint16_t)text[i];
+    if (bufLenError > 0) bufError[i] = 0;
+    return 1;
+}
+
+API int32_t Unmanaged_Fini(void) { return 0; }
+
+/* ---------------------------------------------------------------- connections */
+
+static void identity_value(sqlite3_context *ctx, int argc, sqlite3_value **argv)
+{
+    (void)argc; (void)argv;
+    sqlite3_result_int64(ctx, sqlite3_last_insert_rowid(sqlite3_context_db_handle(ctx)));
+}
+
+static void make_dirs(char *path)
+{
+    for (char *p = path + 1; *p; p++) {
+        if (*p == '/') { *p = 0; mkdir(path, 0777); *p = '/'; }
+    }
+    mkdir(path, 0777);
+}
+
+/* A server or database name as one safe file name. */
+static void file_name(char *out, size_t cap, const char *name)
+{
+    size_t i = 0;
+    for (; name[i] && i < cap - 1; i++)
+        out[i] = (isalnum((unsigned char)name[i]) || name[i] == '-' || name[i] == '.') ? name[i] : '_';
+    out[i] = 0;
+}
+
+static const char *property(int n, const HanaConnectionProperty *props, const char *name)
+{
+    for (int i = 0; i < n; i++)
+        if (props[i].Name && strcasecmp(props[i].Name, name) == 0 && props[i].Value && *props[i].Value)
+            return props[i].Value;
+    return NULL;
+}
+
+/* Checks the user's password; the first user of a new server is registered with it. */
+static int authenticate(const char *path, const char *user, const char *password)
+{
+    sqlite3 *db;
+    sqlite3_stmt *st;
+    int ok = 0;
+    if (sqlite3_open(path, &db) != SQLITE_OK) { sqlite3_close(db); return 0; }
+    sqlite3_busy_timeout(db, 5000);
+    sqlite3_exec(db, "CREATE TABLE IF NOT EXISTS users(name TEXT PRIMARY KEY COLLATE NOCASE, password TEXT)", 0, 0, 0);
+    sqlite3_exec(db, "BEGIN IMMEDIATE", 0, 0, 0);
+    sqlite3_prepare_v2(db, "INSERT INTO users SELECT ?1, ?2 WHERE NOT EXISTS (SELECT 1 FROM users)", -1, &st, 0);
+    sqlite3_bind_text(st, 1, user, -1, SQLITE_TRANSIENT);
+    sqlite3_bind_text(st, 2, password, -1, SQLITE_TRANSIENT);
+    sqlite3_step(st);
+    sqlite3_finalize(st);
+    sqlite3_prepare_v2(db, "SELECT password = ?2 FROM users WHERE name = ?1", -1, &st, 0);
+    sqlite3_bind_text(st, 1, user, -1, SQLITE_TRANSIENT);
+    sqlite3_bind_text(st, 2, password, -1, SQLITE_TRANSIENT);
+    if (sqlite3_step(st) == SQLITE_ROW) ok = sqlite3_column_int(st, 0);
+    sqlite3_finalize(st);
+    sqlite3_exec(db, "COMMIT", 0, 0, 0);
+    sqlite3_close(db);
+    return ok;
+}
+
+API int32_t HanaConnection_Open(int32_t *idConn, int32_t n, const HanaConnectionProperty *props, MessageCallback cb)
+{
+    const char *server = property(n, props, "SERVER");
+    const char *database = property(n, props, "DATABASENAME");
+    const char *user = property(n, props, "USERNAME");
+    const char *password = property(n, props, "PASSWORD");
+    const char *root = getenv("HANA_STUB_DATA");
+    char dir[4096], part[256], path[4096], tmp[4096];
+
+    if (!root || !*root) {
+        snprintf(tmp, sizeof tmp, "%s/hana-stub", getenv("TMPDIR") ? getenv("TMPDIR") : "/tmp");
+        root = tmp;
+    }
+    file_name(part, sizeof part, server ? server : "localhost");
+    snprintf(dir, sizeof dir, "%s/%s", root, part);
+    make_dirs(dir);
+
+    Connection *c = calloc(1, sizeof *c);
+    c->kind = K_CONNECTION;
+    c->autocommit = 1;
+    c->callback = cb;
+    snprintf(c->users_path, sizeof c->users_path, "%s/users.sqlite3", dir);
+    if (!user || !authenticate(c->users_path, user, password ? password : "")) {
+        free(c);
+        return new_exception(E_AUTH, "28000", "authentication failed: user or password not correct");
+    }
+    snprintf(c->user, sizeof c->user, "%s", user);
+    for (char *p = c->user; *p; p++) *p = (char)toupper((unsigned char)*p);
+    snprintf(c->schema, sizeof c->schema, "%s", c->user);
+
+    file_name(part, sizeof part, database ? database : "HDB");
+    snprintf(path, sizeof path, "%s/%s.sqlite3", dir, part);
+    if (sqlite3_open_v2(path, &c->db, SQLITE_OPEN_READWRITE | SQLITE_OPEN_CREATE | SQLITE_OPEN_FULLMUTEX, 0) != SQLITE_OK) {
+        int ex = sqlite_exception(c);
+        sqlite3_close(c->db);
+        free(c);
+        return ex;
+    }
+    sqlite3_busy_timeout(c->db, 10000);
+    sqlite3_exec(c->db, "PRAGMA journal_mode=WAL; PRAGMA foreign_keys=ON;"
+                        "CREATE TEMP VIEW DUMMY AS SELECT 'X' AS DUMMY;", 0, 0, 0);
+    sqlite3_create_function_v2(c->db, "CURRENT_IDENTITY_VALUE", 0, SQLITE_UTF8, 0, identity_value, 0, 0, 0);
+    *idConn = add_object(c);
+    return 0;
+}
+
+/* Finalizes the statements of the connection's commands and readers, all of them or only the
+   readers'. */
+static void finalize_statements(int conn, int readers_only)
+{
+    pthread_mutex_lock(&g_lock);
+    for (int i = 1; i <= g_count; i++) {
+        int *obj = g_objects[i];
+        if (obj && *obj == K_READER && ((Reader *)obj)->conn == conn) {
+            sqlite3_finalize(((Reader *)obj)->stmt);
+            ((Reader *)obj)->stmt = NULL;
+        } else if (obj && *obj == K_COMMAND && !readers_only && ((Command *)obj)->conn == conn) {
+            sqlite3_finalize(((Command *)obj)->stmt);
+            ((Command *)obj)->stmt = NULL;
+        }
+    }
+    pthread_mutex_unlock(&g_lock);
+}
+
+API int32_t HanaConnection_Close(int32_t id)
+{
+    Connection *c = get_object(id, K_CONNECTION);
+    if (!c) return 0;
+    finalize_statements(id, 0);
+    remove_object(id);
+    if (!sqlite3_get_autocommit(c->db)) sqlite3_exec(c->db, "ROLLBACK", 0, 0, 0);
+    sqlite3_close_v2(c->db);
+    free(c);
+    return 0;
+}
+
+API int32_t HanaConnection_CloseDataReaders(int32_t id) { finalize_statements(id, 1); return 0; }
+
+API int32_t HanaConnection_IsAlive(int32_t id, int32_t *isAlive)
+{
+    *isAlive = get_object(id, K_CONNECTION) != NULL;
+    return 0;
+}
+
+API int32_t HanaConnection_IsCloudEditionServer(int32_t id, int32_t *isCloud) { (void)id; *isCloud = 0; return 0; }
+
+API int32_t HanaConnection_SetMessageCallback(int32_t id, MessageCallback cb)
+{
+    Connection *c = get_object(id, K_CONNECTION);
+    if (c) c->callback = cb;
+    return 0;
+}
+
+static int end_transaction(int id, const char *sql)
+{
+    Connection *c = get_object(id, K_CONNECTION);
+    if (!c) return closed_exception();
+    if (!sqlite3_get_autocommit(c->db) && sqlite3_exec(c->db, sql, 0, 0, 0) != SQLITE_OK)
+        return sqlite_exception(c);
+    return 0;
+}
+
+API int32_t HanaConnection_Commit(int32_t id) { return end_transaction(id, "COMMIT"); }
+API int32_t HanaConnection_Rollback(int32_t id) { return end_transaction(id, "ROLLBACK"); }
+
+API int32_t HanaConnection_SetAutoCommit(int32_t id, int32_t on)
+{
+    Connection *c = get_object(id, K_CONNECTION);
+    if (!c) return closed_exception();
+    c->autocommit = on;
+    return on ? end_transaction(id, "COMMIT") : 0;
+}
+
+/* In manual-commit mode a transaction is begun before the first statement that needs one. */
+static int begin_if_needed(Connection *c)
+{
+    if (!c->autocommit && sqlite3_get_autocommit(c->db) && sqlite3_exec(c->db, "BEGIN", 0, 0, 0) != SQLITE_OK)
+        return sqlite_exception(c);
+    return 0;
+}
+
+/* ---------------------------------------------------------------- SQL front end */
+
+static int starts_word(const char **p, const char *word)
+{
+    const char *s = *p;
+    while (isspace((unsigned char)*s)) s++;
+    size_t n = strlen(word);
+    if (strncasecmp(s, word, n) != 0 || isalnum((unsigned char)s[n]) || s[n] == '_') return 0;
+    *p = s + n;
+    return 1;
+}
+
+/* Reads an identifier, quoted or not, into out (quotes removed, doubled quotes undone). */
+static const char *read_identifier(const char *s, char *out, size_t cap)
+{
+    size_t n = 0;
+    while (isspace((unsigned char)*s)) s++;
+    if (*s == '"') {
+        for (s++; *s && !(*s == '"' && s[1] != '"'); s++) {
+            if (*s == '"') s++;
+            if (n < cap - 1) out[n++] = *s;
+        }
+        if (*s == '"') s++;
+    } else {
+        for (; isalnum((unsigned char)*s) || *s == '_' || *s == '$' || *s == '#'; s++)
+            if (n < cap - 1) out[n++] = *s;
+    }
+    out[n] = 0;
+    return s;
+}
+
+/* Rewrites the dialect's own forms into SQLite's: ::ROWCOUNT, SELECT TOP n and qualifiers
+   naming the current schema, which SQLite would read as a database name. */
+static char *rewrite(Connection *c, const char *sql)
+{
+    size_t len = strlen(sql);
+    char *out = malloc(len * 2 + 64), *o = out;
+    char limit[32] = "";
+    const char *s = sql;
+    while (*s) {
+        if (*s == '\'') {
+            const char *e = s + 1;
+            while (*e && !(*e == '\'' && e[1] != '\'')) e += (*e == '\'') ? 2 : 1;
+            if (*e) e++;
+            memcpy(o, s, e - s); o += e - s; s = e;
+        } else if (strncasecmp(s, "::ROWCOUNT", 10) == 0) {
+            o += sprintf(o, "changes()"); s += 10;
+        } else if (*s == '"' || isalpha((unsigned char)*s) || *s == '_') {
+            char name[256];
+            const char *e = read_identifier(s, name, sizeof name);
+            const char *after = e;
+            if (*after == '.' && strcasecmp(name, c->schema) == 0 && !(o > out && o[-1] == '.')) {
+                s = after + 1;
+                continue;
+            }
+            if (*s != '"' && strcasecmp(name, "SELECT") == 0) {
+                const char *t = e;
+                if (starts_word(&t, "TOP")) {
+                    while (isspace((unsigned char)*t)) t++;
+                    int k = 0;
+                    while (isdigit((unsigned char)*t) && k < 20) limit[k++] = *t++;
+                    limit[k] = 0;
+                    memcpy(o, s, e - s); o += e - s; s = t;
+                    continue;
+                }
+            }
+            memcpy(o, s, e - s); o += e - s; s = e;
+        } else {
+            *o++ = *s++;
+        }
+    }
+    *o = 0;
+    if (*limit) {
+        while (o > out && (isspace((unsigned char)o[-1]) || o[-1] == ';')) *--o = 0;
+        sprintf(o, " LIMIT %s", limit);
+    }
+    return out;
+}
+
+/* The statements SQLite does not know are recognised here and run by the stand-in itself. */
+static int classify(Command *cmd, const char *sql)
+{
+    const char *p = sql;
+    char name[256], value[256];
+    if (starts_word(&p, "SET")) {
+        const char *q = p;
+        if (starts_word(&q, "SCHEMA")) {
+            read_identifier(q, name, sizeof name);
+            cmd->arg1 = strdup(name);
+            return OP_SET_SCHEMA;
+        }
+        if (starts_word(&q, "TRANSACTION")) return OP_NOOP;
+        return OP_SQL;
+    }
+    p = sql;
+    if (starts_word(&p, "COMMIT")) return OP_COMMIT;
+    p = sql;
+    if (starts_word(&p, "ROLLBACK")) return OP_ROLLBACK;
+    p = sql;
+    if (starts_word(&p, "LOCK") && starts_word(&p, "TABLE")) return OP_NOOP;
+    p = sql;
+    if (starts_word(&p, "ALTER") && starts_word(&p, "USER")) {
+        p = read_identifier(p, name, sizeof name);
+        if (starts_word(&p, "PASSWORD")) {
+            read_identifier(p, value, sizeof value);
+            cmd->arg1 = strdup(name);
+            cmd->arg2 = strdup(value);
+            return OP_ALTER_USER;
+        }
+    }
+    return OP_SQL;
+}
+
+/* ---------------------------------------------------------------- commands */
+
+static int prepare_statement(Connection *c, Command *cmd)
+{
+    if (cmd->stmt || cmd->op != OP_SQL) return 0;
+    if (sqlite3_prepare_v2(c->db, cmd->sql, -1, &cmd->stmt, 0) != SQLITE_OK) return sqlite_exception(c);
+    if (!cmd->stmt) return new_exception(E_SYNTAX, "42000", "empty statement");
+    return 0;
+}
+
+/* Writes the distinct marker names, without their ':' or '@', TAB-separated (4095 bytes at most). */
+static void write_names(sqlite3_stmt *st, char *out)
+{
+    size_t used = 0;
+    out[0] = 0;
+    for (int i = 1; st && i <= sqlite3_bind_parameter_count(st); i++) {
+        const char *name = sqlite3_bind_parameter_name(st, i);
+        name = name ? name + 1 : "";
+        size_t n = strlen(name);
+        if (used + n + 2 >= 4095) break;
+        if (i > 1) out[used++] = '\t';
+        memcpy(out + used, name, n);
+        used += n;
+        out[used] = 0;
+    }
+}
+
+API int32_t HanaCommand_Prepare(int32_t *idCmd, int32_t idConn, const char *sql, int32_t parmCount,
+                                const HanaParameterDM *parms, int32_t *namedParms, char *allNames,
+                                char *inNames, char *outNames)
+{
+    (void)parmCount; (void)parms;
+    Connection *c = get_object(idConn, K_CONNECTION);
+    if (!c) return closed_exception();
+    Command *cmd = calloc(1, sizeof *cmd);
+    cmd->kind = K_COMMAND;
+    cmd->conn = idConn;
+    cmd->sql = rewrite(c, sql);
+    cmd->op = classify(cmd, cmd->sql);
+    int ex = prepare_statement(c, cmd);
+    if (ex) {
+        free(cmd->sql); free(cmd->arg1); free(cmd->arg2); free(cmd);
+        return ex;
+    }
+    for (int i = 1; cmd->stmt && i <= sqlite3_bind_parameter_count(cmd->stmt); i++)
+        if (sqlite3_bind_parameter_name(cmd->stmt, i)) cmd->named = 1;
+    *namedParms = cmd->named;
+    write_names(cmd->stmt, allNames);
+    write_names(cmd->stmt, inNames);
+    outNames[0] = 0;
+    *idCmd = add_object(cmd);
+    return 0;
+}
+
+API int32_t HanaCommand_Fini(int32_t id)
+{
+    Command *cmd = get_object(id, K_COMMAND);
+    if (!cmd) return 0;
+    remove_object(id);
+    sqlite3_finalize(cmd->stmt);
+    free(cmd->sql); free(cmd->arg1); free(cmd->arg2);
+    free(cmd);
+    return 0;
+}
+
+API int32_t HanaCommand_Cancel(int32_t id)
+{
+    Command *cmd = get_object(id, K_COMMAND);
+    Connection *c = cmd ? get_object(cmd->conn, K_CONNECTION) : NULL;
+    if (c) {
+        c->cancelled = 1;
+        sqlite3_interrupt(c->db);
+    }
+    return 0;
+}
+
+/* 96-bit decimal to text. */
+static void decimal_text(const HanaInternalDecimal *d, char *out)
+{
+    unsigned __int128 m = ((unsigned __int128)d->Hi << 64) | ((unsigned __int128)d->Mid << 32) | d->Lo;
+    char digits[64];
+    int n = 0;
+    do { digits[n++] = (char)('0' + (int)(m % 10)); m /= 10; } while (m);
+    while (n <= d->Scale) digits[n++] = '0';
+    char *o = out;
+    if (d->Sign) *o++ = '-';
+    for (int i = n - 1; i >= 0; i--) {
+        *o++ = digits[i];
+        if (i == d->Scale && i > 0) *o++ = '.';
+    }
+    *o = 0;
+}
+
+static int bind_value(Connection *c, sqlite3_stmt *st, int index, const HanaDataItem *v)
+{
+    char text[96];
+    const void *p = v->Value;
+    if (v->IsNull) return sqlite3_bind_null(st, index);
+    if (v->IsDefault) return -2;
+    switch (v->HanaDataType) {
+    case T_INTEGER: return sqlite3_bind_int64(st, index, *(const int32_t *)p);
+    case T_BIGINT: return sqlite3_bind_int64(st, index, *(const int64_t *)p);
+    case T_SMALLINT: return sqlite3_bind_int64(st, index, *(const int16_t *)p);
+    case T_TINYINT: return sqlite3_bind_int64(st, index, *(const uint8_t *)p);
+    case T_BOOLEAN: return sqlite3_bind_int(st, index, *(const uint8_t *)p != 0);
+    case T_DOUBLE: return sqlite3_bind_double(st, index, *(const double *)p);
+    case T_REAL: return sqlite3_bind_double(st, index, *(const float *)p);
+    case T_DECIMAL: case T_SMALLDECIMAL:
+        decimal_text(p, text);
+        return sqlite3_bind_text(st, index, text, -1, SQLITE_TRANSIENT);
+    case T_DATE: {
+        const HanaDate *d = p;
+        snprintf(text, sizeof text, "%04d-%02u-%02u", d->Year, d->Month, d->Day);
+        return sqlite3_bind_text(st, index, text, -1, SQLITE_TRANSIENT);
+    }
+    case T_TIME: {
+        const HanaTime *t = p;
+        int n = snprintf(text, sizeof text, "%02u:%02u:%02u", t->Hour, t->Minute, t->Second);
+        if (t->Microsecond) snprintf(text + n, sizeof text - n, ".%06u", t->Microsecond);
+        return sqlite3_bind_text(st, index, text, -1, SQLITE_TRANSIENT);
+    }
+    case T_TIMESTAMP: case T_SECONDDATE: {
+        const HanaDateTime *t = p;
+        int n = snprintf(text, sizeof text, "%04d-%02u-%02u %02u:%02u:%02u", t->Year, t->Month, t->Day,
+                         t->Hour, t->Minute, t->Second);
+        if (t->Microsecond) snprintf(text + n, sizeof text - n, ".%06u", t->Microsecond);
+        return sqlite3_bind_text(st, index, text, -1, SQLITE_TRANSIENT);
+    }
+    case T_BLOB: case T_VARBINARY: case T_REALVECTOR:
+        return sqlite3_bind_blob(st, index, v->Length ? p : "", v->Length, SQLITE_TRANSIENT);
+    default: /* the character types */
+        return sqlite3_bind_text(st, index, v->Length ? p : "", v->Length, SQLITE_TRANSIENT);
+    }
+    (void)c;
+}
+
+/* Binds the values whose ordinals name markers of the statement. */
+static int bind_values(Connection *c, sqlite3_stmt *st, int count, const HanaValue *values)
+{
+    int markers = sqlite3_bind_parameter_count(st);
+    sqlite3_reset(st);
+    sqlite3_clear_bindings(st);
+    for (int i = 0; i < count; i++) {
+        if (values[i].Ordinal < 0 || values[i].Ordinal >= markers) continue;
+        int rc = bind_value(c, st, values[i].Ordinal + 1, &values[i].Value);
+        if (rc == -2) return new_exception(E_UNSUPPORTED, "HYC00", "DEFAULT cannot be bound here");
+        if (rc != SQLITE_OK) return sqlite_exception(c);
+    }
+    return 0;
+}
+
+static int progress(void *arg)
+{
+    Connection *c = arg;
+    if (c->deadline && time(NULL) >= c->deadline) { c->timed_out = 1; return 1; }
+    return 0;
+}
+
+static void start_execution(Connection *c, int timeout)
+{
+    c->cancelled = 0;
+    c->timed_out = 0;
+    c->deadline = timeout > 0 ? time(NULL) + timeout : 0;
+    sqlite3_progress_handler(c->db, timeout > 0 ? 1000 : 0, timeout > 0 ? progress : NULL, c);
+}
+
+/* Runs a statement the stand-in handles itself. */
+static int run_own(Connection *c, Command *cmd)
+{
+    switch (cmd->op) {
+    case OP_SET_SCHEMA:
+        snprintf(c->schema, sizeof c->schema, "%s", cmd->arg1);
+        return 0;
+    case OP_COMMIT:
+        return end_transaction(cmd->conn, "COMMIT");
+    case OP_ROLLBACK:
+        return end_transaction(cmd->conn, "ROLLBACK");
+    case OP_ALTER_USER: {
+        sqlite3 *db;
+        sqlite3_stmt *st;
+        int changed = 0;
+        if (sqlite3_open(c->users_path, &db) == SQLITE_OK &&
+            sqlite3_prepare_v2(db, "UPDATE users SET password = ?2 WHERE name = ?1", -1, &st, 0) == SQLITE_OK) {
+            sqlite3_busy_timeout(db, 5000);
+            sqlite3_bind_text(st, 1, cmd->arg1, -1, SQLITE_TRANSIENT);
+            sqlite3_bind_text(st, 2, cmd->arg2, -1, SQLITE_TRANSIENT);
+            sqlite3_step(st);
+            changed = sqlite3_changes(db);
+            sqlite3_finalize(st);
+        }
+        sqlite3_close(db);
+        return changed ? 0 : new_exception(332, "HY000", "invalid user name");
+    }
+    default:
+        return 0;
+    }
+}
+
+static int is_dml(const char *sql)
+{
+    const char *p = sql;
+    if (starts_word(&p, "INSERT") || starts_word(&p, "UPDATE") || starts_word(&p, "DELETE") ||
+        starts_word(&p, "REPLACE") || starts_word(&p, "UPSERT"))
+        return 1;
+    p = sql;
+    return starts_word(&p, "WITH");
+}
+
+/* Steps a statement to its end; the rows of a query are passed over. */
+static int run_to_end(Connection *c, sqlite3_stmt *st)
+{
+    int rc;
+    while ((rc = sqlite3_step(st)) == SQLITE_ROW) {}
+    if (rc != SQLITE_DONE) {
+        int ex = sqlite_exception(c);
+        sqlite3_reset(st);
+        return ex;
+    }
+    return 0;
+}
+
+API int32_t HanaCommand_ExecuteNonQuery(int32_t id, int32_t inCount, const HanaValue *in, int32_t *outCount,
+                                        HanaValue **out, int32_t *rowCount, int32_t timeout)
+{
+    Command *cmd = get_object(id, K_COMMAND);
+    Connection *c = cmd ? get_object(cmd->conn, K_CONNECTION) : NULL;
+    if (!c) return -1;
+    *outCount = 0;
+    *out = NULL;
+    *rowCount = 0;
+    if (cmd->op != OP_SQL) return run_own(c, cmd);
+    int ex = prepare_statement(c, cmd);
+    if (!ex) ex = bind_values(c, cmd->stmt, inCount, in);
+    if (!ex) ex = begin_if_needed(c);
+    if (ex) return ex;
+    start_execution(c, timeout);
+    ex = run_to_end(c, cmd->stmt);
+    if (ex) return ex;
+    *rowCount = sqlite3_column_count(cmd->stmt) > 0 ? -1 : is_dml(cmd->sql) ? sqlite3_changes(c->db) : 0;
+    sqlite3_reset(cmd->stmt);
+    return 0;
+}
+
+/* ---------------------------------------------------------------- readers */
+
+/* The HanaDbType of a declared column type; an expression takes the type of its value. */
+static int column_type(sqlite3_stmt *st, int i)
+{
+    static const struct { const char *name; int type; } names[] = {
+        {"TINYINT", T_TINYINT}, {"SMALLINT", T_SMALLINT}, {"INTEGER", T_INTEGER}, {"INT", T_INTEGER},
+        {"BIGINT", T_BIGINT}, {"SMALLDECIMAL", T_SMALLDECIMAL}, {"DECIMAL", T_DECIMAL}, {"NUMERIC", T_DECIMAL},
+        {"DEC", T_DECIMAL}, {"REAL_VECTOR", T_REALVECTOR}, {"REAL", T_REAL}, {"DOUBLE", T_DOUBLE},
+        {"FLOAT", T_DOUBLE}, {"BOOLEAN", T_BOOLEAN}, {"DATE", T_DATE}, {"TIMESTAMP", T_TIMESTAMP},
+        {"SECONDDATE", T_SECONDDATE}, {"TIME", T_TIME}, {"NVARCHAR", T_NVARCHAR}, {"VARCHAR", T_VARCHAR},
+        {"NCHAR", T_NVARCHAR}, {"CHAR", T_VARCHAR}, {"ALPHANUM", T_ALPHANUM}, {"SHORTTEXT", T_SHORTTEXT},
+        {"NCLOB", T_NCLOB}, {"CLOB", T_CLOB}, {"TEXT", T_TEXT}, {"BLOB", T_BLOB}, {"VARBINARY", T_VARBINARY},
+        {"BINARY", T_VARBINARY}, {"ST_", T_BLOB},
+    };
+    const char *decl = sqlite3_column_decltype(st, i);
+    if (decl) {
+        char word[64];
+        size_t n = 0;
+        while (isspace((unsigned char)*decl)) decl++;
+        for (; decl[n] && (isalnum((unsigned char)decl[n]) || decl[n] == '_') && n < sizeof word - 1; n++)
+            word[n] = (char)toupper((unsigned char)decl[n]);
+        word[n] = 0;
+        for (size_t k = 0; k < sizeof names / sizeof names[0]; k++)
+            if (strcmp(word, names[k].name) == 0 || (strcmp(names[k].name, "ST_") == 0 && strncmp(word, "ST_", 3) == 0))
+                return names[k].type;
+    }
+    switch (sqlite3_column_type(st, i)) {
+    case SQLITE_INTEGER: return T_BIGINT;
+    case SQLITE_FLOAT: return T_DOUBLE;
+    case SQLITE_BLOB: return T_VARBINARY;
+    default: return T_NVARCHAR;
+    }
+}
+
+API int32_t HanaCommand_ExecuteReader(int32_t id, int32_t inCount, const HanaValue *in, int32_t *outCount,
+                                      HanaValue **out, int32_t *idReader, int32_t *rowCount, int32_t timeout)
+{
+    Command *cmd = get_object(id, K_COMMAND);
+    Connection *c = cmd ? get_object(cmd->conn, K_CONNECTION) : NULL;
+    if (!c) return -1;
+    *outCount = 0;
+    *out = NULL;
+    *idReader = 0;
+    *rowCount = 0;
+    if (cmd->op != OP_SQL) return run_own(c, cmd);
+    int ex = prepare_statement(c, cmd);
+    if (!ex) ex = bind_values(c, cmd->stmt, inCount, in);
+    if (!ex) ex = begin_if_needed(c);
+    if (ex) return ex;
+    start_execution(c, timeout);
+    if (sqlite3_column_count(cmd->stmt) == 0) {
+        ex = run_to_end(c, cmd->stmt);
+        if (ex) return ex;
+        *rowCount = is_dml(cmd->sql) ? sqlite3_changes(c->db) : 0;
+        sqlite3_reset(cmd->stmt);
+        return 0;
+    }
+    /* The first row is fetched now, as a server would, so that errors surface at execution. */
+    int rc = sqlite3_step(cmd->stmt);
+    if (rc != SQLITE_ROW && rc != SQLITE_DONE) {
+        ex = sqlite_exception(c);
+        sqlite3_reset(cmd->stmt);
+        return ex;
+    }
+    Reader *r = calloc(1, sizeof *r);
+    r->kind = K_READER;
+    r->conn = cmd->conn;
+    r->stmt = cmd->stmt; /* the reader takes the statement; the command prepares a new one */
+    cmd->stmt = NULL;
+    r->pending = r->has_rows = rc == SQLITE_ROW;
+    r->ncols = sqlite3_column_count(r->stmt);
+    r->types = calloc(r->ncols, sizeof(int));
+    for (int i = 0; i < r->ncols; i++) r->types[i] = column_type(r->stmt, i);
+    *idReader = add_object(r);
+    *rowCount = -1;
+    return 0;
+}
+
+API int32_t HanaCommand_FreeOutputParameterValues(int32_t count, HanaValue *values)
+{
+    for (int i = 0; values && i < count; i++) free(values[i].Value.Value);
+    free(values);
+    return 0;
+}
+
+static Reader *open_reader(int id, int *ex)
+{
+    Reader *r = get_object(id, K_READER);
+    *ex = 0;
+    if (!r || !r->stmt) *ex = new_exception(E_GENERAL, "24000", "the reader is closed");
+    return *ex ? NULL : r;
+}
+
+API int32_t HanaDataReader_Close(int32_t id)
+{
+    Reader *r = get_object(id, K_READER);
+    if (!r) return 0;
+    remove_object(id);
+    sqlite3_finalize(r->stmt);
+    free(r->types);
+    free(r);
+    return 0;
+}
+
+API int32_t HanaDataReader_Read(int32_t id, int32_t *result)
+{
+    int ex;
+    Reader *r = open_reader(id, &ex);
+    if (!r) return ex;
+    if (r->pending) {
+        r->pending = 0;
+        *result = 1;
+        return 0;
+    }
+    int rc = sqlite3_step(r->stmt);
+    if (rc == SQLITE_ROW) { *result = 1; return 0; }
+    *result = 0;
+    if (rc == SQLITE_DONE) return 0;
+    Connection *c = get_object(r->conn, K_CONNECTION);
+    return c ? sqlite_exception(c) : closed_exception();
+}
+
+API int32_t HanaDataReader_HasRows(int32_t id, int32_t *hasRows)
+{
+    Reader *r = get_object(id, K_READER);
+    *hasRows = r && r->has_rows;
+    return 0;
+}
+
+API int32_t HanaDataReader_NextResult(int32_t id, int32_t *next) { (void)id; *next = 0; return 0; }
+
+API int32_t HanaDataReader_IsDBNull(int32_t id, int32_t ordinal, int32_t *isNull)
+{
+    int ex;
+    Reader *r = open_reader(id, &ex);
+    if (!r) return ex;
+    *isNull = sqlite3_column_type(r->stmt, ordinal) == SQLITE_NULL;
+    return 0;
+}
+
+API int32_t HanaDataReader_GetColumnNames(int32_t id, int32_t *count, HanaColumnName **names)
+{
+    int ex;
+    Reader *r = open_reader(id, &ex);
+    if (!r) return ex;
+    *count = r->ncols;
+    *names = calloc(r->ncols ? r->ncols : 1, sizeof(HanaColumnName));
+    for (int i = 0; i < r->ncols; i++) {
+        (*names)[i].Ordinal = i;
+        (*names)[i].HanaDataType = r->types[i];
+        (*names)[i].ColumnName = strdup(sqlite3_column_name(r->stmt, i));
+    }
+    return 0;
+}
+
+API int32_t HanaDataReader_FreeColumnNames(int32_t id, int32_t count, HanaColumnName *names)
+{
+    (void)id;
+    for (int i = 0; names && i < count; i++) free(names[i].ColumnName);
+    free(names);
+    return 0;
+}
+
+/* Text to a 96-bit decimal; digits past 28 decimals are dropped. */
+static void parse_decimal(const char *s, HanaInternalDecimal *d)
+{
+    unsigned __int128 m = 0;
+    int scale = 0, exp = 0, point = 0;
+    memset(d, 0, sizeof *d);
+    while (isspace((unsigned char)*s)) s++;
+    if (*s == '-' || *s == '+') d->Sign = *s++ == '-';
+    for (; *s; s++) {
+        if (*s == '.') { point = 1; continue; }
+        if (!isdigit((unsigned char)*s)) break;
+        if (m < ((unsigned __int128)1 << 92)) {
+            m = m * 10 + (unsigned)(*s - '0');
+            if (point) scale++;
+        } else if (!point) {
+            exp++;
+        }
+    }
+    if (*s == 'e' || *s == 'E') exp += atoi(s + 1);
+    scale -= exp;
+    for (; scale < 0; scale++) m *= 10;
+    for (; scale > 28; scale--) m /= 10;
+    d->Lo = (uint32_t)m;
+    d->Mid = (uint32_t)(m >> 32);
+    d->Hi = (uint32_t)(m >> 64);
+    d->Scale = (uint8_t)scale;
+}
+
+/* One value of the current row, in one block with its payload, freed by HanaDataReader_FreeValue. */
+static HanaValue *make_value(sqlite3_stmt *st, int i, int type)
+{
+    int size = sqlite3_column_bytes(st, i);
+    HanaValue *v = calloc(1, sizeof(HanaValue) + 32 + (size_t)size + 1);
+    char *payload = (char *)(v + 1);
+    const char *text = (const char *)sqlite3_column_text(st, i);
+    int length = 0;
+    v->Ordinal = i;
+    v->Value.HanaDataType = type;
+    v->Value.Value = payload;
+    if (sqlite3_column_type(st, i) == SQLITE_NULL) {
+        v->Value.IsNull = 1;
+        v->Value.Value = NULL;
+        return v;
+    }
+    switch (type) {
+    case T_INTEGER: *(int32_t *)payload = sqlite3_column_int(st, i); length = 4; break;
+    case T_BIGINT: *(int64_t *)payload = sqlite3_column_int64(st, i); length = 8; break;
+    case T_SMALLINT: *(int16_t *)payload = (int16_t)sqlite3_column_int(st, i); length = 2; break;
+    case T_TINYINT: *(uint8_t *)payload = (uint8_t)sqlite3_column_int(st, i); length = 1; break;
+    case T_BOOLEAN:
+        *(uint8_t *)payload = sqlite3_column_type(st, i) == SQLITE_TEXT
+            ? (strcasecmp(text, "true") == 0 || atoi(text) != 0) : sqlite3_column_int(st, i) != 0;
+        length = 1;
+        break;
+    case T_DOUBLE: *(double *)payload = sqlite3_column_double(st, i); length = 8; break;
+    case T_REAL: *(float *)payload = (float)sqlite3_column_double(st, i); length = 4; break;
+    case T_DECIMAL: case T_SMALLDECIMAL:
+        parse_decimal(text, (HanaInternalDecimal *)payload);
+        length = sizeof(HanaInternalDecimal);
+        break;
+    case T_DATE: {
+        HanaDate *d = (HanaDate *)payload;
+        int y = 0, mo = 0, da = 0;
+        sscanf(text, "%d-%d-%d", &y, &mo, &da);
+        d->Year = (int16_t)y; d->Month = (uint16_t)mo; d->Day = (uint16_t)da;
+        length = sizeof *d;
+        break;
+    }
+    case T_TIME: case T_TIMESTAMP: case T_SECONDDATE: {
+        int y = 0, mo = 0, da = 0, h = 0, mi = 0, se = 0;
+        char frac[16] = "";
+        if (type == T_TIME)
+            sscanf(text, "%d:%d:%d.%15[0-9]", &h, &mi, &se, frac);
+        else
+            sscanf(text, "%d-%d-%d%*[ T]%d:%d:%d.%15[0-9]", &y, &mo, &da, &h, &mi, &se, frac);
+        uint32_t micro = 0;
+        for (int k = 0; k < 6; k++) micro = micro * 10 + (uint32_t)(frac[k] ? frac[k] - '0' : 0);
+        if (type == T_TIME) {
+            HanaTime *t = (HanaTime *)payload;
+            t->Hour = (uint16_t)h; t->Minute = (uint16_t)mi; t->Second = (uint16_t)se; t->Microsecond = micro;
+            length = sizeof *t;
+        } else {
+            HanaDateTime *t = (HanaDateTime *)payload;
+            t->Year = (int16_t)y; t->Month = (uint16_t)mo; t->Day = (uint16_t)da;
+            t->Hour = (uint16_t)h; t->Minute = (uint16_t)mi; t->Second = (uint16_t)se; t->Microsecond = micro;
+            length = sizeof *t;
+        }
+        break;
+    }
+    case T_BLOB: case T_VARBINARY: case T_REALVECTOR:
+        memcpy(payload, sqlite3_column_blob(st, i), (size_t)size);
+        length = size;
+        break;
+    default: /* character types are handed back as NVARCHAR, UTF-8 */
+        v->Value.HanaDataType = T_NVARCHAR;
+        memcpy(payload, text, (size_t)size);
+        length = size;
+        break;
+    }
+    v->Value.Length = length;
+    v->Value.BufferLength = 32 + size + 1;
+    return v;
+}
+
+API int32_t HanaDataReader_GetValue(int32_t id, int32_t ordinal, void **value)
+{
+    int ex;
+    Reader *r = open_reader(id, &ex);
+    if (!r) return ex;
+    if (ordinal < 0 || ordinal >= r->ncols) return new_exception(E_GENERAL, "07009", "invalid column index");
+    *value = make_value(r->stmt, ordinal, r->types[ordinal]);
+    return 0;
+}
+
+API int32_t HanaDataReader_FreeValue(int32_t id, int32_t ordinal, void *value)
+{
+    (void)id; (void)ordinal;
+    free(value);
+    return 0;
+}
+
+API int32_t HanaDataReader_ReadBytes(int32_t id, int32_t ordinal, int64_t dataIndex, uint8_t *buffer,
+                                     int32_t bufferIndex, int32_t length, int32_t *bytesRead, int64_t *actualSize)
+{
+    int ex;
+    Reader *r = open_reader(id, &ex);
+    if (!r) return ex;
+    const uint8_t *data = sqlite3_column_blob(r->stmt, ordinal);
+    int64_t size = sqlite3_column_bytes(r->stmt, ordinal);
+    int64_t n = dataIndex < size ? size - dataIndex : 0;
+    if (n > length) n = length;
+    if (buffer && n > 0) memcpy(buffer + bufferIndex, data + dataIndex, (size_t)n);
+    *bytesRead = buffer ? (int32_t)n : 0;
+    *actualSize = size;
+    return 0;
+}
+
+/* Length, precision and scale written in a declared type, as in DECIMAL(10,2). */
+static void declared_size(const char *decl, int type, HanaColumnInfo *info)
+{
+    const char *p = decl ? strchr(decl, '(') : NULL;
+    int a = 0, b = 0, n = p ? sscanf(p, "(%d , %d", &a, &b) : 0;
+    switch (type) {
+    case T_TINYINT: info->ColumnSize = 1; info->Precision = 3; break;
+    case T_SMALLINT: info->ColumnSize = 2; info->Precision = 5; break;
+    case T_INTEGER: info->ColumnSize = 4; info->Precision = 10; break;
+    case T_BIGINT: info->ColumnSize = 8; info->Precision = 19; break;
+    case T_REAL: info->ColumnSize = 4; info->Precision = 7; break;
+    case T_DOUBLE: info->ColumnSize = 8; info->Precision = 15; break;
+    case T_BOOLEAN: info->ColumnSize = 1; break;
+    case T_DATE: info->ColumnSize = 10; break;
+    case T_TIME: info->ColumnSize = 8; break;
+    case T_TIMESTAMP: case T_SECONDDATE: info->ColumnSize = 27; break;
+    case T_DECIMAL: case T_SMALLDECIMAL:
+        info->Precision = n >= 1 ? a : 34;
+        info->Scale = n == 2 ? b : 0;
+        info->ColumnSize = info->Precision;
+        break;
+    case T_BLOB: case T_CLOB: case T_NCLOB: case T_TEXT: info->ColumnSize = INT32_MAX; break;
+    default: info->ColumnSize = n >= 1 ? a : 5000; break;
+    }
+}
+
+API int32_t HanaDataReader_GetSchema(int32_t id, int32_t *count, void **infos)
+{
+    int ex;
+    Reader *r = open_reader(id, &ex);
+    if (!r) return ex;
+    Connection *c = get_object(r->conn, K_CONNECTION);
+    if (!c) return closed_exception();
+    HanaColumnInfo *cols = calloc(r->ncols ? r->ncols : 1, sizeof *cols);
+    for (int i = 0; i < r->ncols; i++) {
+        HanaColumnInfo *info = &cols[i];
+        const char *table = sqlite3_column_table_name(r->stmt, i);
+        const char *origin = sqlite3_column_origin_name(r->stmt, i);
+        const char *decl = sqlite3_column_decltype(r->stmt, i);
+        int notnull = 0, pk = 0, autoinc = 0, keys = 0;
+        info->Ordinal = i;
+        info->HanaDataType = r->types[i];
+        info->ColumnName = strdup(sqlite3_column_name(r->stmt, i));
+        info->AllowDBNull = 1;
+        info->IsReadOnly = origin == NULL;
+        declared_size(decl, r->types[i], info);
+        if (table && origin) {
+            info->BaseTableName = strdup(table);
+            info->BaseColumnName = strdup(origin);
+            info->BaseSchemaName = strdup(c->schema);
+            sqlite3_table_column_metadata(c->db, NULL, table, origin, NULL, NULL, &notnull, &pk, &autoinc);
+            char *sql = sqlite3_mprintf("SELECT count(*) FROM pragma_table_info(%Q) WHERE pk > 0", table);
+            sqlite3_stmt *st;
+            if (sqlite3_prepare_v2(c->db, sql, -1, &st, 0) == SQLITE_OK && sqlite3_step(st) == SQLITE_ROW)
+                keys = sqlite3_column_int(st, 0);
+            sqlite3_finalize(st);
+            sqlite3_free(sql);
+            info->AllowDBNull = !notnull && !pk;
+            info->IsKey = pk;
+            info->IsUnique = pk && keys == 1;
+            /* An INTEGER PRIMARY KEY is the row id, which SQLite numbers itself. */
+            info->IsAutoIncrement = autoinc || (pk && keys == 1 && decl && strcasecmp(decl, "INTEGER") == 0);
+        }
+    }
+    *count = r->ncols;
+    *infos = cols;
+    return 0;
+}
+
+API int32_t HanaDataReader_FreeSchema(int32_t id, int32_t count, void *infos)
+{
+    (void)id;
+    HanaColumnInfo *cols = infos;
+    for (int i = 0; cols && i < count; i++) {
+        free(cols[i].ColumnName); free(cols[i].BaseColumnName);
+        free(cols[i].BaseTableName); free(cols[i].BaseSchemaName);
+    }
+    free(cols);
+    return 0;
+}
