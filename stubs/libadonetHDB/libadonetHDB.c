@@ -658,6 +658,53 @@ static int bind_value(Connection *c, sqlite3_stmt *st, int index, const HanaData
     (void)c;
 }
 
+/* Binds the default of the column that marker `index` of an INSERT ... VALUES fills, as SQLite
+   has no DEFAULT value to bind. */
+static int bind_default(Connection *c, sqlite3_stmt *st, int index)
+{
+    const char *p = sqlite3_sql(st);
+    char table[256], column[256] = "";
+    int marker = 0, position = -1;
+    if (!starts_word(&p, "INSERT") || !starts_word(&p, "INTO")) return -2;
+    p = read_identifier(p, table, sizeof table);
+    while (isspace((unsigned char)*p)) p++;
+    const char *columns = *p == '(' ? p + 1 : NULL;
+    if (columns) p = strchr(p, ')') + 1;
+    if (!starts_word(&p, "VALUES")) return -2;
+    while (isspace((unsigned char)*p)) p++;
+    for (int j = 0; *p && *p != ')' && position < 0; j++) {
+        p++;
+        while (isspace((unsigned char)*p)) p++;
+        if (*p == '?' || *p == ':' || *p == '@') {
+            if (++marker == index) position = j;
+            p++;
+        }
+        while (*p && *p != ',' && *p != ')') p++;
+    }
+    if (position < 0) return -2;
+    for (int j = 0; columns && j <= position; j++) {
+        columns = read_identifier(columns, column, sizeof column);
+        while (isspace((unsigned char)*columns) || *columns == ',') columns++;
+    }
+    char *sql = sqlite3_mprintf("SELECT dflt_value FROM pragma_table_info(%Q) WHERE %s LIMIT 1 OFFSET %d",
+                                table, *column ? "name = ?1" : "?1 IS NULL", *column ? 0 : position);
+    sqlite3_stmt *q, *d;
+    int rc = sqlite3_prepare_v2(c->db, sql, -1, &q, 0);
+    sqlite3_free(sql);
+    if (rc != SQLITE_OK) return rc;
+    sqlite3_bind_text(q, 1, *column ? column : NULL, -1, SQLITE_TRANSIENT);
+    rc = sqlite3_bind_null(st, index);
+    if (sqlite3_step(q) == SQLITE_ROW && sqlite3_column_type(q, 0) != SQLITE_NULL) {
+        sql = sqlite3_mprintf("SELECT %s", sqlite3_column_text(q, 0));
+        if (sqlite3_prepare_v2(c->db, sql, -1, &d, 0) == SQLITE_OK && sqlite3_step(d) == SQLITE_ROW)
+            rc = sqlite3_bind_value(st, index, sqlite3_column_value(d, 0));
+        sqlite3_finalize(d);
+        sqlite3_free(sql);
+    }
+    sqlite3_finalize(q);
+    return rc;
+}
+
 /* Binds the values whose ordinals name markers of the statement. */
 static int bind_values(Connection *c, sqlite3_stmt *st, int count, const HanaValue *values)
 {
@@ -667,6 +714,7 @@ static int bind_values(Connection *c, sqlite3_stmt *st, int count, const HanaVal
     for (int i = 0; i < count; i++) {
         if (values[i].Ordinal < 0 || values[i].Ordinal >= markers) continue;
         int rc = bind_value(c, st, values[i].Ordinal + 1, &values[i].Value);
+        if (rc == -2) rc = bind_default(c, st, values[i].Ordinal + 1);
         if (rc == -2) return new_exception(E_UNSUPPORTED, "HYC00", "DEFAULT cannot be bound here");
         if (rc != SQLITE_OK) return sqlite_exception(c);
     }
