@@ -615,7 +615,7 @@ static void decimal_text(const HanaInternalDecimal *d, char *out)
     *o = 0;
 }
 
-static int bind_value(Connection *c, sqlite3_stmt *st, int index, const HanaDataItem *v)
+static int bind_value(sqlite3_stmt *st, int index, const HanaDataItem *v)
 {
     char text[96];
     const void *p = v->Value;
@@ -655,7 +655,6 @@ static int bind_value(Connection *c, sqlite3_stmt *st, int index, const HanaData
     default: /* the character types */
         return sqlite3_bind_text(st, index, v->Length ? p : "", v->Length, SQLITE_TRANSIENT);
     }
-    (void)c;
 }
 
 /* Binds the default of the column that marker `index` of an INSERT ... VALUES fills, as SQLite
@@ -713,7 +712,7 @@ static int bind_values(Connection *c, sqlite3_stmt *st, int count, const HanaVal
     sqlite3_clear_bindings(st);
     for (int i = 0; i < count; i++) {
         if (values[i].Ordinal < 0 || values[i].Ordinal >= markers) continue;
-        int rc = bind_value(c, st, values[i].Ordinal + 1, &values[i].Value);
+        int rc = bind_value(st, values[i].Ordinal + 1, &values[i].Value);
         if (rc == -2) rc = bind_default(c, st, values[i].Ordinal + 1);
         if (rc == -2) return new_exception(E_UNSUPPORTED, "HYC00", "DEFAULT cannot be bound here");
         if (rc != SQLITE_OK) return sqlite_exception(c);
@@ -791,6 +790,26 @@ static int run_to_end(Connection *c, sqlite3_stmt *st)
     return 0;
 }
 
+/* Prepares and binds a statement that goes to SQLite, and starts its execution. */
+static int start_statement(Connection *c, Command *cmd, int32_t inCount, const HanaValue *in, int32_t timeout)
+{
+    int ex = prepare_statement(c, cmd);
+    if (!ex) ex = bind_values(c, cmd->stmt, inCount, in);
+    if (!ex) ex = begin_if_needed(c);
+    if (!ex) start_execution(c, timeout);
+    return ex;
+}
+
+/* Runs a statement to its end and reports the rows it changed: -1 for a query, 0 for DDL. */
+static int run_non_query(Connection *c, Command *cmd, int32_t *rowCount)
+{
+    int ex = run_to_end(c, cmd->stmt);
+    if (ex) return ex;
+    *rowCount = sqlite3_column_count(cmd->stmt) > 0 ? -1 : is_dml(cmd->sql) ? sqlite3_changes(c->db) : 0;
+    sqlite3_reset(cmd->stmt);
+    return 0;
+}
+
 API int32_t HanaCommand_ExecuteNonQuery(int32_t id, int32_t inCount, const HanaValue *in, int32_t *outCount,
                                         HanaValue **out, int32_t *rowCount, int32_t timeout)
 {
@@ -801,16 +820,8 @@ API int32_t HanaCommand_ExecuteNonQuery(int32_t id, int32_t inCount, const HanaV
     *out = NULL;
     *rowCount = 0;
     if (cmd->op != OP_SQL) return run_own(c, cmd);
-    int ex = prepare_statement(c, cmd);
-    if (!ex) ex = bind_values(c, cmd->stmt, inCount, in);
-    if (!ex) ex = begin_if_needed(c);
-    if (ex) return ex;
-    start_execution(c, timeout);
-    ex = run_to_end(c, cmd->stmt);
-    if (ex) return ex;
-    *rowCount = sqlite3_column_count(cmd->stmt) > 0 ? -1 : is_dml(cmd->sql) ? sqlite3_changes(c->db) : 0;
-    sqlite3_reset(cmd->stmt);
-    return 0;
+    int ex = start_statement(c, cmd, inCount, in, timeout);
+    return ex ? ex : run_non_query(c, cmd, rowCount);
 }
 
 /* ---------------------------------------------------------------- readers */
@@ -859,18 +870,9 @@ API int32_t HanaCommand_ExecuteReader(int32_t id, int32_t inCount, const HanaVal
     *idReader = 0;
     *rowCount = 0;
     if (cmd->op != OP_SQL) return run_own(c, cmd);
-    int ex = prepare_statement(c, cmd);
-    if (!ex) ex = bind_values(c, cmd->stmt, inCount, in);
-    if (!ex) ex = begin_if_needed(c);
+    int ex = start_statement(c, cmd, inCount, in, timeout);
     if (ex) return ex;
-    start_execution(c, timeout);
-    if (sqlite3_column_count(cmd->stmt) == 0) {
-        ex = run_to_end(c, cmd->stmt);
-        if (ex) return ex;
-        *rowCount = is_dml(cmd->sql) ? sqlite3_changes(c->db) : 0;
-        sqlite3_reset(cmd->stmt);
-        return 0;
-    }
+    if (sqlite3_column_count(cmd->stmt) == 0) return run_non_query(c, cmd, rowCount);
     /* The first row is fetched now, as a server would, so that errors surface at execution. */
     int rc = sqlite3_step(cmd->stmt);
     if (rc != SQLITE_ROW && rc != SQLITE_DONE) {
