@@ -1212,7 +1212,13 @@ ORDER BY VIEW_SCHEMA, VIEW_NAME, ORDINAL_POSITION";
                 return;
             }
 
-            string[] supportedRestrictions = s_RestrictionsTable[collection];
+            // AllColumns takes the restrictions of Columns; an unknown collection is left for
+            // GetSchema to report.
+            string[] supportedRestrictions;
+            if (!s_RestrictionsTable.TryGetValue(collection == c_AllColumnKey ? c_ColumnKey : collection, out supportedRestrictions))
+            {
+                return;
+            }
 
             int supportedLength = supportedRestrictions == null ? 0 : supportedRestrictions.Length;
 

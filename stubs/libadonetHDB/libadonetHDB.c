@@ -15,6 +15,7 @@
  * Status protocol: 0 is success, a positive value is the id of an exception object read with
  * HanaException_*, and -1 from an execute asks the caller to prepare again.
  */
+#define _GNU_SOURCE
 #include <ctype.h>
 #include <errno.h>
 #include <pthread.h>
@@ -64,7 +65,7 @@ typedef struct {
     int kind;
     sqlite3 *db;
     int autocommit;
-    char schema[256], user[256], users_path[4096];
+    char schema[256], user[256], users_path[4096], host[256], database[256];
     MessageCallback callback;
     volatile int cancelled, timed_out;
     time_t deadline;
@@ -230,6 +231,104 @@ API int32_t Unmanaged_Init(uint16_t *bufError, int32_t bufLenError, int32_t clie
 
 API int32_t Unmanaged_Fini(void) { return 0; }
 
+/* ---------------------------------------------------------------- the SYS catalogue */
+
+/* The catalogue views the provider reads, as tables of an in-memory database SYS of each
+   connection. They are filled from SQLite's own catalogue before each statement that names SYS;
+   SCHEMA_NAME is the connection's current schema. */
+static const char *CATALOGUE =
+    "ATTACH ':memory:' AS SYS;"
+    "CREATE TABLE SYS.DUMMY(DUMMY); INSERT INTO SYS.DUMMY VALUES ('X');"
+    "CREATE TABLE SYS.M_DATABASE(DATABASE_NAME, HOST, VERSION);"
+    "CREATE TABLE SYS.USERS(USER_NAME, USER_MODE, CREATOR, CREATE_TIME);"
+    "CREATE TABLE SYS.TABLES(SCHEMA_NAME, TABLE_NAME, TABLE_TYPE);"
+    "CREATE TABLE SYS.VIEWS(SCHEMA_NAME, VIEW_NAME, VIEW_TYPE);"
+    "CREATE TABLE SYS.TABLE_COLUMNS(SCHEMA_NAME, TABLE_NAME, COLUMN_NAME, POSITION, DATA_TYPE_NAME, DEFAULT_VALUE,"
+    " IS_NULLABLE, LENGTH, SCALE);"
+    "CREATE TABLE SYS.VIEW_COLUMNS(SCHEMA_NAME, VIEW_NAME, COLUMN_NAME, POSITION, DATA_TYPE_NAME, DEFAULT_VALUE,"
+    " IS_NULLABLE, LENGTH, SCALE);"
+    "CREATE TABLE SYS.INDEXES(SCHEMA_NAME, TABLE_NAME, INDEX_NAME, INDEX_TYPE, \"CONSTRAINT\");"
+    "CREATE TABLE SYS.INDEX_COLUMNS(SCHEMA_NAME, TABLE_NAME, INDEX_NAME, \"CONSTRAINT\", COLUMN_NAME, POSITION,"
+    " ASCENDING_ORDER);"
+    "CREATE TABLE SYS.CONSTRAINTS(SCHEMA_NAME, TABLE_NAME, CONSTRAINT_NAME, COLUMN_NAME, POSITION, IS_PRIMARY_KEY,"
+    " IS_UNIQUE_KEY);"
+    "CREATE TABLE SYS.REFERENTIAL_CONSTRAINTS(SCHEMA_NAME, TABLE_NAME, COLUMN_NAME, POSITION, CONSTRAINT_NAME,"
+    " REFERENCED_SCHEMA_NAME, REFERENCED_TABLE_NAME, REFERENCED_COLUMN_NAME, REFERENCED_CONSTRAINT_NAME,"
+    " UPDATE_RULE, DELETE_RULE);"
+    "CREATE TABLE SYS.PROCEDURES(SCHEMA_NAME, PROCEDURE_NAME);"
+    "CREATE TABLE SYS.FUNCTIONS(SCHEMA_NAME, FUNCTION_NAME);"
+    "CREATE TABLE SYS.PROCEDURE_PARAMETERS(SCHEMA_NAME, PROCEDURE_NAME, PARAMETER_NAME, DATA_TYPE_NAME, LENGTH,"
+    " SCALE, POSITION, PARAMETER_TYPE, IS_NULLABLE);"
+    "CREATE TEMP VIEW HANA_STUB_OBJECTS AS SELECT name, type FROM main.sqlite_schema"
+    " WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite\\_%' ESCAPE '\\' AND name NOT LIKE 'hana\\_stub\\_%' ESCAPE '\\';";
+
+#define TYPE_NAME "upper(trim(substr(p.type, 1, instr(p.type || '(', '(') - 1)))"
+#define TYPE_LENGTH "CASE WHEN instr(p.type, '(') THEN CAST(trim(substr(p.type, instr(p.type, '(') + 1)) AS INTEGER) END"
+#define TYPE_SCALE "CASE WHEN instr(p.type, ',') THEN CAST(trim(substr(p.type, instr(p.type, ',') + 1)) AS INTEGER) END"
+#define NULLABLE "CASE WHEN p.\"notnull\" OR p.pk THEN 'FALSE' ELSE 'TRUE' END"
+
+static const char *REFRESH =
+    "DELETE FROM SYS.TABLES; DELETE FROM SYS.VIEWS; DELETE FROM SYS.TABLE_COLUMNS; DELETE FROM SYS.VIEW_COLUMNS;"
+    "DELETE FROM SYS.INDEXES; DELETE FROM SYS.INDEX_COLUMNS; DELETE FROM SYS.CONSTRAINTS;"
+    "DELETE FROM SYS.REFERENTIAL_CONSTRAINTS;"
+    "INSERT INTO SYS.TABLES SELECT HANA_STUB_SCHEMA(), name, 'ROW' FROM HANA_STUB_OBJECTS WHERE type = 'table';"
+    "INSERT INTO SYS.VIEWS SELECT HANA_STUB_SCHEMA(), name, 'ROW' FROM HANA_STUB_OBJECTS WHERE type = 'view';"
+    "INSERT INTO SYS.TABLE_COLUMNS SELECT HANA_STUB_SCHEMA(), t.name, p.name, p.cid + 1, " TYPE_NAME ", p.dflt_value, "
+    NULLABLE ", " TYPE_LENGTH ", " TYPE_SCALE " FROM HANA_STUB_OBJECTS t, pragma_table_info(t.name) p WHERE t.type = 'table';"
+    "INSERT INTO SYS.VIEW_COLUMNS SELECT HANA_STUB_SCHEMA(), t.name, p.name, p.cid + 1, " TYPE_NAME ", p.dflt_value, "
+    NULLABLE ", " TYPE_LENGTH ", " TYPE_SCALE " FROM HANA_STUB_OBJECTS t, pragma_table_info(t.name) p WHERE t.type = 'view';"
+    "INSERT INTO SYS.INDEXES SELECT HANA_STUB_SCHEMA(), t.name, i.name, 'BTREE', CASE i.origin WHEN 'u' THEN 'UNIQUE' END"
+    " FROM HANA_STUB_OBJECTS t, pragma_index_list(t.name) i WHERE t.type = 'table' AND i.origin <> 'pk';"
+    "INSERT INTO SYS.INDEXES SELECT DISTINCT HANA_STUB_SCHEMA(), t.name, 'PK_' || t.name, 'BTREE', 'PRIMARY KEY'"
+    " FROM HANA_STUB_OBJECTS t, pragma_table_info(t.name) p WHERE t.type = 'table' AND p.pk > 0;"
+    "INSERT INTO SYS.INDEX_COLUMNS SELECT HANA_STUB_SCHEMA(), t.name, i.name, CASE i.origin WHEN 'u' THEN 'UNIQUE' END,"
+    " c.name, c.seqno + 1, CASE c.\"desc\" WHEN 1 THEN 'FALSE' ELSE 'TRUE' END"
+    " FROM HANA_STUB_OBJECTS t, pragma_index_list(t.name) i, pragma_index_xinfo(i.name) c"
+    " WHERE t.type = 'table' AND i.origin <> 'pk' AND c.key = 1;"
+    "INSERT INTO SYS.INDEX_COLUMNS SELECT HANA_STUB_SCHEMA(), t.name, 'PK_' || t.name, 'PRIMARY KEY', p.name, p.pk, 'TRUE'"
+    " FROM HANA_STUB_OBJECTS t, pragma_table_info(t.name) p WHERE t.type = 'table' AND p.pk > 0;"
+    "INSERT INTO SYS.CONSTRAINTS SELECT SCHEMA_NAME, TABLE_NAME, INDEX_NAME, COLUMN_NAME, POSITION,"
+    " CASE \"CONSTRAINT\" WHEN 'PRIMARY KEY' THEN 'TRUE' ELSE 'FALSE' END,"
+    " CASE \"CONSTRAINT\" WHEN 'UNIQUE' THEN 'TRUE' ELSE 'FALSE' END FROM SYS.INDEX_COLUMNS WHERE \"CONSTRAINT\" IS NOT NULL;"
+    "INSERT INTO SYS.REFERENTIAL_CONSTRAINTS SELECT HANA_STUB_SCHEMA(), t.name, f.\"from\", f.seq + 1,"
+    " 'FK_' || t.name || '_' || f.id, HANA_STUB_SCHEMA(), f.\"table\","
+    " coalesce(f.\"to\", (SELECT k.name FROM pragma_table_info(f.\"table\") k WHERE k.pk = f.seq + 1)),"
+    " 'PK_' || f.\"table\", f.on_update, f.on_delete"
+    " FROM HANA_STUB_OBJECTS t, pragma_foreign_key_list(t.name) f WHERE t.type = 'table';";
+
+static void current_schema(sqlite3_context *ctx, int argc, sqlite3_value **argv)
+{
+    (void)argc; (void)argv;
+    sqlite3_result_text(ctx, ((Connection *)sqlite3_user_data(ctx))->schema, -1, SQLITE_TRANSIENT);
+}
+
+/* Fills SYS.USERS from the server's users. */
+static void refresh_users(Connection *c)
+{
+    sqlite3 *users;
+    sqlite3_stmt *st, *ins;
+    sqlite3_exec(c->db, "DELETE FROM SYS.USERS", 0, 0, 0);
+    if (sqlite3_open_v2(c->users_path, &users, SQLITE_OPEN_READONLY, 0) == SQLITE_OK &&
+        sqlite3_prepare_v2(users, "SELECT upper(name) FROM users ORDER BY name", -1, &st, 0) == SQLITE_OK) {
+        sqlite3_prepare_v2(c->db, "INSERT INTO SYS.USERS VALUES (?1, 'LOCAL', 'SYSTEM', NULL)", -1, &ins, 0);
+        while (sqlite3_step(st) == SQLITE_ROW) {
+            sqlite3_bind_value(ins, 1, sqlite3_column_value(st, 0));
+            sqlite3_step(ins);
+            sqlite3_reset(ins);
+        }
+        sqlite3_finalize(ins);
+        sqlite3_finalize(st);
+    }
+    sqlite3_close(users);
+}
+
+static void refresh_catalogue(Connection *c, const char *sql)
+{
+    if (!strcasestr(sql, "SYS.")) return;
+    sqlite3_exec(c->db, REFRESH, 0, 0, 0);
+    refresh_users(c);
+}
+
 /* ---------------------------------------------------------------- connections */
 
 static void identity_value(sqlite3_context *ctx, int argc, sqlite3_value **argv)
@@ -318,7 +417,10 @@ API int32_t HanaConnection_Open(int32_t *idConn, int32_t n, const HanaConnection
     for (char *p = c->user; *p; p++) *p = (char)toupper((unsigned char)*p);
     snprintf(c->schema, sizeof c->schema, "%s", c->user);
 
-    file_name(part, sizeof part, database ? database : "HDB");
+    snprintf(c->host, sizeof c->host, "%s", server ? server : "localhost");
+    if (strchr(c->host, ':')) *strchr(c->host, ':') = 0;
+    snprintf(c->database, sizeof c->database, "%s", database ? database : "HDB");
+    file_name(part, sizeof part, c->database);
     snprintf(path, sizeof path, "%s/%s.sqlite3", dir, part);
     if (sqlite3_open_v2(path, &c->db, SQLITE_OPEN_READWRITE | SQLITE_OPEN_CREATE | SQLITE_OPEN_FULLMUTEX, 0) != SQLITE_OK) {
         int ex = sqlite_exception(c);
@@ -330,6 +432,12 @@ API int32_t HanaConnection_Open(int32_t *idConn, int32_t n, const HanaConnection
     sqlite3_exec(c->db, "PRAGMA journal_mode=WAL; PRAGMA foreign_keys=ON;"
                         "CREATE TEMP VIEW DUMMY AS SELECT 'X' AS DUMMY;", 0, 0, 0);
     sqlite3_create_function_v2(c->db, "CURRENT_IDENTITY_VALUE", 0, SQLITE_UTF8, 0, identity_value, 0, 0, 0);
+    sqlite3_create_function_v2(c->db, "HANA_STUB_SCHEMA", 0, SQLITE_UTF8, c, current_schema, 0, 0, 0);
+    sqlite3_exec(c->db, CATALOGUE, 0, 0, 0);
+    char *row = sqlite3_mprintf("INSERT INTO SYS.M_DATABASE VALUES (%Q, %Q, sqlite_version() || '.0.0')",
+                                c->database, c->host);
+    sqlite3_exec(c->db, row, 0, 0, 0);
+    sqlite3_free(row);
     *idConn = add_object(c);
     return 0;
 }
@@ -796,6 +904,7 @@ static int start_statement(Connection *c, Command *cmd, int32_t inCount, const H
     int ex = prepare_statement(c, cmd);
     if (!ex) ex = bind_values(c, cmd->stmt, inCount, in);
     if (!ex) ex = begin_if_needed(c);
+    if (!ex) refresh_catalogue(c, cmd->sql);
     if (!ex) start_execution(c, timeout);
     return ex;
 }
@@ -855,8 +964,27 @@ static int column_type(sqlite3_stmt *st, int i)
     case SQLITE_INTEGER: return T_BIGINT;
     case SQLITE_FLOAT: return T_DOUBLE;
     case SQLITE_BLOB: return T_VARBINARY;
-    default: return T_NVARCHAR;
+    case SQLITE_TEXT: return T_NVARCHAR;
+    default: return 0;
     }
+}
+
+/* An expression column that is NULL in the first row takes the type of its first value that is
+   not; a query is run once more to find it. Columns that stay NULL are NVARCHAR. */
+static void type_null_columns(Connection *c, sqlite3_stmt *st, int *types, int ncols, int inCount, const HanaValue *in)
+{
+    sqlite3_stmt *probe = NULL;
+    int unknown = 0;
+    for (int i = 0; i < ncols; i++) unknown += types[i] == 0;
+    if (unknown && sqlite3_stmt_readonly(st) && sqlite3_prepare_v2(c->db, sqlite3_sql(st), -1, &probe, 0) == SQLITE_OK &&
+        bind_values(c, probe, inCount, in) == 0) {
+        for (int rows = 0; unknown && rows < 10000 && sqlite3_step(probe) == SQLITE_ROW; rows++)
+            for (int i = 0; i < ncols; i++)
+                if (!types[i] && (types[i] = column_type(probe, i)) != 0) unknown--;
+    }
+    sqlite3_finalize(probe);
+    for (int i = 0; i < ncols; i++)
+        if (!types[i]) types[i] = T_NVARCHAR;
 }
 
 API int32_t HanaCommand_ExecuteReader(int32_t id, int32_t inCount, const HanaValue *in, int32_t *outCount,
@@ -889,6 +1017,7 @@ API int32_t HanaCommand_ExecuteReader(int32_t id, int32_t inCount, const HanaVal
     r->ncols = sqlite3_column_count(r->stmt);
     r->types = calloc(r->ncols, sizeof(int));
     for (int i = 0; i < r->ncols; i++) r->types[i] = column_type(r->stmt, i);
+    type_null_columns(c, r->stmt, r->types, r->ncols, inCount, in);
     *idReader = add_object(r);
     *rowCount = -1;
     return 0;
