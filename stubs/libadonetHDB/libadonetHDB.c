@@ -57,7 +57,8 @@ enum { E_GENERAL = 2, E_UNSUPPORTED = 7, E_TIMEOUT = 5, E_BUSY = 131, E_CANCELLE
        E_FOREIGN_KEY = 461, E_AUTH = -103, E_CLOSED = -308 };
 
 enum { K_FREE, K_EXCEPTION, K_CONNECTION, K_COMMAND, K_READER };
-enum { OP_SQL, OP_NOOP, OP_SET_SCHEMA, OP_COMMIT, OP_ROLLBACK, OP_ALTER_USER };
+enum { OP_SQL, OP_NOOP, OP_SET_SCHEMA, OP_COMMIT, OP_ROLLBACK, OP_ALTER_USER, OP_CALL, OP_CREATE_PROCEDURE,
+       OP_DROP_PROCEDURE };
 
 typedef struct { int code; char state[6]; char *text; } Error;
 typedef struct { int kind; int count; Error *errors; } Exception;
@@ -71,14 +72,17 @@ typedef struct {
     time_t deadline;
 } Connection;
 typedef struct {
-    int kind, conn, op, named;
+    int kind, conn, op, named, rest;
     char *sql, *arg1, *arg2;
     sqlite3_stmt *stmt;
 } Command;
+/* Statements of one execution, in order. */
+typedef struct { sqlite3_stmt **items; int count; } Statements;
 typedef struct {
-    int kind, conn, ncols, pending, has_rows;
+    int kind, conn, ncols, pending, has_rows, next;
     int *types;
     sqlite3_stmt *stmt;
+    Statements list;
 } Reader;
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -326,6 +330,9 @@ static void refresh_catalogue(Connection *c, const char *sql)
 {
     if (!strcasestr(sql, "SYS.")) return;
     sqlite3_exec(c->db, REFRESH, 0, 0, 0);
+    sqlite3_exec(c->db, "DELETE FROM SYS.PROCEDURES; DELETE FROM SYS.PROCEDURE_PARAMETERS;"
+                        "INSERT INTO SYS.PROCEDURES SELECT schema_name, procedure_name FROM main.hana_stub_procedures;"
+                        "INSERT INTO SYS.PROCEDURE_PARAMETERS SELECT * FROM main.hana_stub_procedure_parameters;", 0, 0, 0);
     refresh_users(c);
 }
 
@@ -599,6 +606,7 @@ static char *rewrite(Connection *c, const char *sql)
 /* The statements SQLite does not know are recognised here and run by the stand-in itself. */
 static int classify(Command *cmd, const char *sql)
 {
+    while (isspace((unsigned char)*sql)) sql++;
     const char *p = sql;
     char name[256], value[256];
     if (starts_word(&p, "SET")) {
@@ -611,6 +619,12 @@ static int classify(Command *cmd, const char *sql)
         if (starts_word(&q, "TRANSACTION")) return OP_NOOP;
         return OP_SQL;
     }
+    p = sql;
+    if (*p == '?' || starts_word(&p, "CALL")) return OP_CALL;
+    p = sql;
+    if (starts_word(&p, "CREATE") && starts_word(&p, "PROCEDURE")) return OP_CREATE_PROCEDURE;
+    p = sql;
+    if (starts_word(&p, "DROP") && starts_word(&p, "PROCEDURE")) return OP_DROP_PROCEDURE;
     p = sql;
     if (starts_word(&p, "COMMIT")) return OP_COMMIT;
     p = sql;
@@ -632,11 +646,14 @@ static int classify(Command *cmd, const char *sql)
 
 /* ---------------------------------------------------------------- commands */
 
+/* Prepares the first statement of the text; `rest` keeps where the next one starts. */
 static int prepare_statement(Connection *c, Command *cmd)
 {
+    const char *tail = NULL;
     if (cmd->stmt || cmd->op != OP_SQL) return 0;
-    if (sqlite3_prepare_v2(c->db, cmd->sql, -1, &cmd->stmt, 0) != SQLITE_OK) return sqlite_exception(c);
+    if (sqlite3_prepare_v2(c->db, cmd->sql, -1, &cmd->stmt, &tail) != SQLITE_OK) return sqlite_exception(c);
     if (!cmd->stmt) return new_exception(E_SYNTAX, "42000", "empty statement");
+    cmd->rest = (int)(tail - cmd->sql);
     return 0;
 }
 
@@ -657,6 +674,13 @@ static void write_names(sqlite3_stmt *st, char *out)
     }
 }
 
+static void free_command(Command *cmd)
+{
+    sqlite3_finalize(cmd->stmt);
+    free(cmd->sql); free(cmd->arg1); free(cmd->arg2);
+    free(cmd);
+}
+
 API int32_t HanaCommand_Prepare(int32_t *idCmd, int32_t idConn, const char *sql, int32_t parmCount,
                                 const HanaParameterDM *parms, int32_t *namedParms, char *allNames,
                                 char *inNames, char *outNames)
@@ -671,7 +695,7 @@ API int32_t HanaCommand_Prepare(int32_t *idCmd, int32_t idConn, const char *sql,
     cmd->op = classify(cmd, cmd->sql);
     int ex = prepare_statement(c, cmd);
     if (ex) {
-        free(cmd->sql); free(cmd->arg1); free(cmd->arg2); free(cmd);
+        free_command(cmd);
         return ex;
     }
     for (int i = 1; cmd->stmt && i <= sqlite3_bind_parameter_count(cmd->stmt); i++)
@@ -689,9 +713,7 @@ API int32_t HanaCommand_Fini(int32_t id)
     Command *cmd = get_object(id, K_COMMAND);
     if (!cmd) return 0;
     remove_object(id);
-    sqlite3_finalize(cmd->stmt);
-    free(cmd->sql); free(cmd->arg1); free(cmd->arg2);
-    free(cmd);
+    free_command(cmd);
     return 0;
 }
 
@@ -812,18 +834,27 @@ static int bind_default(Connection *c, sqlite3_stmt *st, int index)
     return rc;
 }
 
-/* Binds the values whose ordinals name markers of the statement. */
-static int bind_values(Connection *c, sqlite3_stmt *st, int count, const HanaValue *values)
+/* Binds the markers of one statement of a command. A positional marker k takes the value whose
+   ordinal is base + k; a named one the value whose ordinal is the position of its name among the
+   names of the command's first statement. */
+static int bind_values(Connection *c, Command *cmd, sqlite3_stmt *st, int count, const HanaValue *values, int base)
 {
     int markers = sqlite3_bind_parameter_count(st);
     sqlite3_reset(st);
     sqlite3_clear_bindings(st);
-    for (int i = 0; i < count; i++) {
-        if (values[i].Ordinal < 0 || values[i].Ordinal >= markers) continue;
-        int rc = bind_value(st, values[i].Ordinal + 1, &values[i].Value);
-        if (rc == -2) rc = bind_default(c, st, values[i].Ordinal + 1);
-        if (rc == -2) return new_exception(E_UNSUPPORTED, "HYC00", "DEFAULT cannot be bound here");
-        if (rc != SQLITE_OK) return sqlite_exception(c);
+    for (int k = 1; k <= markers; k++) {
+        int ordinal = base + k - 1;
+        const char *name = sqlite3_bind_parameter_name(st, k);
+        if (name && cmd && cmd->stmt && st != cmd->stmt)
+            ordinal = sqlite3_bind_parameter_index(cmd->stmt, name) - 1;
+        for (int i = 0; i < count; i++) {
+            if (values[i].Ordinal != ordinal || ordinal < 0) continue;
+            int rc = bind_value(st, k, &values[i].Value);
+            if (rc == -2) rc = bind_default(c, st, k);
+            if (rc == -2) return new_exception(E_UNSUPPORTED, "HYC00", "DEFAULT cannot be bound here");
+            if (rc != SQLITE_OK) return sqlite_exception(c);
+            break;
+        }
     }
     return 0;
 }
@@ -841,38 +872,6 @@ static void start_execution(Connection *c, int timeout)
     c->timed_out = 0;
     c->deadline = timeout > 0 ? time(NULL) + timeout : 0;
     sqlite3_progress_handler(c->db, timeout > 0 ? 1000 : 0, timeout > 0 ? progress : NULL, c);
-}
-
-/* Runs a statement the stand-in handles itself. */
-static int run_own(Connection *c, Command *cmd)
-{
-    switch (cmd->op) {
-    case OP_SET_SCHEMA:
-        snprintf(c->schema, sizeof c->schema, "%s", cmd->arg1);
-        return 0;
-    case OP_COMMIT:
-        return end_transaction(cmd->conn, "COMMIT");
-    case OP_ROLLBACK:
-        return end_transaction(cmd->conn, "ROLLBACK");
-    case OP_ALTER_USER: {
-        sqlite3 *db;
-        sqlite3_stmt *st;
-        int changed = 0;
-        if (sqlite3_open(c->users_path, &db) == SQLITE_OK &&
-            sqlite3_prepare_v2(db, "UPDATE users SET password = ?2 WHERE name = ?1", -1, &st, 0) == SQLITE_OK) {
-            sqlite3_busy_timeout(db, 5000);
-            sqlite3_bind_text(st, 1, cmd->arg1, -1, SQLITE_TRANSIENT);
-            sqlite3_bind_text(st, 2, cmd->arg2, -1, SQLITE_TRANSIENT);
-            sqlite3_step(st);
-            changed = sqlite3_changes(db);
-            sqlite3_finalize(st);
-        }
-        sqlite3_close(db);
-        return changed ? 0 : new_exception(332, "HY000", "invalid user name");
-    }
-    default:
-        return 0;
-    }
 }
 
 static int is_dml(const char *sql)
@@ -898,25 +897,375 @@ static int run_to_end(Connection *c, sqlite3_stmt *st)
     return 0;
 }
 
-/* Prepares and binds a statement that goes to SQLite, and starts its execution. */
-static int start_statement(Connection *c, Command *cmd, int32_t inCount, const HanaValue *in, int32_t timeout)
+static void add_statement(Statements *list, sqlite3_stmt *st)
 {
-    int ex = prepare_statement(c, cmd);
-    if (!ex) ex = bind_values(c, cmd->stmt, inCount, in);
-    if (!ex) ex = begin_if_needed(c);
-    if (!ex) refresh_catalogue(c, cmd->sql);
-    if (!ex) start_execution(c, timeout);
+    list->items = realloc(list->items, sizeof(sqlite3_stmt *) * (list->count + 1));
+    list->items[list->count++] = st;
+}
+
+static void free_statements(Statements *list, int from)
+{
+    for (int i = from; i < list->count; i++) sqlite3_finalize(list->items[i]);
+    free(list->items);
+    list->items = NULL;
+    list->count = 0;
+}
+
+/* Prepares and binds the statements of the command's text after the first. */
+static int prepare_rest(Connection *c, Command *cmd, int count, const HanaValue *values, int base, Statements *list)
+{
+    const char *tail = cmd->sql + cmd->rest;
+    while (*tail) {
+        sqlite3_stmt *st = NULL;
+        if (sqlite3_prepare_v2(c->db, tail, -1, &st, &tail) != SQLITE_OK) return sqlite_exception(c);
+        if (!st) continue;
+        add_statement(list, st);
+        int ex = bind_values(c, cmd, st, count, values, base);
+        if (ex) return ex;
+        base += sqlite3_bind_parameter_count(st);
+    }
+    return 0;
+}
+
+/* An INSERT sent with more values than markers runs once for each row of values. */
+static int run_rows(Connection *c, Command *cmd, int count, const HanaValue *values)
+{
+    int markers = sqlite3_bind_parameter_count(cmd->stmt);
+    int ex = 0;
+    sqlite3_exec(c->db, "SAVEPOINT hana_stub_rows", 0, 0, 0);
+    for (int base = 0; !ex && base < count; base += markers) {
+        ex = bind_values(c, cmd, cmd->stmt, count, values, base);
+        if (!ex) ex = run_to_end(c, cmd->stmt);
+    }
+    sqlite3_exec(c->db, ex ? "ROLLBACK TO hana_stub_rows; RELEASE hana_stub_rows" : "RELEASE hana_stub_rows", 0, 0, 0);
     return ex;
 }
 
-/* Runs a statement to its end and reports the rows it changed: -1 for a query, 0 for DDL. */
-static int run_non_query(Connection *c, Command *cmd, int32_t *rowCount)
+/* ---------------------------------------------------------------- procedures */
+
+/* A procedure is kept in two tables of its database: its body, and its parameters in the form
+   SYS.PROCEDURE_PARAMETERS shows them. Its body is SQL statements separated by ';' that read
+   the parameters as :name and set them with SELECT ... INTO name, ... FROM ...; a statement that
+   returns rows gives a result set of the call. */
+static const char *PROCEDURE_TABLES =
+    "CREATE TABLE IF NOT EXISTS main.hana_stub_procedures(schema_name, procedure_name, body,"
+    " PRIMARY KEY (schema_name, procedure_name));"
+    "CREATE TABLE IF NOT EXISTS main.hana_stub_procedure_parameters(schema_name, procedure_name, parameter_name,"
+    " data_type_name, length, scale, position, parameter_type, is_nullable);";
+
+/* Returns the text of the next item of a list separated by `sep` at paren depth 0, outside quotes;
+   *s moves past the separator. The caller frees the text. */
+static char *next_item(const char **s, char sep)
 {
-    int ex = run_to_end(c, cmd->stmt);
-    if (ex) return ex;
-    *rowCount = sqlite3_column_count(cmd->stmt) > 0 ? -1 : is_dml(cmd->sql) ? sqlite3_changes(c->db) : 0;
-    sqlite3_reset(cmd->stmt);
+    const char *p = *s, *start = *s;
+    int depth = 0;
+    for (; *p; p++) {
+        if (*p == '\'' || *p == '"') {
+            char q = *p;
+            for (p++; *p && !(*p == q && p[1] != q); p++) if (*p == q) p++;
+            if (!*p) break;
+        } else if (*p == sep && depth == 0) break;
+        else if (*p == '(') depth++;
+        else if (*p == ')') depth--;
+    }
+    char *item = strndup(start, (size_t)(p - start));
+    *s = *p ? p + 1 : p;
+    return item;
+}
+
+static int type_of_name(const char *decl);
+
+static int create_procedure(Connection *c, const char *sql)
+{
+    const char *p = sql, *body, *end;
+    char name[256], pname[256], mode[8];
+    sqlite3_stmt *st;
+    starts_word(&p, "CREATE");
+    starts_word(&p, "PROCEDURE");
+    p = read_identifier(p, name, sizeof name);
+    if (*p == '.') p = read_identifier(p + 1, name, sizeof name);
+    while (isspace((unsigned char)*p)) p++;
+    body = strcasestr(p, "BEGIN");
+    end = body;
+    for (const char *e = body; e && (e = strcasestr(e + 1, "END")) != NULL;) end = e;
+    if (!body || end == body) return new_exception(E_SYNTAX, "42000", "a procedure body is BEGIN ... END");
+    if (sqlite3_exec(c->db, PROCEDURE_TABLES, 0, 0, 0) != SQLITE_OK) return sqlite_exception(c);
+    char *text = strndup(body + 5, (size_t)(end - body - 5));
+    char *del = sqlite3_mprintf("DELETE FROM main.hana_stub_procedure_parameters WHERE schema_name = %Q AND procedure_name = %Q;"
+                                "INSERT OR REPLACE INTO main.hana_stub_procedures VALUES (%Q, %Q, %Q)",
+                                c->schema, name, c->schema, name, text);
+    int rc = sqlite3_exec(c->db, del, 0, 0, 0);
+    sqlite3_free(del);
+    free(text);
+    if (rc != SQLITE_OK) return sqlite_exception(c);
+    sqlite3_prepare_v2(c->db, "INSERT INTO main.hana_stub_procedure_parameters VALUES (?1, ?2, ?3, ?4, ?5, ?6, ?7, ?8, 'TRUE')",
+                       -1, &st, 0);
+    if (*p == '(') {
+        const char *list = p + 1;
+        char *params = next_item(&list, ')');
+        const char *q = params;
+        for (int position = 1; *q; position++) {
+            char *item = next_item(&q, ','), *type;
+            const char *r = item;
+            snprintf(mode, sizeof mode, "IN");
+            if (starts_word(&r, "INOUT")) snprintf(mode, sizeof mode, "INOUT");
+            else if (starts_word(&r, "OUT")) snprintf(mode, sizeof mode, "OUT");
+            else starts_word(&r, "IN");
+            r = read_identifier(r, pname, sizeof pname);
+            while (isspace((unsigned char)*r)) r++;
+            type = strdup(r);
+            const char *paren = strchr(type, '(');
+            int length = 0, scale = 0;
+            if (paren) sscanf(paren, "(%d , %d", &length, &scale);
+            for (char *t = type; *t; t++) {
+                if (*t == '(' || isspace((unsigned char)*t)) { *t = 0; break; }
+                *t = (char)toupper((unsigned char)*t);
+            }
+            sqlite3_bind_text(st, 1, c->schema, -1, SQLITE_TRANSIENT);
+            sqlite3_bind_text(st, 2, name, -1, SQLITE_TRANSIENT);
+            sqlite3_bind_text(st, 3, pname, -1, SQLITE_TRANSIENT);
+            sqlite3_bind_text(st, 4, type, -1, SQLITE_TRANSIENT);
+            sqlite3_bind_int(st, 5, length);
+            sqlite3_bind_int(st, 6, scale);
+            sqlite3_bind_int(st, 7, position);
+            sqlite3_bind_text(st, 8, mode, -1, SQLITE_TRANSIENT);
+            sqlite3_step(st);
+            sqlite3_reset(st);
+            free(type);
+            free(item);
+            if (!*pname) break;
+        }
+        free(params);
+    }
+    sqlite3_finalize(st);
     return 0;
+}
+
+static int drop_procedure(Connection *c, const char *sql)
+{
+    const char *p = sql;
+    char name[256];
+    starts_word(&p, "DROP");
+    starts_word(&p, "PROCEDURE");
+    p = read_identifier(p, name, sizeof name);
+    if (*p == '.') read_identifier(p + 1, name, sizeof name);
+    char *del = sqlite3_mprintf("DELETE FROM main.hana_stub_procedures WHERE schema_name = %Q AND procedure_name = %Q;"
+                                "DELETE FROM main.hana_stub_procedure_parameters WHERE schema_name = %Q AND procedure_name = %Q",
+                                c->schema, name, c->schema, name);
+    int rc = sqlite3_exec(c->db, del, 0, 0, 0);
+    sqlite3_free(del);
+    return rc == SQLITE_OK && sqlite3_changes(c->db) ? 0 : new_exception(328, "HY000", "invalid name of function or procedure");
+}
+
+typedef struct { char name[256]; char mode[8]; int type; sqlite3_value *value; } Variable;
+
+static int bind_variables(Connection *c, sqlite3_stmt *st, Variable *vars, int nvars)
+{
+    for (int k = 1; k <= sqlite3_bind_parameter_count(st); k++) {
+        const char *name = sqlite3_bind_parameter_name(st, k);
+        for (int v = 0; name && v < nvars; v++)
+            if (strcasecmp(name + 1, vars[v].name) == 0 && vars[v].value &&
+                sqlite3_bind_value(st, k, vars[v].value) != SQLITE_OK)
+                return sqlite_exception(c);
+    }
+    return 0;
+}
+
+/* The value of an argument of CALL: a marker's bound value, or a literal. */
+static sqlite3_value *argument_value(Connection *c, Command *cmd, const char *arg, int *marker, int count, const HanaValue *values)
+{
+    sqlite3_stmt *st;
+    sqlite3_value *value = NULL;
+    char *sql = sqlite3_mprintf("SELECT %s", arg);
+    if (sqlite3_prepare_v2(c->db, sql, -1, &st, 0) == SQLITE_OK) {
+        if (sqlite3_bind_parameter_count(st) == 1) bind_values(c, cmd, st, count, values, (*marker)++);
+        if (sqlite3_step(st) == SQLITE_ROW) value = sqlite3_value_dup(sqlite3_column_value(st, 0));
+    }
+    sqlite3_finalize(st);
+    sqlite3_free(sql);
+    return value;
+}
+
+static HanaValue *make_value(sqlite3_value *value, int type, int ordinal);
+
+/* Runs CALL name(args): the output parameters come back in `out`, the statements that return
+   rows in `results`, prepared and bound, not run. */
+static int call_procedure(Connection *c, Command *cmd, int count, const HanaValue *values,
+                          int32_t *outCount, HanaValue **out, Statements *results)
+{
+    const char *p = cmd->sql, *args = NULL;
+    char name[256];
+    int marker = 0, returns = 0, nvars = 0, ex = 0;
+    Variable *vars = NULL;
+    sqlite3_stmt *st;
+    while (isspace((unsigned char)*p)) p++;
+    if (*p == '?') {
+        returns = 1;
+        marker = 1;
+        p = strchr(p, '=') + 1;
+    }
+    starts_word(&p, "CALL");
+    p = read_identifier(p, name, sizeof name);
+    if (*p == '.') p = read_identifier(p + 1, name, sizeof name);
+    while (isspace((unsigned char)*p)) p++;
+    char *arglist = NULL;
+    if (*p == '(') {
+        const char *q = p + 1;
+        args = arglist = next_item(&q, ')');
+    }
+
+    char *sql = sqlite3_mprintf("SELECT p.body, a.parameter_name, a.parameter_type, a.data_type_name FROM main.hana_stub_procedures p"
+                                " LEFT JOIN main.hana_stub_procedure_parameters a USING (schema_name, procedure_name)"
+                                " WHERE p.schema_name = %Q AND p.procedure_name = %Q ORDER BY a.position", c->schema, name);
+    char *body = NULL;
+    if (sqlite3_prepare_v2(c->db, sql, -1, &st, 0) == SQLITE_OK) {
+        while (sqlite3_step(st) == SQLITE_ROW) {
+            if (!body) body = strdup((const char *)sqlite3_column_text(st, 0));
+            if (sqlite3_column_type(st, 1) == SQLITE_NULL) continue;
+            vars = realloc(vars, sizeof(Variable) * (nvars + 1));
+            Variable *v = &vars[nvars++];
+            snprintf(v->name, sizeof v->name, "%s", sqlite3_column_text(st, 1));
+            snprintf(v->mode, sizeof v->mode, "%s", sqlite3_column_text(st, 2));
+            v->type = type_of_name((const char *)sqlite3_column_text(st, 3));
+            v->value = NULL;
+            char *arg = args && *args ? next_item(&args, ',') : NULL;
+            if (arg && strcmp(v->mode, "OUT") != 0) v->value = argument_value(c, cmd, arg, &marker, count, values);
+            else if (arg && strchr(arg, '?')) marker++;
+            free(arg);
+        }
+    }
+    sqlite3_finalize(st);
+    sqlite3_free(sql);
+    free(arglist);
+    if (!body) {
+        free(vars);
+        return new_exception(328, "HY000", "invalid name of function or procedure");
+    }
+
+    const char *s = body;
+    while (!ex && *s) {
+        char *text = next_item(&s, ';'), *into = strcasestr(text, " INTO "), *from = into ? strcasestr(into, " FROM ") : NULL;
+        const char *t = text;
+        char targets[1024] = "";
+        if (!starts_word(&t, "SELECT")) into = NULL;
+        if (into && from) {
+            snprintf(targets, sizeof targets, "%.*s", (int)(from - into - 6), into + 6);
+            memmove(into, from, strlen(from) + 1);
+        }
+        if (sqlite3_prepare_v2(c->db, text, -1, &st, 0) != SQLITE_OK) ex = sqlite_exception(c);
+        else if (st && !(ex = bind_variables(c, st, vars, nvars))) {
+            if (*targets) {
+                if (sqlite3_step(st) == SQLITE_ROW) {
+                    const char *list = targets;
+                    for (int i = 0; *list; i++) {
+                        char *target = next_item(&list, ','), tname[256];
+                        read_identifier(target, tname, sizeof tname);
+                        for (int v = 0; v < nvars; v++)
+                            if (strcasecmp(tname, vars[v].name) == 0) {
+                                sqlite3_value_free(vars[v].value);
+                                vars[v].value = sqlite3_value_dup(sqlite3_column_value(st, i));
+                            }
+                        free(target);
+                    }
+                }
+                sqlite3_finalize(st);
+            } else if (sqlite3_column_count(st) > 0) {
+                add_statement(results, st);
+            } else {
+                ex = run_to_end(c, st);
+                sqlite3_finalize(st);
+            }
+        }
+        free(text);
+    }
+    free(body);
+
+    int n = returns;
+    for (int v = 0; v < nvars; v++) n += strcmp(vars[v].mode, "IN") != 0;
+    *outCount = 0;
+    *out = NULL;
+    if (!ex && n > 0) {
+        *out = calloc((size_t)n, sizeof(HanaValue));
+        int k = 0;
+        if (returns) (*out)[k++].Value.IsNull = 1;
+        for (int v = 0; v < nvars; v++) {
+            if (strcmp(vars[v].mode, "IN") == 0) continue;
+            HanaValue *value = make_value(vars[v].value, vars[v].type, k);
+            (*out)[k++] = *value;
+            /* the payload moves to a block of its own, freed by FreeOutputParameterValues */
+            if (value->Value.Value) {
+                (*out)[k - 1].Value.Value = malloc((size_t)value->Value.BufferLength);
+                memcpy((*out)[k - 1].Value.Value, value->Value.Value, (size_t)value->Value.BufferLength);
+            }
+            free(value);
+        }
+        *outCount = n;
+    }
+    for (int v = 0; v < nvars; v++) sqlite3_value_free(vars[v].value);
+    free(vars);
+    return ex;
+}
+
+API int32_t HanaCommand_FreeOutputParameterValues(int32_t count, HanaValue *values)
+{
+    for (int i = 0; values && i < count; i++) free(values[i].Value.Value);
+    free(values);
+    return 0;
+}
+
+/* Runs a statement the stand-in handles itself. */
+static int run_own(Connection *c, Command *cmd)
+{
+    switch (cmd->op) {
+    case OP_SET_SCHEMA:
+        snprintf(c->schema, sizeof c->schema, "%s", cmd->arg1);
+        return 0;
+    case OP_COMMIT:
+        return end_transaction(cmd->conn, "COMMIT");
+    case OP_ROLLBACK:
+        return end_transaction(cmd->conn, "ROLLBACK");
+    case OP_CREATE_PROCEDURE:
+        return create_procedure(c, cmd->sql);
+    case OP_DROP_PROCEDURE:
+        return drop_procedure(c, cmd->sql);
+    case OP_ALTER_USER: {
+        sqlite3 *db;
+        sqlite3_stmt *st;
+        int changed = 0;
+        if (sqlite3_open(c->users_path, &db) == SQLITE_OK &&
+            sqlite3_prepare_v2(db, "UPDATE users SET password = ?2 WHERE name = ?1", -1, &st, 0) == SQLITE_OK) {
+            sqlite3_busy_timeout(db, 5000);
+            sqlite3_bind_text(st, 1, cmd->arg1, -1, SQLITE_TRANSIENT);
+            sqlite3_bind_text(st, 2, cmd->arg2, -1, SQLITE_TRANSIENT);
+            sqlite3_step(st);
+            changed = sqlite3_changes(db);
+            sqlite3_finalize(st);
+        }
+        sqlite3_close(db);
+        return changed ? 0 : new_exception(332, "HY000", "invalid user name");
+    }
+    default:
+        return 0;
+    }
+}
+
+/* Prepares and binds the statements of a command, or runs a CALL, and starts the execution:
+   `list` gets the statements that are still to run. */
+static int start_command(Connection *c, Command *cmd, int32_t count, const HanaValue *values, int32_t timeout,
+                         int32_t *outCount, HanaValue **out, Statements *list)
+{
+    *outCount = 0;
+    *out = NULL;
+    int ex = begin_if_needed(c);
+    if (ex) return ex;
+    start_execution(c, timeout);
+    if (cmd->op == OP_CALL) return call_procedure(c, cmd, count, values, outCount, out, list);
+    ex = prepare_statement(c, cmd);
+    if (!ex) ex = bind_values(c, cmd, cmd->stmt, count, values, 0);
+    if (ex) return ex;
+    refresh_catalogue(c, cmd->sql);
+    add_statement(list, cmd->stmt);
+    return prepare_rest(c, cmd, count, values, sqlite3_bind_parameter_count(cmd->stmt), list);
 }
 
 API int32_t HanaCommand_ExecuteNonQuery(int32_t id, int32_t inCount, const HanaValue *in, int32_t *outCount,
@@ -924,19 +1273,40 @@ API int32_t HanaCommand_ExecuteNonQuery(int32_t id, int32_t inCount, const HanaV
 {
     Command *cmd = get_object(id, K_COMMAND);
     Connection *c = cmd ? get_object(cmd->conn, K_CONNECTION) : NULL;
+    Statements list = {0};
     if (!c) return -1;
-    *outCount = 0;
-    *out = NULL;
     *rowCount = 0;
-    if (cmd->op != OP_SQL) return run_own(c, cmd);
-    int ex = start_statement(c, cmd, inCount, in, timeout);
-    return ex ? ex : run_non_query(c, cmd, rowCount);
+    if (cmd->op != OP_SQL && cmd->op != OP_CALL) return run_own(c, cmd);
+    int before = sqlite3_total_changes(c->db), dml = 0, query = 0;
+    int ex = start_command(c, cmd, inCount, in, timeout, outCount, out, &list);
+    int markers = cmd->stmt ? sqlite3_bind_parameter_count(cmd->stmt) : 0;
+    if (!ex && list.count == 1 && !cmd->named && markers > 0 && inCount > markers && inCount % markers == 0 &&
+        sqlite3_column_count(cmd->stmt) == 0) {
+        ex = run_rows(c, cmd, inCount, in);
+        dml = 1;
+    } else {
+        for (int i = 0; !ex && i < list.count; i++) {
+            ex = run_to_end(c, list.items[i]);
+            dml |= is_dml(sqlite3_sql(list.items[i]));
+            query = sqlite3_column_count(list.items[i]) > 0;
+        }
+    }
+    if (cmd->stmt) sqlite3_reset(cmd->stmt);
+    free_statements(&list, cmd->stmt && list.count && list.items[0] == cmd->stmt ? 1 : 0);
+    if (ex) {
+        HanaCommand_FreeOutputParameterValues(*outCount, *out);
+        *outCount = 0;
+        *out = NULL;
+        return ex;
+    }
+    *rowCount = dml ? sqlite3_total_changes(c->db) - before : query ? -1 : 0;
+    return 0;
 }
 
 /* ---------------------------------------------------------------- readers */
 
-/* The HanaDbType of a declared column type; an expression takes the type of its value. */
-static int column_type(sqlite3_stmt *st, int i)
+/* The HanaDbType of a declared type name. */
+static int type_of_name(const char *decl)
 {
     static const struct { const char *name; int type; } names[] = {
         {"TINYINT", T_TINYINT}, {"SMALLINT", T_SMALLINT}, {"INTEGER", T_INTEGER}, {"INT", T_INTEGER},
@@ -946,20 +1316,27 @@ static int column_type(sqlite3_stmt *st, int i)
         {"SECONDDATE", T_SECONDDATE}, {"TIME", T_TIME}, {"NVARCHAR", T_NVARCHAR}, {"VARCHAR", T_VARCHAR},
         {"NCHAR", T_NVARCHAR}, {"CHAR", T_VARCHAR}, {"ALPHANUM", T_ALPHANUM}, {"SHORTTEXT", T_SHORTTEXT},
         {"NCLOB", T_NCLOB}, {"CLOB", T_CLOB}, {"TEXT", T_TEXT}, {"BLOB", T_BLOB}, {"VARBINARY", T_VARBINARY},
-        {"BINARY", T_VARBINARY}, {"ST_", T_BLOB},
+        {"BINARY", T_VARBINARY},
     };
-    const char *decl = sqlite3_column_decltype(st, i);
-    if (decl) {
-        char word[64];
-        size_t n = 0;
-        while (isspace((unsigned char)*decl)) decl++;
-        for (; decl[n] && (isalnum((unsigned char)decl[n]) || decl[n] == '_') && n < sizeof word - 1; n++)
-            word[n] = (char)toupper((unsigned char)decl[n]);
-        word[n] = 0;
-        for (size_t k = 0; k < sizeof names / sizeof names[0]; k++)
-            if (strcmp(word, names[k].name) == 0 || (strcmp(names[k].name, "ST_") == 0 && strncmp(word, "ST_", 3) == 0))
-                return names[k].type;
-    }
+    char word[64];
+    size_t n = 0;
+    if (!decl) return 0;
+    while (isspace((unsigned char)*decl)) decl++;
+    for (; decl[n] && (isalnum((unsigned char)decl[n]) || decl[n] == '_') && n < sizeof word - 1; n++)
+        word[n] = (char)toupper((unsigned char)decl[n]);
+    word[n] = 0;
+    if (strncmp(word, "ST_", 3) == 0) return T_BLOB; /* spatial values are kept as binary */
+    for (size_t k = 0; k < sizeof names / sizeof names[0]; k++)
+        if (strcmp(word, names[k].name) == 0) return names[k].type;
+    return 0;
+}
+
+/* The HanaDbType of a result column: its declared type, or for an expression the type of its
+   value. */
+static int column_type(sqlite3_stmt *st, int i)
+{
+    int type = type_of_name(sqlite3_column_decltype(st, i));
+    if (type) return type;
     switch (sqlite3_column_type(st, i)) {
     case SQLITE_INTEGER: return T_BIGINT;
     case SQLITE_FLOAT: return T_DOUBLE;
@@ -970,21 +1347,59 @@ static int column_type(sqlite3_stmt *st, int i)
 }
 
 /* An expression column that is NULL in the first row takes the type of its first value that is
-   not; a query is run once more to find it. Columns that stay NULL are NVARCHAR. */
-static void type_null_columns(Connection *c, sqlite3_stmt *st, int *types, int ncols, int inCount, const HanaValue *in)
+   not; the query is run once more, with the same bindings, to find it. Columns that stay NULL
+   are NVARCHAR. */
+static void type_null_columns(Connection *c, sqlite3_stmt *st, int *types, int ncols)
 {
     sqlite3_stmt *probe = NULL;
     int unknown = 0;
     for (int i = 0; i < ncols; i++) unknown += types[i] == 0;
     if (unknown && sqlite3_stmt_readonly(st) && sqlite3_prepare_v2(c->db, sqlite3_sql(st), -1, &probe, 0) == SQLITE_OK &&
-        bind_values(c, probe, inCount, in) == 0) {
+        sqlite3_transfer_bindings(st, probe) == SQLITE_OK) {
         for (int rows = 0; unknown && rows < 10000 && sqlite3_step(probe) == SQLITE_ROW; rows++)
             for (int i = 0; i < ncols; i++)
                 if (!types[i] && (types[i] = column_type(probe, i)) != 0) unknown--;
+        sqlite3_reset(probe);
+        sqlite3_transfer_bindings(probe, st);
     }
     sqlite3_finalize(probe);
     for (int i = 0; i < ncols; i++)
         if (!types[i]) types[i] = T_NVARCHAR;
+}
+
+/* Moves the reader to its next statement that returns rows, running those that do not, and
+   fetches its first row, as a server would, so that errors surface at execution. */
+static int next_result(Connection *c, Reader *r, int *found)
+{
+    *found = 0;
+    sqlite3_finalize(r->stmt);
+    r->stmt = NULL;
+    while (r->next < r->list.count) {
+        sqlite3_stmt *st = r->list.items[r->next];
+        r->list.items[r->next++] = NULL;
+        if (sqlite3_column_count(st) == 0) {
+            int ex = run_to_end(c, st);
+            sqlite3_finalize(st);
+            if (ex) return ex;
+            continue;
+        }
+        int rc = sqlite3_step(st);
+        if (rc != SQLITE_ROW && rc != SQLITE_DONE) {
+            int ex = sqlite_exception(c);
+            sqlite3_finalize(st);
+            return ex;
+        }
+        r->stmt = st;
+        r->pending = r->has_rows = rc == SQLITE_ROW;
+        r->ncols = sqlite3_column_count(st);
+        free(r->types);
+        r->types = calloc((size_t)r->ncols, sizeof(int));
+        for (int i = 0; i < r->ncols; i++) r->types[i] = column_type(st, i);
+        type_null_columns(c, st, r->types, r->ncols);
+        *found = 1;
+        return 0;
+    }
+    return 0;
 }
 
 API int32_t HanaCommand_ExecuteReader(int32_t id, int32_t inCount, const HanaValue *in, int32_t *outCount,
@@ -993,40 +1408,36 @@ API int32_t HanaCommand_ExecuteReader(int32_t id, int32_t inCount, const HanaVal
     Command *cmd = get_object(id, K_COMMAND);
     Connection *c = cmd ? get_object(cmd->conn, K_CONNECTION) : NULL;
     if (!c) return -1;
-    *outCount = 0;
-    *out = NULL;
     *idReader = 0;
     *rowCount = 0;
-    if (cmd->op != OP_SQL) return run_own(c, cmd);
-    int ex = start_statement(c, cmd, inCount, in, timeout);
-    if (ex) return ex;
-    if (sqlite3_column_count(cmd->stmt) == 0) return run_non_query(c, cmd, rowCount);
-    /* The first row is fetched now, as a server would, so that errors surface at execution. */
-    int rc = sqlite3_step(cmd->stmt);
-    if (rc != SQLITE_ROW && rc != SQLITE_DONE) {
-        ex = sqlite_exception(c);
-        sqlite3_reset(cmd->stmt);
-        return ex;
+    if (cmd->op != OP_SQL && cmd->op != OP_CALL) {
+        *outCount = 0;
+        *out = NULL;
+        return run_own(c, cmd);
     }
     Reader *r = calloc(1, sizeof *r);
     r->kind = K_READER;
     r->conn = cmd->conn;
-    r->stmt = cmd->stmt; /* the reader takes the statement; the command prepares a new one */
-    cmd->stmt = NULL;
-    r->pending = r->has_rows = rc == SQLITE_ROW;
-    r->ncols = sqlite3_column_count(r->stmt);
-    r->types = calloc(r->ncols, sizeof(int));
-    for (int i = 0; i < r->ncols; i++) r->types[i] = column_type(r->stmt, i);
-    type_null_columns(c, r->stmt, r->types, r->ncols, inCount, in);
+    int before = sqlite3_total_changes(c->db), found = 0;
+    int ex = start_command(c, cmd, inCount, in, timeout, outCount, out, &r->list);
+    if (r->list.count && r->list.items[0] == cmd->stmt)
+        cmd->stmt = NULL; /* the reader takes the statement; the command prepares a new one */
+    if (!ex) ex = next_result(c, r, &found);
+    if (ex || !found) {
+        free_statements(&r->list, r->next);
+        free(r->types);
+        free(r);
+        if (ex) {
+            HanaCommand_FreeOutputParameterValues(*outCount, *out);
+            *outCount = 0;
+            *out = NULL;
+            return ex;
+        }
+        *rowCount = sqlite3_total_changes(c->db) - before;
+        return 0;
+    }
     *idReader = add_object(r);
     *rowCount = -1;
-    return 0;
-}
-
-API int32_t HanaCommand_FreeOutputParameterValues(int32_t count, HanaValue *values)
-{
-    for (int i = 0; values && i < count; i++) free(values[i].Value.Value);
-    free(values);
     return 0;
 }
 
@@ -1044,6 +1455,7 @@ API int32_t HanaDataReader_Close(int32_t id)
     if (!r) return 0;
     remove_object(id);
     sqlite3_finalize(r->stmt);
+    free_statements(&r->list, r->next);
     free(r->types);
     free(r);
     return 0;
@@ -1074,7 +1486,16 @@ API int32_t HanaDataReader_HasRows(int32_t id, int32_t *hasRows)
     return 0;
 }
 
-API int32_t HanaDataReader_NextResult(int32_t id, int32_t *next) { (void)id; *next = 0; return 0; }
+API int32_t HanaDataReader_NextResult(int32_t id, int32_t *next)
+{
+    int ex;
+    Reader *r = open_reader(id, &ex);
+    Connection *c = r ? get_object(r->conn, K_CONNECTION) : NULL;
+    *next = 0;
+    if (!r) return ex;
+    if (!c) return closed_exception();
+    return next_result(c, r, next);
+}
 
 API int32_t HanaDataReader_IsDBNull(int32_t id, int32_t ordinal, int32_t *isNull)
 {
@@ -1137,33 +1558,33 @@ static void parse_decimal(const char *s, HanaInternalDecimal *d)
 }
 
 /* One value of the current row, in one block with its payload, freed by HanaDataReader_FreeValue. */
-static HanaValue *make_value(sqlite3_stmt *st, int i, int type)
+static HanaValue *make_value(sqlite3_value *value, int type, int ordinal)
 {
-    int size = sqlite3_column_bytes(st, i);
+    int size = value ? sqlite3_value_bytes(value) : 0;
     HanaValue *v = calloc(1, sizeof(HanaValue) + 32 + (size_t)size + 1);
     char *payload = (char *)(v + 1);
-    const char *text = (const char *)sqlite3_column_text(st, i);
+    const char *text = value ? (const char *)sqlite3_value_text(value) : NULL;
     int length = 0;
-    v->Ordinal = i;
+    v->Ordinal = ordinal;
     v->Value.HanaDataType = type;
     v->Value.Value = payload;
-    if (sqlite3_column_type(st, i) == SQLITE_NULL) {
+    if (!value || sqlite3_value_type(value) == SQLITE_NULL) {
         v->Value.IsNull = 1;
         v->Value.Value = NULL;
         return v;
     }
     switch (type) {
-    case T_INTEGER: *(int32_t *)payload = sqlite3_column_int(st, i); length = 4; break;
-    case T_BIGINT: *(int64_t *)payload = sqlite3_column_int64(st, i); length = 8; break;
-    case T_SMALLINT: *(int16_t *)payload = (int16_t)sqlite3_column_int(st, i); length = 2; break;
-    case T_TINYINT: *(uint8_t *)payload = (uint8_t)sqlite3_column_int(st, i); length = 1; break;
+    case T_INTEGER: *(int32_t *)payload = sqlite3_value_int(value); length = 4; break;
+    case T_BIGINT: *(int64_t *)payload = sqlite3_value_int64(value); length = 8; break;
+    case T_SMALLINT: *(int16_t *)payload = (int16_t)sqlite3_value_int(value); length = 2; break;
+    case T_TINYINT: *(uint8_t *)payload = (uint8_t)sqlite3_value_int(value); length = 1; break;
     case T_BOOLEAN:
-        *(uint8_t *)payload = sqlite3_column_type(st, i) == SQLITE_TEXT
-            ? (strcasecmp(text, "true") == 0 || atoi(text) != 0) : sqlite3_column_int(st, i) != 0;
+        *(uint8_t *)payload = sqlite3_value_type(value) == SQLITE_TEXT
+            ? (strcasecmp(text, "true") == 0 || atoi(text) != 0) : sqlite3_value_int(value) != 0;
         length = 1;
         break;
-    case T_DOUBLE: *(double *)payload = sqlite3_column_double(st, i); length = 8; break;
-    case T_REAL: *(float *)payload = (float)sqlite3_column_double(st, i); length = 4; break;
+    case T_DOUBLE: *(double *)payload = sqlite3_value_double(value); length = 8; break;
+    case T_REAL: *(float *)payload = (float)sqlite3_value_double(value); length = 4; break;
     case T_DECIMAL: case T_SMALLDECIMAL:
         parse_decimal(text, (HanaInternalDecimal *)payload);
         length = sizeof(HanaInternalDecimal);
@@ -1198,7 +1619,7 @@ static HanaValue *make_value(sqlite3_stmt *st, int i, int type)
         break;
     }
     case T_BLOB: case T_VARBINARY: case T_REALVECTOR:
-        memcpy(payload, sqlite3_column_blob(st, i), (size_t)size);
+        memcpy(payload, sqlite3_value_blob(value), (size_t)size);
         length = size;
         break;
     default: /* character types are handed back as NVARCHAR, UTF-8 */
@@ -1218,7 +1639,7 @@ API int32_t HanaDataReader_GetValue(int32_t id, int32_t ordinal, void **value)
     Reader *r = open_reader(id, &ex);
     if (!r) return ex;
     if (ordinal < 0 || ordinal >= r->ncols) return new_exception(E_GENERAL, "07009", "invalid column index");
-    *value = make_value(r->stmt, ordinal, r->types[ordinal]);
+    *value = make_value(sqlite3_column_value(r->stmt, ordinal), r->types[ordinal], ordinal);
     return 0;
 }
 
