@@ -128,8 +128,10 @@ namespace Sap.Data.Hana
             ParseProcedureName(command.CommandText, out schema, out procedure);
             DataTable parms = command.Connection.GetSchema("ProcedureParameters", new string[] { schema, procedure });
 
+            DataRow[] rows = parms.Select();
+            Array.Sort(rows, (a, b) => ToInt32(a["POSITION"]).CompareTo(ToInt32(b["POSITION"])));
             command.Parameters.Clear();
-            foreach (DataRow row in parms.Select(null, "POSITION"))
+            foreach (DataRow row in rows)
             {
                 HanaParameter parm = new HanaParameter();
                 parm.ParameterName = row["PARAMETER_NAME"].ToString();
