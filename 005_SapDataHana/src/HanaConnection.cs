@@ -1418,12 +1418,12 @@ namespace Sap.Data.Hana
 
             String maxPoolSizeKey = "max pool size";
             String minPoolSizeKey = "min pool size";
-            if (connOptions.Contains(maxPoolSizeKey) || connOptions.Contains(maxPoolSizeKey))
+            if (connOptions.Contains(maxPoolSizeKey) || connOptions.Contains(minPoolSizeKey))
             {
-                // Convert.ToInt32 gives 0 for a null string, so a missing min pool size counts as
-                // 0.
-                Int32 maxPS = Convert.ToInt32((String)connOptions[maxPoolSizeKey]);
-                Int32 minPS = Convert.ToInt32((String)connOptions[minPoolSizeKey]);
+                // A size that is not given counts as its default, 100 for the maximum and 0 for
+                // the minimum.
+                Int32 maxPS = HanaConnectionOptions.GetMaxPoolSize(connOptions);
+                Int32 minPS = HanaConnectionOptions.GetMinPoolSize(connOptions);
                 if (maxPS < minPS)
                 {
                     Exception ex = new ArgumentException(HanaRes.GetString(10980), "value");

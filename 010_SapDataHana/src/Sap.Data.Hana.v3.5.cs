@@ -784,19 +784,18 @@ namespace Sap.Data.Hana
 				{
 					IntPtr pOutputValues = IntPtr.Zero;
 					int hdrCmd = 0;
-					int inputParmCount = -1;
 					try
 					{
 						int error;
 						if (IntPtr.Size == 8)
 						{
 							error = PInvokeMethods64.HanaCommand_EndExecuteReader(
-								_conn.InternalConnection.ConnectionId, ref parmCount, ref pOutputValues, ref hdrCmd, ref inputParmCount);
+								_conn.InternalConnection.ConnectionId, ref parmCount, ref pOutputValues, ref hdrCmd, ref _recordsAffected);
 						}
 						else
 						{
 							error = PInvokeMethods32.HanaCommand_EndExecuteReader(
-								_conn.InternalConnection.ConnectionId, ref parmCount, ref pOutputValues, ref hdrCmd, ref inputParmCount);
+								_conn.InternalConnection.ConnectionId, ref parmCount, ref pOutputValues, ref hdrCmd, ref _recordsAffected);
 						}
 
 						if (HanaException.IsException(error))

@@ -26,6 +26,7 @@
 #include <string.h>
 #include <sys/stat.h>
 #include <time.h>
+#include <unistd.h>
 
 #define API __attribute__((visibility("default")))
 
@@ -70,6 +71,8 @@ typedef struct {
     MessageCallback callback;
     volatile int cancelled, timed_out;
     time_t deadline;
+    void *pending; /* the asynchronous command running on `worker` */
+    pthread_t worker;
 } Connection;
 typedef struct {
     int kind, conn, op, named, rest;
@@ -222,9 +225,12 @@ API int32_t Unmanaged_ZeroMemory(void *buffer, int32_t length)
     return 0;
 }
 
+static void log_message(void *arg, int code, const char *text);
+
 API int32_t Unmanaged_Init(uint16_t *bufError, int32_t bufLenError, int32_t clientType)
 {
     (void)clientType;
+    sqlite3_config(SQLITE_CONFIG_LOG, log_message, NULL);
     if (sqlite3_initialize() == SQLITE_OK) return 0;
     const char *text = "SQLite could not be initialised";
     int32_t i = 0;
@@ -449,6 +455,9 @@ API int32_t HanaConnection_Open(int32_t *idConn, int32_t n, const HanaConnection
     return 0;
 }
 
+static int end_direct(int32_t idConn, int32_t *outCount, HanaValue **out, int32_t *idReader, int32_t *rowCount);
+API int32_t HanaCommand_FreeOutputParameterValues(int32_t count, HanaValue *values);
+
 /* Finalizes the statements of the connection's commands and readers, all of them or only the
    readers'. */
 static void finalize_statements(int conn, int readers_only)
@@ -471,6 +480,12 @@ API int32_t HanaConnection_Close(int32_t id)
 {
     Connection *c = get_object(id, K_CONNECTION);
     if (!c) return 0;
+    if (c->pending) {
+        int32_t n, r;
+        HanaValue *out;
+        end_direct(id, &n, &out, NULL, &r);
+        HanaCommand_FreeOutputParameterValues(n, out);
+    }
     finalize_statements(id, 0);
     remove_object(id);
     if (!sqlite3_get_autocommit(c->db)) sqlite3_exec(c->db, "ROLLBACK", 0, 0, 0);
@@ -866,8 +881,25 @@ static int progress(void *arg)
     return 0;
 }
 
+/* The connection whose statement this thread runs: SQLite's warnings and notices go to its
+   message callback. */
+static __thread Connection *t_running;
+
+static void log_message(void *arg, int code, const char *text)
+{
+    Connection *c = NULL;
+    (void)arg;
+    if ((code & 0xff) != SQLITE_WARNING && (code & 0xff) != SQLITE_NOTICE) return;
+    pthread_mutex_lock(&g_lock);
+    for (int i = 1; i <= g_count && t_running; i++)
+        if (g_objects[i] == t_running) c = t_running;
+    pthread_mutex_unlock(&g_lock);
+    if (c && c->callback) c->callback((code & 0xff) == SQLITE_WARNING ? 1 : 0, code, text);
+}
+
 static void start_execution(Connection *c, int timeout)
 {
+    t_running = c;
     c->cancelled = 0;
     c->timed_out = 0;
     c->deadline = timeout > 0 ? time(NULL) + timeout : 0;
@@ -1213,9 +1245,12 @@ API int32_t HanaCommand_FreeOutputParameterValues(int32_t count, HanaValue *valu
     return 0;
 }
 
+static void trace_statement(int idConn, const char *sql);
+
 /* Runs a statement the stand-in handles itself. */
 static int run_own(Connection *c, Command *cmd)
 {
+    trace_statement(cmd->conn, cmd->sql);
     switch (cmd->op) {
     case OP_SET_SCHEMA:
         snprintf(c->schema, sizeof c->schema, "%s", cmd->arg1);
@@ -1256,6 +1291,7 @@ static int start_command(Connection *c, Command *cmd, int32_t count, const HanaV
 {
     *outCount = 0;
     *out = NULL;
+    trace_statement(cmd->conn, cmd->sql);
     int ex = begin_if_needed(c);
     if (ex) return ex;
     start_execution(c, timeout);
@@ -1745,4 +1781,176 @@ API int32_t HanaDataReader_FreeSchema(int32_t id, int32_t count, void *infos)
     }
     free(cols);
     return 0;
+}
+
+/* ---------------------------------------------------------------- asynchronous execution */
+
+/* A Begin call runs its statement on a thread of its own and calls back when it is done; the
+   End call hands over the result, kept with the connection. One may be pending per connection. */
+typedef struct {
+    int idCmd, reader, count;
+    int32_t timeout;
+    HanaValue *values;
+    void (*callback)(void);
+    int ex, rowCount, outCount;
+    HanaValue *out;
+} Pending;
+
+static void *run_pending(void *arg)
+{
+    Pending *p = arg;
+    int idReader = 0;
+    if (p->reader)
+        p->ex = HanaCommand_ExecuteReader(p->idCmd, p->count, p->values, &p->outCount, &p->out, &idReader, &p->rowCount, p->timeout);
+    else
+        p->ex = HanaCommand_ExecuteNonQuery(p->idCmd, p->count, p->values, &p->outCount, &p->out, &p->rowCount, p->timeout);
+    p->reader = idReader;
+    p->callback();
+    return NULL;
+}
+
+static int begin_direct(int32_t *idCmd, int32_t idConn, const char *sql, int32_t timeout, int32_t parmCount,
+                        const HanaParameterDM *parms, void (*callback)(void), int reader)
+{
+    Connection *c = get_object(idConn, K_CONNECTION);
+    char names[4096];
+    int named = 0;
+    if (!c) return closed_exception();
+    if (c->pending) return new_exception(E_GENERAL, "HY010", "an asynchronous command is already pending");
+    int ex = HanaCommand_Prepare(idCmd, idConn, sql, 0, NULL, &named, names, names, names);
+    if (ex) return ex;
+    Command *cmd = get_object(*idCmd, K_COMMAND);
+    Pending *p = calloc(1, sizeof *p);
+    p->idCmd = *idCmd;
+    p->reader = reader;
+    p->timeout = timeout;
+    p->callback = callback;
+    p->values = calloc((size_t)(parmCount ? parmCount : 1), sizeof(HanaValue));
+    /* The parameters carry their values; a named marker takes the value of the parameter of its name. */
+    for (int i = 0; i < parmCount; i++) {
+        int direction = parms[i].Direction;
+        if (direction != 1 && direction != 3) continue;
+        HanaValue *v = &p->values[p->count++];
+        v->Ordinal = parms[i].Ordinal;
+        v->Value = parms[i].Value;
+        for (const char *prefix = ":@$"; named && cmd->stmt && *prefix; prefix++) {
+            char marker[260];
+            snprintf(marker, sizeof marker, "%c%s", *prefix, parms[i].Name ? parms[i].Name : "");
+            int index = sqlite3_bind_parameter_index(cmd->stmt, marker);
+            if (index) { v->Ordinal = index - 1; break; }
+        }
+    }
+    c->pending = p;
+    if (pthread_create(&c->worker, NULL, run_pending, p) != 0) {
+        c->pending = NULL;
+        free(p->values);
+        free(p);
+        return new_exception(E_GENERAL, "HY000", "the command could not be started");
+    }
+    return 0;
+}
+
+static int end_direct(int32_t idConn, int32_t *outCount, HanaValue **out, int32_t *idReader, int32_t *rowCount)
+{
+    Connection *c = get_object(idConn, K_CONNECTION);
+    if (!c) return closed_exception();
+    Pending *p = c->pending;
+    if (!p) return new_exception(E_GENERAL, "HY010", "no asynchronous command is pending");
+    pthread_join(c->worker, NULL);
+    c->pending = NULL;
+    int ex = p->ex;
+    *outCount = p->outCount;
+    *out = p->out;
+    *rowCount = p->rowCount;
+    if (idReader) *idReader = p->reader;
+    else if (p->reader) HanaDataReader_Close(p->reader);
+    free(p->values);
+    free(p);
+    return ex;
+}
+
+API int32_t HanaCommand_BeginExecuteNonQueryDirect(int32_t *idCmd, int32_t idConn, const char *sql, int32_t timeout,
+                                                   int32_t parmCount, const HanaParameterDM *parms, void (*callback)(void))
+{
+    return begin_direct(idCmd, idConn, sql, timeout, parmCount, parms, callback, 0);
+}
+
+API int32_t HanaCommand_BeginExecuteReaderDirect(int32_t *idCmd, int32_t idConn, const char *sql, int32_t timeout,
+                                                 int32_t parmCount, const HanaParameterDM *parms, void (*callback)(void))
+{
+    return begin_direct(idCmd, idConn, sql, timeout, parmCount, parms, callback, 1);
+}
+
+API int32_t HanaCommand_EndExecuteNonQuery(int32_t idConn, int32_t *outCount, HanaValue **out, int32_t *rowCount)
+{
+    return end_direct(idConn, outCount, out, NULL, rowCount);
+}
+
+API int32_t HanaCommand_EndExecuteReader(int32_t idConn, int32_t *outCount, HanaValue **out, int32_t *idReader,
+                                         int32_t *rowCount)
+{
+    return end_direct(idConn, outCount, out, idReader, rowCount);
+}
+
+/* ---------------------------------------------------------------- distributed transactions */
+
+/* A branch of a distributed transaction is the connection's own SQLite transaction: it starts
+   at XaStart and ends with XaCommit or XaRollback; SQLite has no prepared state, so XaPrepare
+   only checks that the connection is there. */
+API int32_t HanaConnection_DtcEnlist(int32_t id, int32_t enlist)
+{
+    (void)enlist;
+    return get_object(id, K_CONNECTION) ? 0 : closed_exception();
+}
+
+API int32_t HanaConnection_XaSetXid(int32_t id, int32_t formatId, int32_t gtridLen, int32_t bqualLen,
+                                    const uint8_t *gtrid, const uint8_t *bqual)
+{
+    (void)formatId; (void)gtridLen; (void)bqualLen; (void)gtrid; (void)bqual;
+    return get_object(id, K_CONNECTION) ? 0 : closed_exception();
+}
+
+API int32_t HanaConnection_XaStart(int32_t id, int32_t flags)
+{
+    Connection *c = get_object(id, K_CONNECTION);
+    (void)flags;
+    return c ? begin_if_needed(c) : closed_exception();
+}
+
+API int32_t HanaConnection_XaEnd(int32_t id, int32_t flags) { (void)flags; return get_object(id, K_CONNECTION) ? 0 : closed_exception(); }
+API int32_t HanaConnection_XaPrepare(int32_t id) { return get_object(id, K_CONNECTION) ? 0 : closed_exception(); }
+API int32_t HanaConnection_XaCommit(int32_t id, int32_t onePhase) { (void)onePhase; return end_transaction(id, "COMMIT"); }
+API int32_t HanaConnection_XaRollback(int32_t id) { return end_transaction(id, "ROLLBACK"); }
+
+/* ---------------------------------------------------------------- trace */
+
+static FILE *g_trace;
+
+/* With options, tracing is on and the statements run are written to a file in the folder the
+   option SQLDBC_TRACEPATH_CLIENT names (the working folder without it); a count of -1 turns it off. */
+API int32_t SQLDBC_SetTraceOptions(int32_t count, const HanaConnectionProperty *options)
+{
+    const char *folder = count > 0 ? property(count, options, "SQLDBC_TRACEPATH_CLIENT") : NULL;
+    char path[4096];
+    pthread_mutex_lock(&g_lock);
+    if (g_trace) fclose(g_trace);
+    g_trace = NULL;
+    if (count >= 0) {
+        snprintf(path, sizeof path, "%s", folder ? folder : ".");
+        make_dirs(path);
+        snprintf(path, sizeof path, "%s/SQLDBC-%d.txt", folder ? folder : ".", (int)getpid());
+        g_trace = fopen(path, "a");
+    }
+    pthread_mutex_unlock(&g_lock);
+    return 0;
+}
+
+static void trace_statement(int idConn, const char *sql)
+{
+    pthread_mutex_lock(&g_lock);
+    if (g_trace) {
+        fprintf(g_trace, "connection %d: %s\n", idConn, sql);
+        fflush(g_trace);
+    }
+    pthread_mutex_unlock(&g_lock);
 }
