@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 
 namespace Sap.Data.Hana
 {
@@ -205,6 +206,8 @@ namespace Sap.Data.Hana
 
         /// <summary>
         /// Decimal columns give HanaDecimal values unless the connection string turns that off.
+        /// The numeric getters convert the value to their type, as the server's result types need
+        /// not be the ones a caller reads them as (an expression may come back wider).
         /// </summary>
         public override object GetValue(int ordinal)
         {
@@ -246,12 +249,12 @@ namespace Sap.Data.Hana
 
         public override bool GetBoolean(int ordinal)
         {
-            return (bool)GetValue(ordinal, DotNetType.Boolean);
+            return Convert.ToBoolean(GetValue(ordinal), CultureInfo.InvariantCulture);
         }
 
         public override byte GetByte(int ordinal)
         {
-            return (byte)GetValue(ordinal, DotNetType.Byte);
+            return Convert.ToByte(GetValue(ordinal), CultureInfo.InvariantCulture);
         }
 
         public override char GetChar(int ordinal)
@@ -266,17 +269,17 @@ namespace Sap.Data.Hana
 
         public override decimal GetDecimal(int ordinal)
         {
-            return ((HanaDecimal)GetValue(ordinal, DotNetType.Decimal)).ToDecimal();
+            return Convert.ToDecimal(GetValue(ordinal), CultureInfo.InvariantCulture);
         }
 
         public override double GetDouble(int ordinal)
         {
-            return (double)GetValue(ordinal, DotNetType.Double);
+            return Convert.ToDouble(GetValue(ordinal), CultureInfo.InvariantCulture);
         }
 
         public override float GetFloat(int ordinal)
         {
-            return (float)GetValue(ordinal, DotNetType.Single);
+            return Convert.ToSingle(GetValue(ordinal), CultureInfo.InvariantCulture);
         }
 
         public override Guid GetGuid(int ordinal)
@@ -286,17 +289,17 @@ namespace Sap.Data.Hana
 
         public override short GetInt16(int ordinal)
         {
-            return (short)GetValue(ordinal, DotNetType.Int16);
+            return Convert.ToInt16(GetValue(ordinal), CultureInfo.InvariantCulture);
         }
 
         public override int GetInt32(int ordinal)
         {
-            return (int)GetValue(ordinal, DotNetType.Int32);
+            return Convert.ToInt32(GetValue(ordinal), CultureInfo.InvariantCulture);
         }
 
         public override long GetInt64(int ordinal)
         {
-            return (long)GetValue(ordinal, DotNetType.Int64);
+            return Convert.ToInt64(GetValue(ordinal), CultureInfo.InvariantCulture);
         }
 
         public override string GetString(int ordinal)
