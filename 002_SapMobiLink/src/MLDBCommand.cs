@@ -892,6 +892,9 @@ namespace Sap.MobiLink
 
 				case SQLType.SQL_SS_TIMESTAMPOFFSET:
 					return typeof(DateTimeWithTimeZone);
+
+				case SQLType.SQL_INTERVAL_HOUR_TO_SECOND:
+					return typeof(TimeSpan);
 			}
 			return typeof(void);
 		}
@@ -1065,6 +1068,7 @@ namespace Sap.MobiLink
 					DNetGetDate(resultRow, (short)column, ref year, ref month, ref day);
 					return new DateTime(year, month, day );
 				}
+				case SQLType.SQL_TIME:
 				case SQLType.SQL_TYPE_TIME:
 				{
 					ushort hour=0;
@@ -1465,6 +1469,7 @@ namespace Sap.MobiLink
 					}
 					break;
 				}
+				case SQLType.SQL_TIME:
 				case SQLType.SQL_TYPE_TIME:
 				{
 					if(value == null)
