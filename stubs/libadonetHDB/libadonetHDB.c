@@ -659,6 +659,11 @@ static int classify(Command *cmd, const char *sql)
     return OP_SQL;
 }
 
+/* The connection whose statement this thread runs: SQLite's warnings and notices go to its
+   message callback. SQLite takes the log hook only before it starts (Unmanaged_Init), so another
+   SQLite user of the process that starts it first keeps the warnings from coming. */
+static __thread Connection *t_running;
+
 /* ---------------------------------------------------------------- commands */
 
 /* Prepares the first statement of the text; `rest` keeps where the next one starts. */
@@ -706,6 +711,7 @@ API int32_t HanaCommand_Prepare(int32_t *idCmd, int32_t idConn, const char *sql,
     Command *cmd = calloc(1, sizeof *cmd);
     cmd->kind = K_COMMAND;
     cmd->conn = idConn;
+    t_running = c; /* SQLite's planner warns while it prepares */
     cmd->sql = rewrite(c, sql);
     cmd->op = classify(cmd, cmd->sql);
     int ex = prepare_statement(c, cmd);
@@ -880,10 +886,6 @@ static int progress(void *arg)
     if (c->deadline && time(NULL) >= c->deadline) { c->timed_out = 1; return 1; }
     return 0;
 }
-
-/* The connection whose statement this thread runs: SQLite's warnings and notices go to its
-   message callback. */
-static __thread Connection *t_running;
 
 static void log_message(void *arg, int code, const char *text)
 {

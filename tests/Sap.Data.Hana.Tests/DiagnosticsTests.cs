@@ -24,6 +24,9 @@ public class DiagnosticsTests
     [ModuleInitializer]
     internal static void ConfigureTrace()
     {
+        // The native stand-in hooks SQLite's warnings when it starts SQLite; that has to come before
+        // another SQLite user in this process (the ODBC driver of the MobiLink tests) starts it.
+        RuntimeHelpers.RunClassConstructor(typeof(HanaConnection).TypeHandle);
         Switch.Initializing += (s, e) =>
         {
             if (e.Switch.DisplayName == "HanaTraceFunctionSwitch") e.Switch.Value = "1";
