@@ -752,7 +752,7 @@ class HanaDataConvert
           else
           {
             parm.SetHanaDataItemLength(0);
-            parm.SetHanaDataItemValue(0);
+            parm.SetHanaDataItemValue((IntPtr)0);
           }
           break;
         }
@@ -819,11 +819,13 @@ class HanaDataConvert
         {
           dt = ((DateTimeOffset)value).UtcDateTime;
         }
+#if NETCOREAPP
         else if (value is DateOnly)
         {
           // A DateOnly becomes midnight of that day; only the year, month and day are written.
           dt = ((DateOnly)value).ToDateTime(TimeOnly.MinValue);
         }
+#endif
         else
         {
           dt = Convert.ToDateTime(value);
@@ -850,6 +852,7 @@ class HanaDataConvert
           (*t).Second = (UInt16)ts.Seconds;
           (*t).Microsecond = CaculateMicrosecond(ts);
         }
+#if NETCOREAPP
         else if (value is TimeOnly)
         {
           TimeOnly time2 = (TimeOnly)value;
@@ -858,6 +861,7 @@ class HanaDataConvert
           (*t).Second = (UInt16)time2.Second;
           (*t).Microsecond = CaculateMicrosecond(new System.TimeSpan(time2.Ticks));
         }
+#endif
         else
         {
           DateTime time2;
@@ -1010,7 +1014,7 @@ class HanaDataConvert
         else
         {
           parm.SetHanaDataItemLength(0);
-          parm.SetHanaDataItemValue(0);
+          parm.SetHanaDataItemValue((IntPtr)0);
         }
         break;
 

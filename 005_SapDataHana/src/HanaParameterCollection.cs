@@ -1053,7 +1053,7 @@ namespace Sap.Data.Hana
 
 				(*pVal).Value.Length = 0;
 				(*pVal).Value.HanaDataType = (int)parm.HanaDbType;  // just go with specified type, even though it is a lie
-				(*pVal).Value.Value = 0;
+				(*pVal).Value.Value = (IntPtr)0;
 			}
 			else
 			{
@@ -1062,7 +1062,7 @@ namespace Sap.Data.Hana
 
 				(*pVal).Value.Length = 0;
 				(*pVal).Value.HanaDataType = (int)parm.HanaDbType;  // just go with specified type, even though it is a lie
-				(*pVal).Value.Value = 0;
+				(*pVal).Value.Value = (IntPtr)0;
 			}
 		}
 
