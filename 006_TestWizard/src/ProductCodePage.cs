@@ -121,7 +121,9 @@ namespace TestWizard
                 this.existingProductNameBox.Text = parent.wizData.productName;
             }
 
-            this.SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
+            // Next is offered only for what the page accepts: a product name, or an existing
+            // package with a name and a valid code.
+            if (parent.wizData.newMSI) productNameBox_TextChanged(this, EventArgs.Empty); else getInfoForOldMSI();
             this.Banner.Title = parent.wizData.res.GetString("product_code_title");
             this.Banner.Subtitle = parent.wizData.res.GetString("product_code_subtitle");
             this.productNameLabel.Text = parent.wizData.res.GetString("product_name_label");
