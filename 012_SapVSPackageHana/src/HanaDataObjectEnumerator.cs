@@ -1132,7 +1132,7 @@ namespace Sap.VSPackage.Hana
                         // An always-true base condition so that restriction terms can be appended
                         // with AND.
                         string filterSchema = "( 1 = 1 )";
-                        string whereClause2 = GenerateWhereClause(filterSchema, restrictions, "SCHEMA_NAME", "PROCEDURE_NAME", "PARAMETER_NAME");
+                        string whereClause2 = GenerateWhereClause(filterSchema, restrictions2, "SCHEMA_NAME", "PROCEDURE_NAME", "PARAMETER_NAME");
 
                         // This finds the table type behind the parameter. Each row returned is
                         // expanded into that type's columns.

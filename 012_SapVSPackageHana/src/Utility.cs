@@ -469,7 +469,7 @@ namespace Sap.VSPackage.Hana
         {
             Type parmsType = parmsDest.GetType();
             MethodInfo clearMi = parmsType.GetMethod("Clear");
-            MethodInfo addMi = parmsType.GetMethod("AddParameter", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo addMi = parmsType.GetMethod("AddParameter", BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
             clearMi.Invoke(parmsDest, null);
             foreach (object parmSrc in (System.Collections.IList)parmsSrc)
             {

@@ -267,6 +267,7 @@ static const char *CATALOGUE =
     " UPDATE_RULE, DELETE_RULE);"
     "CREATE TABLE SYS.PROCEDURES(SCHEMA_NAME, PROCEDURE_NAME);"
     "CREATE TABLE SYS.FUNCTIONS(SCHEMA_NAME, FUNCTION_NAME);"
+    "CREATE TABLE SYS.SCHEMAS(SCHEMA_NAME, SCHEMA_OWNER, HAS_PRIVILEGES);"
     "CREATE TABLE SYS.PROCEDURE_PARAMETERS(SCHEMA_NAME, PROCEDURE_NAME, PARAMETER_NAME, DATA_TYPE_NAME, LENGTH,"
     " SCALE, POSITION, PARAMETER_TYPE, IS_NULLABLE);"
     "CREATE TEMP VIEW HANA_STUB_OBJECTS AS SELECT name, type FROM main.sqlite_schema"
@@ -280,7 +281,8 @@ static const char *CATALOGUE =
 static const char *REFRESH =
     "DELETE FROM SYS.TABLES; DELETE FROM SYS.VIEWS; DELETE FROM SYS.TABLE_COLUMNS; DELETE FROM SYS.VIEW_COLUMNS;"
     "DELETE FROM SYS.INDEXES; DELETE FROM SYS.INDEX_COLUMNS; DELETE FROM SYS.CONSTRAINTS;"
-    "DELETE FROM SYS.REFERENTIAL_CONSTRAINTS;"
+    "DELETE FROM SYS.REFERENTIAL_CONSTRAINTS; DELETE FROM SYS.SCHEMAS;"
+    "INSERT INTO SYS.SCHEMAS VALUES ('SYS', 'SYS', 'TRUE'), (HANA_STUB_SCHEMA(), 'SYSTEM', 'TRUE');"
     "INSERT INTO SYS.TABLES SELECT HANA_STUB_SCHEMA(), name, 'ROW' FROM HANA_STUB_OBJECTS WHERE type = 'table';"
     "INSERT INTO SYS.VIEWS SELECT HANA_STUB_SCHEMA(), name, 'ROW' FROM HANA_STUB_OBJECTS WHERE type = 'view';"
     "INSERT INTO SYS.TABLE_COLUMNS SELECT HANA_STUB_SCHEMA(), t.name, p.name, p.cid + 1, " TYPE_NAME ", p.dflt_value, "
@@ -334,11 +336,13 @@ static void refresh_users(Connection *c)
 
 static void refresh_catalogue(Connection *c, const char *sql)
 {
-    if (!strcasestr(sql, "SYS.")) return;
+    if (!strcasestr(sql, "SYS.") && !strcasestr(sql, "SCHEMAS")) return;
     sqlite3_exec(c->db, REFRESH, 0, 0, 0);
     sqlite3_exec(c->db, "DELETE FROM SYS.PROCEDURES; DELETE FROM SYS.PROCEDURE_PARAMETERS;"
                         "INSERT INTO SYS.PROCEDURES SELECT schema_name, procedure_name FROM main.hana_stub_procedures;"
-                        "INSERT INTO SYS.PROCEDURE_PARAMETERS SELECT * FROM main.hana_stub_procedure_parameters;", 0, 0, 0);
+                        "INSERT INTO SYS.PROCEDURE_PARAMETERS SELECT * FROM main.hana_stub_procedure_parameters;"
+                        "DELETE FROM SYS.FUNCTIONS;"
+                        "INSERT INTO SYS.FUNCTIONS SELECT schema_name, function_name FROM main.hana_stub_functions;", 0, 0, 0);
     refresh_users(c);
 }
 
@@ -637,7 +641,8 @@ static int classify(Command *cmd, const char *sql)
     p = sql;
     if (*p == '?' || starts_word(&p, "CALL")) return OP_CALL;
     p = sql;
-    if (starts_word(&p, "CREATE") && starts_word(&p, "PROCEDURE")) return OP_CREATE_PROCEDURE;
+    if (starts_word(&p, "CREATE") && (starts_word(&p, "PROCEDURE") || starts_word(&p, "FUNCTION")))
+        return OP_CREATE_PROCEDURE;
     p = sql;
     if (starts_word(&p, "DROP") && starts_word(&p, "PROCEDURE")) return OP_DROP_PROCEDURE;
     p = sql;
@@ -980,12 +985,14 @@ static int run_rows(Connection *c, Command *cmd, int count, const HanaValue *val
 /* A procedure is kept in two tables of its database: its body, and its parameters in the form
    SYS.PROCEDURE_PARAMETERS shows them. Its body is SQL statements separated by ';' that read
    the parameters as :name and set them with SELECT ... INTO name, ... FROM ...; a statement that
-   returns rows gives a result set of the call. */
+   returns rows gives a result set of the call. A function (CREATE FUNCTION) is only listed. */
 static const char *PROCEDURE_TABLES =
     "CREATE TABLE IF NOT EXISTS main.hana_stub_procedures(schema_name, procedure_name, body,"
     " PRIMARY KEY (schema_name, procedure_name));"
     "CREATE TABLE IF NOT EXISTS main.hana_stub_procedure_parameters(schema_name, procedure_name, parameter_name,"
-    " data_type_name, length, scale, position, parameter_type, is_nullable);";
+    " data_type_name, length, scale, position, parameter_type, is_nullable);"
+    "CREATE TABLE IF NOT EXISTS main.hana_stub_functions(schema_name, function_name, body,"
+    " PRIMARY KEY (schema_name, function_name));";
 
 /* Returns the text of the next item of a list separated by `sep` at paren depth 0, outside quotes;
    *s moves past the separator. The caller frees the text. */
@@ -1015,7 +1022,8 @@ static int create_procedure(Connection *c, const char *sql)
     char name[256], pname[256], mode[8];
     sqlite3_stmt *st;
     starts_word(&p, "CREATE");
-    starts_word(&p, "PROCEDURE");
+    int function = starts_word(&p, "FUNCTION");
+    if (!function) starts_word(&p, "PROCEDURE");
     p = read_identifier(p, name, sizeof name);
     if (*p == '.') p = read_identifier(p + 1, name, sizeof name);
     while (isspace((unsigned char)*p)) p++;
@@ -1025,6 +1033,14 @@ static int create_procedure(Connection *c, const char *sql)
     if (!body || end == body) return new_exception(E_SYNTAX, "42000", "a procedure body is BEGIN ... END");
     if (sqlite3_exec(c->db, PROCEDURE_TABLES, 0, 0, 0) != SQLITE_OK) return sqlite_exception(c);
     char *text = strndup(body + 5, (size_t)(end - body - 5));
+    if (function) {
+        /* A function is kept for the catalogue (SYS.FUNCTIONS); it is not called. */
+        char *ins = sqlite3_mprintf("INSERT OR REPLACE INTO main.hana_stub_functions VALUES (%Q, %Q, %Q)", c->schema, name, text);
+        int rc = sqlite3_exec(c->db, ins, 0, 0, 0);
+        sqlite3_free(ins);
+        free(text);
+        return rc == SQLITE_OK ? 0 : sqlite_exception(c);
+    }
     char *del = sqlite3_mprintf("DELETE FROM main.hana_stub_procedure_parameters WHERE schema_name = %Q AND procedure_name = %Q;"
                                 "INSERT OR REPLACE INTO main.hana_stub_procedures VALUES (%Q, %Q, %Q)",
                                 c->schema, name, c->schema, name, text);

@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.VisualStudio.Data;
+using Sap.Data.Hana;
+using Sap.VSPackage.Hana;
+using Xunit;
+
+// The data-designer package as Visual Studio's data designer drives it (stubs/Microsoft.VisualStudio.Data),
+// over the provider under Mono; the connection control needs a display (Xvfb).
+public class VSPackageTests
+{
+    static readonly string ConnectionString = "Server=localhost:30015;Database=VS" + Guid.NewGuid().ToString("N") + ";UserName=SYSTEM;Password=manager";
+    static readonly DataProviderObjectFactory Factory = (DataProviderObjectFactory)Activator.CreateInstance(
+        typeof(HanaPackage).Assembly.GetTypes().First(t => t.GUID == new Guid("9A3F69D6-961A-48DA-A202-FF43F75BE4BC")));
+
+    static VSPackageTests()
+    {
+        using (var connection = new HanaConnection(ConnectionString))
+        {
+            connection.Open();
+            foreach (string sql in new[] {
+                "CREATE TABLE DEPT (ID INTEGER PRIMARY KEY, NAME NVARCHAR(40) UNIQUE)",
+                "CREATE TABLE EMP (ID INTEGER PRIMARY KEY, NAME NVARCHAR(40) NOT NULL, PAY DECIMAL(10,2), DEPT_ID INTEGER REFERENCES DEPT (ID))",
+                "CREATE VIEW STAFF AS SELECT E.NAME, D.NAME AS DEPARTMENT FROM EMP E JOIN DEPT D ON D.ID = E.DEPT_ID",
+                "CREATE PROCEDURE HEADCOUNT (IN DEPT INTEGER, OUT N INTEGER) AS BEGIN SELECT COUNT(*) INTO N FROM EMP WHERE DEPT_ID = :DEPT; END",
+                "CREATE FUNCTION DOUBLED (X INTEGER) RETURNS INTEGER AS BEGIN SELECT 2 * :X FROM DUMMY; END" })
+            {
+                new HanaCommand(sql, connection).ExecuteNonQuery();
+            }
+        }
+    }
+
+    static DataConnectionSupport Support(out DataConnection connection)
+    {
+        var support = (DataConnectionSupport)Factory.CreateObject(typeof(DataConnectionSupport));
+        connection = new DataConnection(support, ConnectionString);
+        return support;
+    }
+
+    static List<string> Names(string type, params object[] restrictions)
+    {
+        DataConnection connection;
+        Support(out connection);
+        var enumerator = (DataObjectEnumerator)Activator.CreateInstance(typeof(HanaPackage).Assembly.GetType("Sap.VSPackage.Hana.HanaDataObjectEnumerator"));
+        enumerator.Site = connection;
+        DataReader reader = enumerator.EnumerateObjects(type, null, restrictions, null, null);
+        var names = new List<string>();
+        while (reader.Read())
+        {
+            int name = Enumerable.Range(0, reader.ItemCount).Last(i => reader.GetName(i) == "Name" || reader.GetName(i) == "Server");
+            names.Add(reader.GetItem(name) as string);
+        }
+        return names;
+    }
+
+    static string Key(string property)
+    {
+        return new HanaConnectionStringBuilder().GetKeyword(property);
+    }
+
+    [Fact]
+    public void ConnectionDialogShowsHostOrDsnAndLoginAndWritesWhatTheUserTypes()
+    {
+        var properties = (DataConnectionProperties)Factory.CreateObject(typeof(DataConnectionProperties));
+        Assert.False(properties.IsComplete);
+        properties.Parse("Server=myhost:30015;Database=DB1;UserName=bob;Password=secret");
+        Assert.True(properties.IsComplete);
+
+        using (var form = new Form())
+        {
+            var control = (DataConnectionUIControl)Factory.CreateObject(typeof(DataConnectionUIControl));
+            control.Initialize(properties);
+            control.LoadProperties();
+            form.Controls.Add(control);
+            form.Show();
+            Application.DoEvents();
+            Func<string, Control> find = name => control.Controls.Find(name, true).Single();
+            Assert.True(((RadioButton)find("radioButtonHost")).Checked);
+            Assert.Equal("myhost:30015", find("textBoxHost").Text);
+            Assert.True(find("textBoxDatabase").Enabled);
+            Assert.False(find("comboBoxDSN").Enabled);
+            Assert.True(((TextBox)find("textBoxPwd")).UseSystemPasswordChar);
+            Assert.True(find("groupBoxLogin").Top > find("groupBoxDataSource").Bottom);
+
+            find("textBoxUserID").Text = "  alice ";
+            Assert.Equal("alice", properties[Key("UserName")]);
+            ((RadioButton)find("radioButtonDSN")).Checked = true;
+            find("comboBoxDSN").Text = "HANADSN";
+            Assert.Null(properties[Key("Server")]);
+            Assert.Equal("HANADSN", properties[Key("DataSourceName")]);
+            Assert.False(find("textBoxDatabase").Enabled);
+
+            ((RadioButton)find("radioButtonNone")).Checked = true;
+            Assert.Null(properties[Key("DataSourceName")]);
+            Assert.True(properties.IsComplete);
+            find("textBoxPwd").Text = "";
+            Assert.False(properties.IsComplete);
+        }
+    }
+
+    [Fact]
+    public void EnumeratorListsEachObjectType()
+    {
+        Assert.Equal(new[] { "localhost" }, Names("", null, null));
+        Assert.Equal(new[] { "SYSTEM" }, Names("Schema", null, null));
+        Assert.Equal(new[] { "DEPT", "EMP" }, Names("Table", null, "SYSTEM", null));
+        Assert.Equal(new[] { "ID", "NAME", "PAY", "DEPT_ID" }, Names("TableColumn", null, "SYSTEM", "EMP", null));
+        Assert.Equal(new[] { "STAFF" }, Names("View", null, "SYSTEM", null));
+        Assert.Equal(new[] { "NAME", "DEPARTMENT" }, Names("ViewColumn", null, "SYSTEM", "STAFF", null));
+        Assert.Equal(new[] { "DOUBLED", "HEADCOUNT" }, Names("Procedure", null, "SYSTEM", null));
+        Assert.Equal(new[] { "DOUBLED" }, Names("Function", null, "SYSTEM", null));
+        Assert.Equal(new[] { "DEPT", "N" }, Names("ProcedureParameter", null, "SYSTEM", "HEADCOUNT", null));
+        Assert.Equal(new[] { "DEPT", "N" }, Names("ProcedureColumn", null, "SYSTEM", "HEADCOUNT", null));
+        Assert.Equal(new[] { "PK_DEPT" }, Names("TableUniqueKey", null, "SYSTEM", "DEPT", null).Take(1));
+        Assert.Equal(new[] { "ID" }, Names("TableUniqueKeyColumn", null, "SYSTEM", "EMP", null, null));
+        Assert.Single(Names("TableForeignKey", null, "SYSTEM", "EMP", null));
+        Assert.Equal(new[] { "DEPT_ID" }, Names("TableForeignKeyColumn", null, "SYSTEM", "EMP", null, null));
+        Assert.Empty(Names("Table", null, "SYSTEM", "NOPE"));
+    }
+
+    [Fact]
+    public void IdentifiersAreExpandedContractedAndQuoted()
+    {
+        DataConnection connection;
+        DataConnectionSupport support = Support(out connection);
+        var resolver = (DataObjectIdentifierResolver)support.GetService(typeof(DataObjectIdentifierResolver));
+        Assert.Equal(new object[] { "", "SYSTEM", "EMP" }, resolver.ExpandIdentifier("Table", new object[] { "SYSTEM", "EMP" }));
+        Assert.Equal(new object[] { "SYSTEM", "EMP", "ID" }, resolver.ContractIdentifier("TableColumn", new object[] { "", "SYSTEM", "EMP", "ID" }));
+        Assert.Equal(new object[] { "srv" }, resolver.ContractIdentifier("", new object[] { "srv" }));
+        Assert.Throws<InvalidOperationException>(() => resolver.ExpandIdentifier("Table", new object[] { "a", "b", "c", "d" }));
+        Assert.Throws<NotSupportedException>(() => resolver.ExpandIdentifier("Domain", null));
+
+        var converter = (DataObjectIdentifierConverter)support.GetService(typeof(DataObjectIdentifierConverter));
+        Assert.Equal("\"SYSTEM\".\"Staff list\"", converter.ConvertToString("Table", new object[] { null, " SYSTEM ", "Staff list" }));
+        Assert.Equal("\"SYSTEM\".\"EMP\"", converter.ConvertToString("Table", new object[] { "", "\"SYSTEM\"", "\"EMP" }));
+    }
+
+    [Fact]
+    public void DataSourceInformationAndBrowseDataCommand()
+    {
+        DataConnection connection;
+        Support(out connection);
+        Assert.Equal("\"", connection.SourceInformation["IdentifierOpenQuote"]);
+        Assert.Equal(":", connection.SourceInformation["ParameterPrefix"]);
+        Assert.Equal(false, connection.SourceInformation["CatalogSupported"]);
+        Assert.Equal(DataParameterDirection.In | DataParameterDirection.Out | DataParameterDirection.ReturnValue,
+            connection.SourceInformation["CommandParameterSupport"]);
+
+        var handler = (DataViewCommandHandler)Activator.CreateInstance(typeof(HanaPackage).Assembly.GetType("Sap.VSPackage.Hana.DDEXDataViewCommandHandler"), true);
+        handler.Initialize(new DataViewHierarchyAccessor(connection, new Dictionary<int, object[]> { { 7, new object[] { "", "SYSTEM", "EMP" } } }, new[] { 7 }));
+        var browse = new OleCommand(new Guid("501822E1-B5AF-11d0-B4DC-00A0C91506EF"), 0x2FE0);
+        Assert.True(handler.GetCommandStatus(new[] { 7 }, browse, OleCommandTextType.None, new OleCommandStatus()).Enabled);
+        Assert.Null(handler.ExecuteCommand(7, browse, OleCommandExecutionOption.DoDefault, null));
+        Assert.False(handler.GetCommandStatus(new[] { 7 }, new OleCommand(browse.GroupGuid, 1), OleCommandTextType.None, new OleCommandStatus()).Enabled);
+    }
+
+    [Fact]
+    public void MappedObjectConverterGivesTheColumnTypesMembers()
+    {
+        DataConnection connection;
+        Support(out connection);
+        var converter = (Microsoft.VisualStudio.Data.Framework.AdoDotNet.AdoDotNetMappedObjectConverter)Activator.CreateInstance(
+            typeof(HanaPackage).Assembly.GetType("Sap.VSPackage.Hana.HanaMappedObjectConverter"));
+        converter.Site = connection;
+        var mapped = (IDataMappedObjectConverter)converter;
+        Assert.Equal(typeof(decimal), mapped.ConvertToMappedMember("TableColumn", "FrameworkType", new object[] { "DECIMAL" }, null));
+        Assert.Equal(DbType.Int32, mapped.ConvertToMappedMember("TableColumn", "DbType", new object[] { "INTEGER" }, null));
+        Assert.Equal((int)HanaDbType.NVarChar, Convert.ToInt32(mapped.ConvertToMappedMember("TableColumn", "ProviderType", new object[] { "NVARCHAR" }, null)));
+        Assert.Throws<ArgumentException>(() => mapped.ConvertToMappedMember("TableColumn", "DbType", new object[] { "INTEGER" }, new object[0]));
+        Assert.Throws<ArgumentNullException>(() => mapped.ConvertToMappedMember("TableColumn", null, new object[] { "INTEGER" }, null));
+    }
+
+    [Fact]
+    public void DesignerHelpersCopyAnAdaptersCommandsAndParameters()
+    {
+        using (var connection = new HanaConnection(ConnectionString))
+        {
+            var select = new HanaCommand("SELECT ID, NAME FROM DEPT WHERE ID > ?") { CommandTimeout = 17 };
+            select.Parameters.Add(new HanaParameter("MIN", HanaDbType.Integer) { Value = 0, SourceColumn = "ID" });
+            var designed = new HanaDataAdapter(select);
+            designed.TableMappings.Add("Table", "Departments").ColumnMappings.Add("NAME", "DeptName");
+
+            Assert.True(Utility.IsDataAdapter(designed));
+            HanaDataAdapter adapter = Utility.CreateDataAdapter(connection, designed);
+            Assert.NotSame(select, adapter.SelectCommand);
+            Assert.Same(connection, adapter.SelectCommand.Connection);
+            Assert.Equal(17, adapter.SelectCommand.CommandTimeout);
+            HanaParameter copy = adapter.SelectCommand.Parameters[0];
+            Assert.Equal(new object[] { "MIN", HanaDbType.Integer, 0, "ID" }, new object[] { copy.ParameterName, copy.HanaDbType, copy.Value, copy.SourceColumn });
+            Assert.Equal("DeptName", adapter.TableMappings["Table"].ColumnMappings["NAME"].DataSetColumn);
+
+            connection.Open();
+            new HanaCommand("INSERT INTO DEPT VALUES (1, 'Sales')", connection).ExecuteNonQuery();
+            var data = new DataSet();
+            adapter.Fill(data);
+            Assert.Equal("Sales", data.Tables["Departments"].Rows[0]["DeptName"]);
+
+            using (HanaDataReader reader = new HanaCommand("SELECT ID FROM DEPT; SELECT NAME FROM EMP", connection).ExecuteReader())
+            {
+                DataTableMappingCollection mappings = Utility.GenerateTableMapping(reader);
+                Assert.Equal(new[] { "Table/DEPT", "Table1/EMP" }, mappings.Cast<DataTableMapping>().Select(m => m.SourceTable + "/" + m.DataSetTable));
+            }
+        }
+    }
+}
