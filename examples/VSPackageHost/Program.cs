@@ -53,8 +53,7 @@ namespace VSPackageHost
                 objects.SelectSingleNode("//d:RootType/d:Services/d:Service/@implementationType", ns).Value));
             enumerator.Site = connection;
             List(enumerator, "", null);
-            List(enumerator, "Schema", new object[] { null, null });
-            string schema = (string)connection.SourceInformation["DefaultSchema"] ?? "SYSTEM";
+            string schema = List(enumerator, "Schema", new object[] { null, null });
             foreach (XmlElement type in objects.SelectNodes("//d:Type", ns))
             {
                 string name = type.GetAttribute("name");
@@ -96,16 +95,20 @@ namespace VSPackageHost
             return 0;
         }
 
-        static void List(DataObjectEnumerator enumerator, string type, object[] restrictions)
+        // Prints the objects of a type; returns the last one's name.
+        static string List(DataObjectEnumerator enumerator, string type, object[] restrictions)
         {
             DataReader reader = enumerator.EnumerateObjects(type, null, restrictions, null, null);
             var rows = new List<string>();
+            string name = null;
             while (reader.Read())
             {
+                name = Enumerable.Range(0, reader.ItemCount).Where(i => reader.GetName(i) == "Name").Select(i => reader.GetItem(i) as string).FirstOrDefault();
                 rows.Add("(" + string.Join(", ", Enumerable.Range(0, reader.ItemCount).Select(i => reader.GetName(i) + "=" + reader.GetItem(i))) + ")");
             }
             reader.Close();
             Console.WriteLine("{0}: {1}", type.Length == 0 ? "Root" : type, string.Join(" ", rows));
+            return name;
         }
 
         // The user's database objects that Server Explorer shows.
