@@ -25,8 +25,12 @@ namespace VSPackageHost
                 : "Server=localhost:30015;Database=VSPACKAGE;UserName=SYSTEM;Password=manager";
             CreateObjects(connectionString);
 
+            // Visual Studio loads the package and, once sited, runs its Initialize, which proffers
+            // the factory; siting needs the Shell's WPF thread, so Initialize is called as SetSite would.
             Assembly package = typeof(Sap.VSPackage.Hana.HanaPackage).Assembly;
-            var factory = (DataProviderObjectFactory)Activator.CreateInstance(package.GetTypes().First(t => t.GUID == ObjectFactoryGuid));
+            var hanaPackage = new Sap.VSPackage.Hana.HanaPackage();
+            typeof(Sap.VSPackage.Hana.HanaPackage).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hanaPackage, null);
+            var factory = (DataProviderObjectFactory)((IServiceProvider)hanaPackage).GetService(package.GetTypes().First(t => t.GUID == ObjectFactoryGuid));
 
             // The Add Connection dialog.
             var properties = (DataConnectionProperties)factory.CreateObject(typeof(DataConnectionProperties));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.Data;
 using Sap.Data.Hana;
@@ -14,11 +15,16 @@ using Xunit;
 public class VSPackageTests
 {
     static readonly string ConnectionString = "Server=localhost:30015;Database=VS" + Guid.NewGuid().ToString("N") + ";UserName=SYSTEM;Password=manager";
-    static readonly DataProviderObjectFactory Factory = (DataProviderObjectFactory)Activator.CreateInstance(
-        typeof(HanaPackage).Assembly.GetTypes().First(t => t.GUID == new Guid("9A3F69D6-961A-48DA-A202-FF43F75BE4BC")));
+    static readonly DataProviderObjectFactory Factory;
 
     static VSPackageTests()
     {
+        // The factory the package proffers once Initialize has run (SetSite runs it inside Visual Studio).
+        var package = new HanaPackage();
+        typeof(HanaPackage).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(package, null);
+        Factory = (DataProviderObjectFactory)((IServiceProvider)package).GetService(
+            typeof(HanaPackage).Assembly.GetTypes().First(t => t.GUID == new Guid("9A3F69D6-961A-48DA-A202-FF43F75BE4BC")));
+
         using (var connection = new HanaConnection(ConnectionString))
         {
             connection.Open();
