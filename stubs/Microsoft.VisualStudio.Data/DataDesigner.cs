@@ -569,6 +569,7 @@ namespace Microsoft.VisualStudio.Data.Framework.AdoDotNet
                         case "DbType":
                             return frameworkType == typeof(string) ? DbType.String
                                 : frameworkType == typeof(byte[]) ? DbType.Binary
+                                : frameworkType == typeof(TimeSpan) ? DbType.Time
                                 : (DbType)Enum.Parse(typeof(DbType), frameworkType.Name);
                     }
                 }
