@@ -60,6 +60,7 @@ namespace Sap.Data.Hana
         private bool            _useInternalTransaction     = false;
         private ArrayList       _sourceColumnOrder          = new ArrayList();
         private bool[]          _isIdentity                 = null;
+        private long            _rowsCopied                 = 0;
 
         private const int       c_TimeoutDefaultValue       = 30;
         
@@ -175,6 +176,7 @@ namespace Sap.Data.Hana
             _insertCmd = null;
             _sourceColumnOrder.Clear();
             _isIdentity = null;
+            _rowsCopied = 0;
         }
 
         public int BatchSize
@@ -617,10 +619,11 @@ namespace Sap.Data.Hana
                             _insertCmd.Parameters.RemoveAt( i );
                     }
 
-                    // In batch mode the notify check runs once per batch with the batch's row
-                    // count, not a running total. That count is checked with the same modulo rule
-                    // as single rows.
-                    FireNotifyAfterEvent( rows, ref notifyAfter );
+                    // In batch mode the notify check runs once per batch with the running total
+                    // of the WriteToServer call, and fires when the batch passes a multiple of
+                    // NotifyAfter.
+                    _rowsCopied += rows;
+                    FireNotifyAfterEvent( _rowsCopied - rows, _rowsCopied, ref notifyAfter );
                     CheckBulkCopyRunTime( start );                    
                     _insertCmd.ExecuteNonQuery();
 
@@ -641,7 +644,7 @@ namespace Sap.Data.Hana
                         // The check receives the zero-based index of the row about to be inserted.
                         // With NotifyAfter 5, the event fires before the fifth row is sent,
                         // reporting 5.
-                        FireNotifyAfterEvent( rows, ref notifyAfter );
+                        FireNotifyAfterEvent( rows, rows + 1, ref notifyAfter );
                         _insertCmd.ExecuteNonQuery();                        
                         rows++;
                     }
@@ -708,15 +711,16 @@ namespace Sap.Data.Hana
             }
         }
         
-        private void FireNotifyAfterEvent( long rowCount, ref int notifyAfter )
+        private void FireNotifyAfterEvent( long rowsBefore, long rowCount, ref int notifyAfter )
         {
-            // Zero disables notifications. The event fires when rowCount + 1 is a multiple of
-            // NotifyAfter. The local copy is restored from _notifyAfter after each firing.
-            if ( notifyAfter != 0 && ( rowCount + 1 ) % notifyAfter == 0 )
+            // Zero disables notifications. The event fires when the count passes a multiple of
+            // NotifyAfter, reporting the count. The local copy is restored from _notifyAfter
+            // after each firing.
+            if ( notifyAfter != 0 && rowCount / notifyAfter > rowsBefore / notifyAfter )
             {
                 if ( HanaRowsCopied != null )
                 {
-                    HanaRowsCopiedEventArgs e   =   new HanaRowsCopiedEventArgs( rowCount + 1 );
+                    HanaRowsCopiedEventArgs e   =   new HanaRowsCopiedEventArgs( rowCount );
                     // While the handler runs, Close throws, so the copy cannot be disposed from
                     // inside its own progress event. The flag is cleared in the finally block even
                     // if the handler throws.

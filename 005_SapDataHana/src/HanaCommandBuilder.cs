@@ -27,23 +27,13 @@ namespace Sap.Data.Hana
 
         /// <summary>
         /// The adapter whose commands are generated; the adapter falls back on this builder for
-        /// a command it was not given.
+        /// a command it was not given (SetRowUpdatingHandler links the two, however the adapter
+        /// is set).
         /// </summary>
         public new HanaDataAdapter DataAdapter
         {
             get { return (HanaDataAdapter)base.DataAdapter; }
-            set
-            {
-                if (base.DataAdapter is HanaDataAdapter old && old.CommandBuilder == this)
-                {
-                    old.CommandBuilder = null;
-                }
-                base.DataAdapter = value;
-                if (value != null)
-                {
-                    value.CommandBuilder = this;
-                }
-            }
+            set { base.DataAdapter = value; }
         }
 
         public new HanaCommand GetInsertCommand()
@@ -98,13 +88,19 @@ namespace Sap.Data.Hana
 
         protected override void SetRowUpdatingHandler(DbDataAdapter adapter)
         {
+            HanaDataAdapter hanaAdapter = (HanaDataAdapter)adapter;
             if (adapter == base.DataAdapter)
             {
-                ((HanaDataAdapter)adapter).RowUpdating -= HanaRowUpdatingHandler;
+                hanaAdapter.RowUpdating -= HanaRowUpdatingHandler;
+                if (hanaAdapter.CommandBuilder == this)
+                {
+                    hanaAdapter.CommandBuilder = null;
+                }
             }
             else
             {
-                ((HanaDataAdapter)adapter).RowUpdating += HanaRowUpdatingHandler;
+                hanaAdapter.RowUpdating += HanaRowUpdatingHandler;
+                hanaAdapter.CommandBuilder = this;
             }
         }
 

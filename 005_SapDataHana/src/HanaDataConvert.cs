@@ -675,6 +675,10 @@ class HanaDataConvert
         {
           strVal = GetDateTimeOffsetString((DateTimeOffset)value);
         }
+        else if (value is char[])
+        {
+          strVal = new String((char[])value);
+        }
         // for the spatial data (2.0.35)
         else if (null != strValTypeName &&
           (strValTypeName.Equals("System.Data.Entity.Spatial.DbGeography") ||

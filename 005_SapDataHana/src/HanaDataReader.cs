@@ -24,6 +24,9 @@ namespace Sap.Data.Hana
         private int _rowsRead;
         private string[] _names = new string[0];
         private HanaDbType[] _types = new HanaDbType[0];
+        private readonly GetCharsInfo _charsInfo = new GetCharsInfo();
+        private int _charsOrdinal = -1;
+        private long _charsByte;
 
         internal HanaDataReader(HanaConnection conn, CommandBehavior behavior, int idReader, int recordsAffected, HanaCommand cmd, bool isFake)
         {
@@ -124,6 +127,7 @@ namespace Sap.Data.Hana
             {
                 _rowsRead++;
             }
+            _charsOrdinal = -1;
             return result;
         }
 
@@ -137,6 +141,7 @@ namespace Sap.Data.Hana
             HanaException.CheckException(IntPtr.Size == 8
                 ? PInvokeMethods64.HanaDataReader_NextResult(_idReader, ref nextResult)
                 : PInvokeMethods32.HanaDataReader_NextResult(_idReader, ref nextResult));
+            _charsOrdinal = -1;
             if (nextResult)
             {
                 _rowsRead = 0;
@@ -326,18 +331,71 @@ namespace Sap.Data.Hana
 
         /// <summary>
         /// Copies length characters of a text value from dataOffset on; with no buffer, returns
-        /// the value's length in characters.
+        /// the value's length in characters. The driver hands the text over in pieces of its
+        /// UTF-8 bytes; reading on from where the last call ended goes on from there, with
+        /// _charsInfo keeping the last character given and whether it was the first half of a
+        /// surrogate pair, whose second half the next call gives first.
         /// </summary>
-        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length)
+        public override unsafe long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length)
         {
-            string value = GetString(ordinal);
-            if (buffer == null)
+            byte[] bytes = new byte[4096];
+            char[] pair = new char[2];
+            int count = 0;
+            long chars = 0;
+            if (buffer == null || ordinal != _charsOrdinal || dataOffset <= _charsInfo.LastCharPosition)
             {
-                return value.Length;
+                _charsInfo.Init();
+                _charsOrdinal = buffer == null ? -1 : ordinal;
+                _charsByte = 0;
             }
-            int count = (int)Math.Max(0, Math.Min(length, value.Length - dataOffset));
-            value.CopyTo((int)dataOffset, buffer, bufferOffset, count);
-            return count;
+            while (buffer == null || count < length)
+            {
+                int bytesRead = 0;
+                long actualSize = 0;
+                fixed (byte* pBytes = bytes)
+                {
+                    HanaException.CheckException(IntPtr.Size == 8
+                        ? PInvokeMethods64.HanaDataReader_ReadChars(_idReader, ordinal, _charsByte, pBytes, 0, bytes.Length, ref bytesRead, ref actualSize)
+                        : PInvokeMethods32.HanaDataReader_ReadChars(_idReader, ordinal, _charsByte, pBytes, 0, bytes.Length, ref bytesRead, ref actualSize));
+                }
+                int at = 0;
+                for (int size; at < bytesRead && (buffer == null || count < length); at += size)
+                {
+                    size = bytes[at] < 0x80 ? 1 : bytes[at] < 0xE0 ? 2 : bytes[at] < 0xF0 ? 3 : 4;
+                    if (at + size > bytesRead)
+                    {
+                        break; // the rest of the character comes with the next piece
+                    }
+                    int n = System.Text.Encoding.UTF8.GetChars(bytes, at, size, pair, 0);
+                    if (buffer == null)
+                    {
+                        chars += n;
+                        continue;
+                    }
+                    for (int k = _charsInfo.LastCharIsHighSurrogate ? 1 : 0; k < n && count < length; k++)
+                    {
+                        if (++_charsInfo.LastCharPosition >= dataOffset)
+                        {
+                            buffer[bufferOffset + count++] = pair[k];
+                        }
+                        _charsInfo.LastCharIsHighSurrogate = k == 0 && n == 2;
+                    }
+                    if (_charsInfo.LastCharIsHighSurrogate)
+                    {
+                        return count; // the pair's bytes are read again for its second half
+                    }
+                    _charsByte += size;
+                }
+                if (buffer == null)
+                {
+                    _charsByte += at;
+                }
+                if (at == 0 || _charsByte >= actualSize)
+                {
+                    break;
+                }
+            }
+            return buffer == null ? chars : count;
         }
 
         public override IEnumerator GetEnumerator()

@@ -200,6 +200,7 @@ namespace Sap.Data.Hana{
             s_MetaDataCollections.Rows.Add(new object[] { c_MetaDataCollectionsKey, 0, 0 });
             s_MetaDataCollections.Rows.Add(new object[] { c_ProcedureParametersKey, 3, 3 });
             s_MetaDataCollections.Rows.Add(new object[] { c_ProceduresKey, 3, 3 });
+            s_MetaDataCollections.Rows.Add(new object[] { c_ReservedWordsKey, 0, 0 });
             s_MetaDataCollections.Rows.Add(new object[] { c_RestrictionsKey, 0, 0 });
             s_MetaDataCollections.Rows.Add(new object[] { c_TablesKey, 3, 3 });
             s_MetaDataCollections.Rows.Add(new object[] { c_UsersKey, 1, 1 });

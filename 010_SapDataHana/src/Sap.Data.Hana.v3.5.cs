@@ -756,6 +756,8 @@ namespace Sap.Data.Hana
 				catch (Exception)
 				{
 					ResetAsyncCommand();
+					_currentAsyncResult = null;
+					_isExecuting = false;
 					throw;
 				}
 
@@ -1526,6 +1528,8 @@ namespace Sap.Data.Hana
 				catch (Exception)
 				{
 					ResetAsyncCommand();
+					_currentAsyncResult = null;
+					_isExecuting = false;
 					throw;
 				}
 
@@ -1544,8 +1548,8 @@ namespace Sap.Data.Hana
 			{
 				HanaTrace.FunctionScopeEnter("<HanaCommand.EndExecuteNonQuery|API>", _objectId,
 						  		new string[] { "asyncResult" });
+				CheckAsyncResult(asyncResult, AsyncCommandType.ExecuteNonQuery);
 				AsyncCommandResult acr = (AsyncCommandResult)asyncResult;
-				CheckAsyncResult(acr, AsyncCommandType.ExecuteNonQuery);
 
 				_asyncController.WaitOne(); // wait for cancel or finish
 				int error;
@@ -1973,8 +1977,11 @@ namespace Sap.Data.Hana
 		/// </summary>
 		private void AsyncCallBack()
 		{
-			_currentAsyncResult.Complete();
+			// The End call waits on _asyncController, so it is released before the user's
+			// callback runs, which may call End itself.
+			AsyncCommandResult result = _currentAsyncResult;
 			_asyncController.Set();
+			result.Complete();
 		}
 
 		private void CheckNoExistingAsyncCmd()

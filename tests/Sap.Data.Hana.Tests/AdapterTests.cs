@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Sap.Data.Hana;
 using Xunit;
 
@@ -74,6 +75,33 @@ public class AdapterTests
             conn.Execute("UPDATE ITEM SET QTY = 99 WHERE ID = 3");
             table.Select("ID = 3")[0]["QTY"] = 31;
             Assert.Throws<DBConcurrencyException>(() => adapter.Update(table));
+        }
+    }
+
+    [Fact]
+    public void UpdatesThroughTheFactorysAdapterAndBuilderKeepingTheCallersKeys()
+    {
+        using (var conn = OpenWithTable())
+        {
+            System.Data.Common.DbProviderFactory factory = HanaFactory.Instance;
+            System.Data.Common.DbDataAdapter adapter = factory.CreateDataAdapter();
+            adapter.SelectCommand = factory.CreateCommand();
+            adapter.SelectCommand.CommandText = "SELECT ID, NAME, QTY FROM ITEM";
+            adapter.SelectCommand.Connection = conn;
+            System.Data.Common.DbCommandBuilder builder = factory.CreateCommandBuilder();
+            builder.DataAdapter = adapter;
+
+            var table = new DataTable();
+            adapter.Fill(table);
+            table.Rows.Add(40, "bolt", 4);
+            table.Rows.Add(50, "nut", 5);
+            table.Rows[0]["NAME"] = "screw";
+            table.Rows[1].Delete();
+            Assert.Equal(4, adapter.Update(table));
+            Assert.Equal("bolt,nut", string.Join(",", new HanaCommand("SELECT NAME FROM ITEM WHERE ID IN (40, 50) ORDER BY ID", conn)
+                .ExecuteReader().Cast<System.Data.Common.DbDataRecord>().Select(r => r.GetString(0))));
+            Assert.Equal("screw", new HanaCommand("SELECT NAME FROM ITEM WHERE ID = 1", conn).ExecuteScalar());
+            Assert.Equal(0L, new HanaCommand("SELECT COUNT(*) FROM ITEM WHERE ID = 2", conn).ExecuteScalar());
         }
     }
 

@@ -50,6 +50,30 @@ public class AsyncTests
         }
     }
 
+    [Fact]
+    public void EndsInsideTheCallbackAndRecoversFromFailedBegins()
+    {
+        using (var conn = Db.Open())
+        {
+            var command = new HanaCommand("INSERT INTO MISSING VALUES (1)", conn);
+            Assert.Throws<HanaException>(() => command.BeginExecuteNonQuery());
+            Assert.Throws<HanaException>(() => command.BeginExecuteReader());
+            command.CommandText = "CREATE TABLE MISSING (ID INTEGER)";
+            command.ExecuteNonQuery();
+
+            command.CommandText = "INSERT INTO MISSING VALUES (1)";
+            int rows = 0;
+            var done = new ManualResetEventSlim();
+            IAsyncResult result = command.BeginExecuteNonQuery(ar => { rows = command.EndExecuteNonQuery(ar); done.Set(); }, null);
+            Assert.True(done.Wait(10000));
+            Assert.Equal(1, rows);
+
+            result = command.BeginExecuteNonQuery();
+            Assert.Throws<ArgumentException>(() => command.EndExecuteNonQuery(new Foreign()));
+            Assert.Equal(1, command.EndExecuteNonQuery(result));
+        }
+    }
+
     class Foreign : IAsyncResult
     {
         public object AsyncState => null;

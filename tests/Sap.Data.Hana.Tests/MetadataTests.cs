@@ -23,6 +23,7 @@ public class MetadataTests
 
             DataTable collections = conn.GetSchema();
             Assert.Contains("Tables", Column(collections, "CollectionName"));
+            Assert.Contains("ReservedWords", Column(collections, "CollectionName"));
             foreach (string name in Column(collections, "CollectionName"))
             {
                 Assert.NotNull(conn.GetSchema(name));

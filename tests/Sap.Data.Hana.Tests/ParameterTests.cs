@@ -14,7 +14,7 @@ public class ParameterTests
 
             var byPosition = new HanaCommand("INSERT INTO P VALUES (?, ?, ?)", conn);
             byPosition.Parameters.AddWithValue("a", 1);
-            byPosition.Parameters.AddWithValue("b", "one");
+            byPosition.Parameters.AddWithValue("b", "one".ToCharArray());
             byPosition.Parameters.AddWithValue("c", 10);
             byPosition.ExecuteNonQuery();
 
@@ -39,6 +39,7 @@ public class ParameterTests
                 Assert.True(r.IsDBNull(1));
             }
             Assert.Equal(10, new HanaCommand("SELECT QTY FROM P WHERE ID = 1", conn).ExecuteScalar());
+            Assert.Equal("one", new HanaCommand("SELECT NAME FROM P WHERE ID = 1", conn).ExecuteScalar());
             Assert.Equal(5, new HanaCommand("SELECT QTY FROM P WHERE ID = 3", conn).ExecuteScalar());
         }
     }

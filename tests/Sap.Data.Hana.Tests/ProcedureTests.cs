@@ -35,6 +35,14 @@ public class ProcedureTests
             }
             Assert.Equal(15, call.Parameters["total"].Value);
 
+            var named = new HanaCommand("CALL TOTAL(:who, :total, :factor)", conn);
+            named.Parameters.Add(new HanaParameter("factor", HanaDbType.Integer) { Direction = ParameterDirection.InputOutput, Value = 3 });
+            named.Parameters.Add(new HanaParameter("total", HanaDbType.Integer) { Direction = ParameterDirection.Output });
+            named.Parameters.AddWithValue("who", "bob");
+            named.ExecuteNonQuery();
+            Assert.Equal(60, named.Parameters["total"].Value);
+            Assert.Equal(4, named.Parameters["factor"].Value);
+
             var derived = new HanaCommand("TOTAL", conn) { CommandType = CommandType.StoredProcedure };
             HanaCommandBuilder.DeriveParameters(derived);
             Assert.Equal(3, derived.Parameters.Count);
