@@ -118,18 +118,56 @@ API SQLSMALLINT DNetSQLGetDiagRec(SQLSMALLINT type, void *handle, SQLSMALLINT re
 
 /* ---------------------------------------------------------------- execution */
 
+/* The SQL text as UTF-8, which the caller frees. The SQLite driver's own conversion of wide SQL
+   text cuts it short when it holds characters of three UTF-8 bytes, so the bridge converts it and
+   hands the driver UTF-8 through the narrow calls. */
+static SQLCHAR *utf8_of(const SQLWCHAR *text)
+{
+    size_t n = 0;
+    while (text[n]) n++;
+    unsigned char *out = malloc(n * 3 + 1), *o = out;
+    for (size_t i = 0; i < n; i++) {
+        uint32_t u = text[i];
+        if (u >= 0xD800 && u < 0xDC00 && text[i + 1] >= 0xDC00 && text[i + 1] < 0xE000)
+            u = 0x10000 + ((u - 0xD800) << 10) + (uint32_t)(text[++i] - 0xDC00);
+        if (u < 0x80) {
+            *o++ = (unsigned char)u;
+        } else if (u < 0x800) {
+            *o++ = (unsigned char)(0xC0 | u >> 6);
+        } else if (u < 0x10000) {
+            *o++ = (unsigned char)(0xE0 | u >> 12);
+            *o++ = (unsigned char)(0x80 | (u >> 6 & 0x3F));
+        } else {
+            *o++ = (unsigned char)(0xF0 | u >> 18);
+            *o++ = (unsigned char)(0x80 | (u >> 12 & 0x3F));
+            *o++ = (unsigned char)(0x80 | (u >> 6 & 0x3F));
+        }
+        if (u >= 0x80) *o++ = (unsigned char)(0x80 | (u & 0x3F));
+    }
+    *o = 0;
+    return out;
+}
+
+/* The plug-in gives the whole text's length; the text ends in a null. */
 API SQLSMALLINT DNetSQLExecDirect(void *hstmt, SQLWCHAR *text, int32_t length)
 {
     Stmt *s = hstmt;
+    SQLCHAR *sql = utf8_of(text);
+    (void)length;
     SQLFreeStmt(s->h, SQL_CLOSE);
-    return SQLExecDirectW(s->h, text, length);
+    SQLRETURN rc = SQLExecDirect(s->h, sql, SQL_NTS);
+    free(sql);
+    return rc;
 }
 
 API SQLSMALLINT DNetSQLPrepare(void *hstmt, SQLWCHAR *text)
 {
     Stmt *s = hstmt;
+    SQLCHAR *sql = utf8_of(text);
     SQLFreeStmt(s->h, SQL_CLOSE);
-    return SQLPrepareW(s->h, text, SQL_NTS);
+    SQLRETURN rc = SQLPrepare(s->h, sql, SQL_NTS);
+    free(sql);
+    return rc;
 }
 
 API SQLSMALLINT DNetSQLNumParams(void *hstmt, int32_t *count, void **paramRow)
@@ -267,11 +305,19 @@ API int32_t DNetIsNull(void *row, SQLSMALLINT number)
     return !c || c->is_null;
 }
 
+/* size counts characters (UTF-16 units, as the caller's buffer does); the text is UTF-8, so the
+   bytes of up to that many characters are copied. */
 API void DNetGetString(void *row, SQLSMALLINT number, char *value, int32_t size)
 {
     Cell *c = cell(row, number);
-    SQLLEN n = c && !c->is_null ? c->length : 0;
-    if (n > size) n = size;
+    SQLLEN n = 0, total = c && !c->is_null ? c->length : 0;
+    for (int32_t units = 0; n < total; ) {
+        unsigned char lead = (unsigned char)c->data[n];
+        int bytes = lead < 0x80 ? 1 : lead < 0xE0 ? 2 : lead < 0xF0 ? 3 : 4;
+        units += bytes == 4 ? 2 : 1;
+        if (units > size || n + bytes > total) break;
+        n += bytes;
+    }
     if (n > 0) memcpy(value, c->data, (size_t)n);
     value[n] = 0;
 }

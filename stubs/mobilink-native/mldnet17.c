@@ -6,7 +6,8 @@
  *   - DNetPrintError writes the message id and its arguments as a line of the log: the file
  *     MLSTUB_LOG names, or standard error. The arguments arrive without a count, so the number
  *     each id takes is listed here.
- *   - DNetFreeConnect disconnects and frees the ODBC connection the host opened.
+ *   - DNetFreeConnect ends the connection's transaction (what was not committed is rolled back),
+ *     then disconnects and frees the ODBC connection the host opened.
  *   - The table data of a download is a list of table names; native_MakeTableInfo takes it as
  *     text, the names separated by commas, which is how the host of the tests and the example
  *     describes the tables it downloads.
@@ -44,6 +45,7 @@ API void DNetFreeConnect(void *factory, void **data, void **handle)
 {
     (void)factory;
     if (*handle) {
+        SQLEndTran(SQL_HANDLE_DBC, *handle, SQL_ROLLBACK); /* the driver does not disconnect inside one */
         SQLDisconnect(*handle);
         SQLFreeHandle(SQL_HANDLE_DBC, *handle);
     }

@@ -8,9 +8,9 @@ using Xunit;
 
 public class MobiLinkTests
 {
-    static MLDBConnection Open()
+    static MLDBConnection Open(string file = null)
     {
-        string file = Path.Combine(Path.GetTempPath(), "ml-" + Guid.NewGuid().ToString("N") + ".db");
+        file = file ?? Path.Combine(Path.GetTempPath(), "ml-" + Guid.NewGuid().ToString("N") + ".db");
         return new MLDBConnection(ServerConnection.Open(file));
     }
 
@@ -115,6 +115,26 @@ public class MobiLinkTests
         Assert.Throws<FatalException>(() => conn.Commit());
         Assert.Throws<FatalException>(() => conn.CreateCommand());
         conn.Close();
+    }
+
+    [Fact]
+    public void ReadsTextWholeAndGivesTheConnectionBackUnlocked()
+    {
+        string file = Path.Combine(Path.GetTempPath(), "ml-" + Guid.NewGuid().ToString("N") + ".db");
+        MLDBConnection conn = Open(file);
+        Run(conn, "CREATE TABLE c (s VARCHAR(4), w NVARCHAR(6))");
+        Run(conn, "INSERT INTO c VALUES ('\u00e9\u00e8\u00ea\u00eb', '\u6771\u4eac\u5927\u962a\u540d\u53e4')");
+        conn.Commit();
+        Run(conn, "INSERT INTO c VALUES ('x', 'y')");
+        DBCommand query = conn.CreateCommand();
+        query.CommandText = "SELECT s, w FROM c";
+        Assert.Equal(new object[] { "\u00e9\u00e8\u00ea\u00eb", "\u6771\u4eac\u5927\u962a\u540d\u53e4" }, query.ExecuteReader().NextRow());
+        conn.Close();
+
+        MLDBConnection other = Open(file);
+        Assert.Equal(1, Run(other, "DELETE FROM c"));
+        other.Commit();
+        other.Close();
     }
 
     // The server's log is a file the native library finds in its environment.
