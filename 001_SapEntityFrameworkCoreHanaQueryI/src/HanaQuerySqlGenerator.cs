@@ -69,6 +69,27 @@ public class HanaQuerySqlGenerator(
         => Visit(operand);
 
 
+    private ExistsExpression? _existsAsResult;
+
+    /// <summary>
+    /// Notes the EXISTS that a select without tables gives as its only column
+    /// </summary>
+    /// <param name="selectExpression">Select Expression being generated</param>
+    protected override Expression VisitSelect(SelectExpression selectExpression)
+    {
+        if (selectExpression.Tables.Count == 0 && selectExpression.Projection.Count == 1)
+        {
+            _existsAsResult = selectExpression.Projection[0].Expression switch
+            {
+                ExistsExpression exists => exists,
+                SqlUnaryExpression { OperatorType: ExpressionType.Not, Operand: ExistsExpression exists } => exists,
+                _ => _existsAsResult,
+            };
+        }
+
+        return base.VisitSelect(selectExpression);
+    }
+
     /// <summary>
     /// Generate the EXISTS clause in the Sql query
     /// </summary>
@@ -76,10 +97,10 @@ public class HanaQuerySqlGenerator(
     /// <param name="negated">Indicates if the Exists condition is negated or not</param>
     protected override void GenerateExists(ExistsExpression existsExpression, bool negated)
     {
-        // The check runs on the text generated so far. Unless that text already ends in WHERE, a
-        // select from DUMMY is written first, so the EXISTS always stands in a WHERE clause.
-        var sql = Sql.ToString().Trim();
-        if (!sql.EndsWith("WHERE", StringComparison.OrdinalIgnoreCase))
+        // An EXISTS that is the result of a select without tables (top-level Any and All) is
+        // written as a select from DUMMY with the EXISTS as its WHERE clause; anywhere else, in a
+        // condition or beside other columns, it stands as it is.
+        if (existsExpression == _existsAsResult)
         {
             Sql.AppendLine(" 1 AS X FROM DUMMY WHERE ");
         }

@@ -312,6 +312,25 @@ namespace Sap.Data.Hana
             return (string)GetValue(ordinal, DotNetType.String);
         }
 
+#if NETCOREAPP
+        /// <summary>
+        /// DATE and TIME values give DateTime and TimeSpan; they are also read as DateOnly and
+        /// TimeOnly, the types they are written from.
+        /// </summary>
+        public override T GetFieldValue<T>(int ordinal)
+        {
+            if (typeof(T) == typeof(DateOnly))
+            {
+                return (T)(object)DateOnly.FromDateTime(GetDateTime(ordinal));
+            }
+            if (typeof(T) == typeof(TimeOnly))
+            {
+                return (T)(object)TimeOnly.FromTimeSpan((TimeSpan)GetValue(ordinal, DotNetType.TimeSpan));
+            }
+            return base.GetFieldValue<T>(ordinal);
+        }
+#endif
+
         /// <summary>
         /// Reads length bytes of a binary value from dataOffset on; with no buffer, returns the
         /// value's length.

@@ -61,6 +61,7 @@ public class CommandTests
                 Assert.Equal("abc", r.GetString(8));
                 Assert.Equal(new DateTime(2024, 2, 29), r.GetDateTime(9));
                 Assert.Equal(new TimeSpan(13, 14, 15), r.GetValue(10));
+                Assert.Equal(new TimeOnly(13, 14, 15), r.GetFieldValue<TimeOnly>(10));
                 Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5, 678), r.GetDateTime(11));
                 Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])r.GetValue(12));
                 Assert.True(r.GetBoolean(15));

@@ -88,6 +88,8 @@ public class SpatialAndScaffoldingTests
             conn.Open();
             conn.Execute("CREATE TABLE CUSTOMER (ID INTEGER PRIMARY KEY, NAME NVARCHAR(40) NOT NULL, HOME ST_POINT)");
             conn.Execute("CREATE TABLE ORDERS (ID INTEGER PRIMARY KEY, CUSTOMER_ID INTEGER NOT NULL REFERENCES CUSTOMER(ID), TOTAL DECIMAL(10,2))");
+            conn.Execute("CREATE UNIQUE INDEX CUSTOMER_NAME ON CUSTOMER (NAME)");
+            conn.Execute("CREATE INDEX ORDERS_TOTAL ON ORDERS (TOTAL)");
         }
 
         ScaffoldedModel plain = Scaffold(cs, typeof(HanaConnection).Assembly);
@@ -98,6 +100,10 @@ public class SpatialAndScaffoldingTests
         Assert.Contains("public decimal? Total { get; set; }", plain.AdditionalFiles.Single(f => f.Path == "Order.cs").Code);
         Assert.Contains("entity.ToTable(\"CUSTOMER\", \"SYSTEM\")", plain.ContextFile.Code);
         Assert.Contains(".IsRequired()", plain.ContextFile.Code);
+        Assert.Contains("entity.HasIndex(e => e.Name, \"CUSTOMER_NAME\").IsUnique();", plain.ContextFile.Code);
+        Assert.Contains("entity.HasIndex(e => e.Total, \"ORDERS_TOTAL\");", plain.ContextFile.Code);
+        Assert.Contains("entity.HasOne(d => d.Customer).WithMany(p => p.Orders)", plain.ContextFile.Code);
+        Assert.Contains(".HasForeignKey(d => d.CustomerId)", plain.ContextFile.Code);
 
         ScaffoldedModel spatial = Scaffold(cs, typeof(WithNetTopologySuite).Assembly);
         Assert.Contains("x => x.UseNetTopologySuite()", spatial.ContextFile.Code);

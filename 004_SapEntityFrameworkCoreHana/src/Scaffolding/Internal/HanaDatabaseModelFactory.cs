@@ -1,5 +1,6 @@
 using System.Data;
 using System.Data.Common;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Scaffolding;
 using Microsoft.EntityFrameworkCore.Scaffolding.Metadata;
 using Sap.Data.Hana;
@@ -7,8 +8,9 @@ using Sap.Data.Hana;
 namespace Sap.EntityFrameworkCore.Hana.Scaffolding.Internal;
 
 /// <summary>
-///     Reads the tables of a database, their columns with store type and nullability, and their
-///     primary keys, through the metadata collections of HanaConnection.GetSchema.
+///     Reads the tables of a database, their columns with store type and nullability, their
+///     primary keys, unique constraints, indexes and foreign keys, through the metadata
+///     collections of HanaConnection.GetSchema.
 /// </summary>
 public class HanaDatabaseModelFactory : DatabaseModelFactory
 {
@@ -54,9 +56,11 @@ public class HanaDatabaseModelFactory : DatabaseModelFactory
                     });
                 }
 
-                var keyColumns = connection.GetSchema("IndexColumns", [schema, name]).Rows.Cast<DataRow>()
-                    .Where(c => "PRIMARY KEY".Equals(c["CONSTRAINT"] as string, StringComparison.Ordinal))
+                var indexColumns = connection.GetSchema("IndexColumns", [schema, name]).Rows.Cast<DataRow>()
                     .OrderBy(c => Convert.ToInt32(c["POSITION"]))
+                    .ToList();
+                var keyColumns = indexColumns
+                    .Where(c => "PRIMARY KEY".Equals(c["CONSTRAINT"] as string, StringComparison.Ordinal))
                     .ToList();
                 if (keyColumns.Count > 0)
                 {
@@ -67,7 +71,63 @@ public class HanaDatabaseModelFactory : DatabaseModelFactory
                     }
                 }
 
+                // The other indexes: those whose constraint is UNIQUE are unique constraints.
+                foreach (var index in indexColumns.Except(keyColumns).GroupBy(c => (string)c["INDEX_NAME"]))
+                {
+                    var columns = index.Select(i => table.Columns.Single(c => c.Name == (string)i["COLUMN_NAME"]));
+                    if ((index.First()["CONSTRAINT"] as string)?.Contains("UNIQUE", StringComparison.Ordinal) == true)
+                    {
+                        var unique = new DatabaseUniqueConstraint { Table = table, Name = index.Key };
+                        columns.ToList().ForEach(unique.Columns.Add);
+                        table.UniqueConstraints.Add(unique);
+                    }
+                    else
+                    {
+                        var plain = new DatabaseIndex { Table = table, Name = index.Key };
+                        columns.ToList().ForEach(plain.Columns.Add);
+                        table.Indexes.Add(plain);
+                    }
+                }
+
                 model.Tables.Add(table);
+            }
+
+            // Foreign keys, once every table they may refer to is in the model.
+            foreach (var table in model.Tables)
+            {
+                foreach (var key in connection.GetSchema("ForeignKeys", [table.Schema, table.Name]).Rows.Cast<DataRow>()
+                    .OrderBy(c => Convert.ToInt32(c["POSITION"]))
+                    .GroupBy(c => (string)c["CONSTRAINT_NAME"]))
+                {
+                    var principal = model.Tables.SingleOrDefault(t => t.Schema == key.First()["REFERENCED_SCHEMA_NAME"] as string
+                                                                      && t.Name == key.First()["REFERENCED_TABLE_NAME"] as string);
+                    if (principal == null)
+                    {
+                        continue;
+                    }
+
+                    var foreignKey = new DatabaseForeignKey
+                    {
+                        Table = table,
+                        Name = key.Key,
+                        PrincipalTable = principal,
+                        OnDelete = (key.First()["DELETE_RULE"] as string) switch
+                        {
+                            "CASCADE" => ReferentialAction.Cascade,
+                            "SET NULL" => ReferentialAction.SetNull,
+                            "SET DEFAULT" => ReferentialAction.SetDefault,
+                            "RESTRICT" => ReferentialAction.Restrict,
+                            _ => ReferentialAction.NoAction,
+                        },
+                    };
+                    foreach (var column in key)
+                    {
+                        foreignKey.Columns.Add(table.Columns.Single(c => c.Name == (string)column["COLUMN_NAME"]));
+                        foreignKey.PrincipalColumns.Add(principal.Columns.Single(c => c.Name == (string)column["REFERENCED_COLUMN_NAME"]));
+                    }
+
+                    table.ForeignKeys.Add(foreignKey);
+                }
             }
 
             return model;
