@@ -123,7 +123,11 @@ namespace TestWizard
 
             // Next is offered only for what the page accepts: a product name, or an existing
             // package with a name and a valid code.
-            if (parent.wizData.newMSI) productNameBox_TextChanged(this, EventArgs.Empty); else getInfoForOldMSI();
+            if (parent.wizData.newMSI == true)
+                productNameBox_TextChanged(this, EventArgs.Empty);
+            else
+                getInfoForOldMSI();
+
             this.Banner.Title = parent.wizData.res.GetString("product_code_title");
             this.Banner.Subtitle = parent.wizData.res.GetString("product_code_subtitle");
             this.productNameLabel.Text = parent.wizData.res.GetString("product_name_label");
@@ -202,7 +206,7 @@ namespace TestWizard
                 this.existingProductNameBox.Enabled = false;
                 parent.wizData.newMSI = true;
 
-                this.SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
+                productNameBox_TextChanged(this, EventArgs.Empty);
 
                 if (parent.wizData.isWin64)
                 {

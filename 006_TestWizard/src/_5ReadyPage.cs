@@ -40,6 +40,20 @@ namespace TestWizard
 
             this.label1.Text = parent.wizData.res.GetString("ready_label");
         }
+
+        /// <summary>
+        /// Creates the package the earlier pages describe; the wizard ends once it is written.
+        /// </summary>
+        public override void OnWizardNext(WizardPageEventArgs e)
+        {
+            TestWizardSheet parent = (TestWizardSheet)this.GetWizard();
+
+            if (!parent.wizData.CreateMSI())
+            {
+                MessageBox.Show(parent.wizData.res.GetString("create_failed") + parent.wizData.msiName, parent.Text);
+                e.Cancel = true;
+            }
+        }
         
         #region Windows Form Designer generated code
         /// <summary> 

@@ -133,15 +133,24 @@ namespace Wizard.UI
         internal void SetButtons(WizardButtons buttons)
         {
             _back.Enabled = (buttons & WizardButtons.Back) != 0 && _current > 0;
-            _next.Enabled = (buttons & WizardButtons.Next) != 0 && _current < Pages.Count - 1;
-            _finish.Enabled = (buttons & WizardButtons.Finish) != 0 || _current == Pages.Count - 1;
+            _next.Enabled = (buttons & WizardButtons.Next) != 0;
+            _finish.Enabled = (buttons & WizardButtons.Finish) != 0;
         }
 
+        /// <summary> Next on the last page, once that page has done its work, ends the wizard. </summary>
         private void MoveNext()
         {
             var e = new WizardPageEventArgs();
             CurrentPage.OnWizardNext(e);
-            if (!e.Cancel)
+            if (e.Cancel)
+            {
+                return;
+            }
+            if (_current == Pages.Count - 1)
+            {
+                Close();
+            }
+            else
             {
                 ShowPage(_current + 1);
             }

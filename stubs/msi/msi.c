@@ -1,9 +1,11 @@
 /*
  * Stand-in for Windows Installer's msi.dll, for the calls the install wizard (006_TestWizard)
- * makes: MsiOpenDatabase, MsiDatabaseOpenView, MsiViewExecute, MsiViewFetch and
- * MsiRecordGetString. Windows Installer is not on these machines; the work is handed to
- * Debian's libmsi (msitools), which reads and queries the same package files. A handle is the
- * libmsi object itself. Return codes follow msi.dll: 0 is success, 259 (ERROR_NO_MORE_ITEMS) ends
+ * makes to read a package (MsiOpenDatabase, MsiDatabaseOpenView, MsiViewExecute, MsiViewFetch,
+ * MsiRecordGetString) and to create one (MsiCreateRecord, MsiRecordSetString,
+ * MsiRecordSetInteger, MsiGetSummaryInformation, MsiSummaryInfoSetProperty,
+ * MsiSummaryInfoPersist, MsiDatabaseCommit, MsiCloseHandle). Windows Installer is not on these
+ * machines; the work is handed to Debian's libmsi (msitools), which reads, queries and writes
+ * the same package files. A handle is the libmsi object itself. Return codes follow msi.dll: 0 is success, 259 (ERROR_NO_MORE_ITEMS) ends
  * a fetch, 234 (ERROR_MORE_DATA) a buffer too small, 110 (ERROR_OPEN_FAILED) and 1627
  * (ERROR_FUNCTION_FAILED) failures.
  */
@@ -15,12 +17,74 @@
 
 enum { OK = 0, OPEN_FAILED = 110, MORE_DATA = 234, NO_MORE_ITEMS = 259, INVALID_HANDLE = 6, FUNCTION_FAILED = 1627 };
 
-/* The persist argument is a predefined mode in msi.dll; 0 opens the package read-only. */
+/* The persist argument is a predefined mode in msi.dll: 0 opens the package read-only, 3 and 4
+   create a new one, 1 and 2 open it for changes. */
 API uint32_t MsiOpenDatabase(const char *path, const char *persist, void **database)
 {
-    (void)persist;
-    *database = libmsi_database_new(path, LIBMSI_DB_FLAGS_READONLY, NULL, NULL);
+    uintptr_t mode = (uintptr_t)persist;
+    *database = libmsi_database_new(path, mode == 0 ? LIBMSI_DB_FLAGS_READONLY : mode >= 3 ? LIBMSI_DB_FLAGS_CREATE : 0,
+                                    NULL, NULL);
     return *database ? OK : OPEN_FAILED;
+}
+
+API uint32_t MsiDatabaseCommit(void *database)
+{
+    if (!database) return INVALID_HANDLE;
+    return libmsi_database_commit(database, NULL) ? OK : FUNCTION_FAILED;
+}
+
+API uint32_t MsiCloseHandle(void *handle)
+{
+    if (handle) g_object_unref(handle);
+    return OK;
+}
+
+API void *MsiCreateRecord(uint32_t count)
+{
+    return libmsi_record_new(count);
+}
+
+/* A null or empty value makes the field null. */
+API uint32_t MsiRecordSetString(void *record, int32_t field, const uint16_t *value)
+{
+    if (!record) return INVALID_HANDLE;
+    gchar *text = value && *value ? g_utf16_to_utf8(value, -1, NULL, NULL, NULL) : NULL;
+    gboolean ok = libmsi_record_set_string(record, (guint)field, text);
+    g_free(text);
+    return ok ? OK : FUNCTION_FAILED;
+}
+
+API uint32_t MsiRecordSetInteger(void *record, int32_t field, int32_t value)
+{
+    if (!record) return INVALID_HANDLE;
+    return libmsi_record_set_int(record, (guint)field, value) ? OK : FUNCTION_FAILED;
+}
+
+/* The summary information of an open package; the path form (no database) is not offered. */
+API uint32_t MsiGetSummaryInformation(void *database, const uint16_t *path, uint32_t updateCount, void **summary)
+{
+    (void)path;
+    *summary = database ? libmsi_summary_info_new(database, updateCount, NULL) : NULL;
+    return *summary ? OK : FUNCTION_FAILED;
+}
+
+/* The type is a VARIANT type: VT_I2 (2) and VT_I4 (3) take the number, VT_LPSTR (30) the text. */
+API uint32_t MsiSummaryInfoSetProperty(void *summary, uint32_t property, uint32_t type, int32_t number, void *filetime,
+                                       const uint16_t *value)
+{
+    (void)filetime;
+    if (!summary) return INVALID_HANDLE;
+    if (type != 30) return libmsi_summary_info_set_int(summary, property, number, NULL) ? OK : FUNCTION_FAILED;
+    gchar *text = value ? g_utf16_to_utf8(value, -1, NULL, NULL, NULL) : g_strdup("");
+    gboolean ok = libmsi_summary_info_set_string(summary, property, text, NULL);
+    g_free(text);
+    return ok ? OK : FUNCTION_FAILED;
+}
+
+API uint32_t MsiSummaryInfoPersist(void *summary)
+{
+    if (!summary) return INVALID_HANDLE;
+    return libmsi_summary_info_persist(summary, NULL) ? OK : FUNCTION_FAILED;
 }
 
 API uint32_t MsiDatabaseOpenView(void *database, const uint16_t *query, void **view)

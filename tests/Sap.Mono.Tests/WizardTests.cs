@@ -39,6 +39,20 @@ public class WizardTests : IDisposable
         Application.DoEvents();
     }
 
+    // The package as msitools reads it: a table exported, or the summary information.
+    static string MsiInfo(string command, string package, string table = "")
+    {
+        var start = new System.Diagnostics.ProcessStartInfo("msiinfo", command + " \"" + package + "\" " + table)
+        {
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+        };
+        using (var process = System.Diagnostics.Process.Start(start))
+        {
+            return process.StandardOutput.ReadToEnd();
+        }
+    }
+
     [Fact]
     public void CreatesANewInstallThroughFeaturesDestinationAndReady()
     {
@@ -50,6 +64,7 @@ public class WizardTests : IDisposable
         Find<TextBox>("productNameBox").Text = "";
         Assert.False(Enabled("nextButton"));
         Find<TextBox>("productNameBox").Text = "Shop";
+        Find<CheckBox>("checkBox1").Checked = true;
         Assert.Equal(Environment.Is64BitOperatingSystem, Find<CheckBox>("checkBox1").Enabled);
         Guid.Parse(data.productCode);
         Assert.Equal(data.targetMsiDir + "sqlany17.msi", data.msiName);
@@ -75,7 +90,31 @@ public class WizardTests : IDisposable
         Assert.True(Directory.Exists(data.targetMsiDir));
         Assert.IsType<_5ReadyPage>(_sheet.CurrentPage);
         Assert.Equal("Click Next to create the MSI file.", Find<Label>("label1").Text);
-        Assert.True(Enabled("finishButton"));
+        Assert.True(Enabled("nextButton"));
+        Assert.False(Enabled("finishButton"));
+
+        Next();
+        Assert.False(_sheet.Visible);
+        string properties = MsiInfo("export", data.msiName, "Property");
+        Assert.Contains("ProductName\tShop", properties);
+        Assert.Contains("ProductCode\t" + data.productCode, properties);
+        Assert.Contains("UpgradeCode\t" + data.upgradeCode, properties);
+        Assert.Contains("ProductVersion\t17.0.0.0", properties);
+        string features = MsiInfo("export", data.msiName, "Feature");
+        Assert.Contains("Samples\t\tSamples\t", features);
+        Assert.Contains("ADONET\tClient\tADO.NET provider\t", features);
+        Assert.DoesNotContain("ODBC", features);
+        Assert.Contains("Server64\tServer\t", features);
+        Assert.Contains("ModuleID", MsiInfo("export", data.msiName, "ModuleSignature"));
+        Assert.Contains("Template: x64;0", MsiInfo("suminfo", data.msiName));
+    }
+
+    [Fact]
+    public void OffersNextOnlyWithAProductName()
+    {
+        Find<RadioButton>("upgradeInstallButton").Checked = true;
+        Find<RadioButton>("newInstallButton").Checked = true;
+        Assert.False(Enabled("nextButton"));
     }
 
     [Fact]
@@ -99,8 +138,23 @@ public class WizardTests : IDisposable
         Assert.False(data.treeView1.Nodes["Client"].Nodes["ADONET"].Checked);
         Assert.False(data.treeView1.Nodes["Samples"].Checked);
 
+        Next();
+        Next();
+        Next();
+        string properties = MsiInfo("export", data.msiName, "Property");
+        Assert.Contains("ProductName\tOld Product", properties);
+        Assert.Contains("ProductCode\t{6F1B2C3D-4E5F-4A6B-8C7D-9E0F1A2B3C4D}", properties);
+        Assert.Contains("UpgradeCode\t{0A1B2C3D-4E5F-4061-8273-94A5B6C7D8E9}", properties);
+        Assert.Equal(new[] { "Client", "ODBC" }, MsiInfo("export", data.msiName, "Feature").Split('\n').Skip(3)
+            .Where(l => l.Length > 0).Select(l => l.Split('\t')[0]).ToArray());
+    }
+
+    [Fact]
+    public void RejectsAFileThatIsNoPackage()
+    {
+        Find<RadioButton>("upgradeInstallButton").Checked = true;
+
         // A file that is no package leaves only Back.
-        _sheet.Controls.Find("backButton", true).Cast<Button>().Single().PerformClick();
         Find<TextBox>("oldMSIBox").Text = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "features.xml");
         Assert.False(Enabled("nextButton"));
     }
