@@ -1,6 +1,7 @@
 using System;
 using Microsoft.VisualStudio.Data;
 using System.Windows.Forms;
+using System.Data;
 using System.Data.Common;
 
 namespace Sap.VSPackage.Hana
@@ -70,8 +71,8 @@ namespace Sap.VSPackage.Hana
         }
 
         /// <summary>
-        /// Reads the connection string of the connection behind the selection; items[0] assumes at
-        /// least one item is selected.
+        /// Shows the rows of the selected table or view in a window, read on the connection behind
+        /// the selection; items[0] assumes at least one item is selected.
         /// </summary>
         private void BrowseData()
         {
@@ -80,12 +81,36 @@ namespace Sap.VSPackage.Hana
 
             // Get the identifier of the first selected item
             object[] objId = DataViewHierarchyAccessor.GetObjectIdentifier(items[0]);
+            string name = new HanaDataObjectIdentifierConverter(DataViewHierarchyAccessor.Connection).ConvertToString(HanaDataObjectTypes.Table, objId);
 
             // Using the DataViewHierarchyAccessor, we can get the connection object
             DbConnection cn = DataViewHierarchyAccessor.Connection.GetLockedProviderObject() as DbConnection;
             string connectionString = cn.ConnectionString;
-            // The provider object is unlocked after its connection string has been read.
-            DataViewHierarchyAccessor.Connection.UnlockProviderObject();
+            // The rows are read on this connection itself: the string an open connection gives back
+            // holds no password.
+            DataTable rows = new DataTable(name);
+            try
+            {
+                if (cn.State != ConnectionState.Open)
+                {
+                    cn.Open();
+                }
+                DbCommand select = cn.CreateCommand();
+                select.CommandText = "SELECT * FROM " + name;
+                using (DbDataReader reader = select.ExecuteReader())
+                {
+                    rows.Load(reader);
+                }
+            }
+            finally
+            {
+                // The provider object is unlocked once its rows have been read.
+                DataViewHierarchyAccessor.Connection.UnlockProviderObject();
+            }
+
+            Form window = new Form { Text = name, Width = 600, Height = 400 };
+            window.Controls.Add(new DataGridView { Dock = DockStyle.Fill, DataSource = rows, ReadOnly = true });
+            window.Show();
         }
     }
 }

@@ -1,13 +1,13 @@
 // What Visual Studio's data designer does with the package, on the DDEX stand-in: it finds the
-// package's provider object factory, shows the connection control, opens a connection and lists
-// its objects through the enumerator, identifier services, mapped-object converter and command
-// handler that the package's DDEX XML names.
+// package's provider object factory, shows the connection control and the provider's connection
+// dialog, opens a connection and shows Server Explorer's tree of its objects as the package's DDEX
+// XML lays it out, a column's mapped types, its identifier services and the browse-data command.
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml;
 using Microsoft.VisualStudio.Data;
 using Sap.Data.Hana;
 
@@ -46,27 +46,43 @@ namespace VSPackageHost
                 Console.WriteLine("Connection dialog: {0} (complete: {1})", properties.ToFullString(), properties.IsComplete);
             }
 
+            // A wrong password inside Visual Studio: the provider loads the package's
+            // HanaDataObjectFactory by name and shows its connection dialog. The example plays the
+            // user, who types the password again and presses OK.
+            EventHandler user = null;
+            user = (sender, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (dialog != null)
+                {
+                    Application.Idle -= user;
+                    dialog.Controls.Find("textBoxPwd", true)[0].Text = "manager";
+                    ((Button)dialog.AcceptButton).PerformClick();
+                }
+            };
+            Application.Idle += user;
+            object objectFactory = package.CreateInstance("Sap.VSPackage.Hana.HanaDataObjectFactory");
+            object connectDialog = objectFactory.GetType().GetMethod("CreateConnectionDialog2").Invoke(objectFactory,
+                new object[] { null, connectionString.Replace("Password=manager", "Password=wrong") });
+            Console.WriteLine("Connection dialog gave back: {0}", connectDialog.GetType().GetProperty("ConnectionString").GetValue(connectDialog));
+
             var support = (DataConnectionSupport)factory.CreateObject(typeof(DataConnectionSupport));
             var connection = new DataConnection(support, properties.ToFullString());
 
-            // The objects, with the enumerator that the object support XML names for each type.
-            XmlDocument objects = ((DataObjectSupport)support.GetService(typeof(DataObjectSupport))).Document;
-            var ns = new XmlNamespaceManager(objects.NameTable);
-            ns.AddNamespace("d", objects.DocumentElement.NamespaceURI);
-            var enumerator = (DataObjectEnumerator)Activator.CreateInstance(package.GetType(
-                objects.SelectSingleNode("//d:RootType/d:Services/d:Service/@implementationType", ns).Value));
-            enumerator.Site = connection;
-            List(enumerator, "", null);
-            string schema = List(enumerator, "Schema", new object[] { null, null });
-            foreach (XmlElement type in objects.SelectNodes("//d:Type", ns))
+            // Server Explorer's tree, as the view support XML lays it out, with the objects the
+            // object support XML's Enumerate actions list.
+            var objects = (DataObjectSupport)support.GetService(typeof(DataObjectSupport));
+            var views = (DataViewSupport)support.GetService(typeof(DataViewSupport));
+            DataViewNode root = views.CreateConnectionNode(connection, objects);
+            Print(root, "");
+
+            // The columns of a table with their generic types, mapped from their native type.
+            DataViewNode employees = Find(root, "EMPLOYEES");
+            foreach (DataViewNode column in employees.Children.Where(n => n.TypeName == "TableColumn"))
             {
-                string name = type.GetAttribute("name");
-                string parent = name.StartsWith("Table") ? "EMPLOYEES" : name.StartsWith("View") ? "STAFF" : name.StartsWith("Procedure") ? "HEADCOUNT" : null;
-                if (name != "Schema")
-                {
-                    List(enumerator, name, name.EndsWith("Column") || name.EndsWith("Key") || name.EndsWith("Parameter")
-                        ? new object[] { null, schema, parent, null } : new object[] { null, schema, null });
-                }
+                Console.WriteLine("Column {0}: {1}", column.DisplayName, string.Join(", ",
+                    new[] { "NativeDataType", "FrameworkDataType", "ProviderDbType", "ProviderDataType", "Nullable" }
+                        .Select(c => c + "=" + objects.GetConceptValue(connection, "TableColumn", column.Row, c))));
             }
 
             // Identifiers: completed, shortened and written as text.
@@ -74,45 +90,35 @@ namespace VSPackageHost
             object[] full = resolver.ExpandIdentifier("Table", new object[] { "EMPLOYEES" });
             Console.WriteLine("Table identifier: [{0}], contracted [{1}], as text {2}", string.Join(", ", full),
                 string.Join(", ", resolver.ContractIdentifier("Table", full)),
-                ((DataObjectIdentifierConverter)support.GetService(typeof(DataObjectIdentifierConverter))).ConvertToString("Table", new object[] { null, schema, "Staff list" }));
+                ((DataObjectIdentifierConverter)support.GetService(typeof(DataObjectIdentifierConverter))).ConvertToString("Table", employees.Identifier));
             Console.WriteLine("Data source: quotes {0}{1}, parameter prefix {2}", connection.SourceInformation["IdentifierOpenQuote"],
                 connection.SourceInformation["IdentifierCloseQuote"], connection.SourceInformation["ParameterPrefix"]);
 
-            // A column's mapped members.
-            var converter = (IDataMappedObjectConverter)Activator.CreateInstance(package.GetType(
-                objects.SelectSingleNode("//d:MappedType/d:Services/d:Service/@implementationType", ns).Value));
-            converter.GetType().GetProperty("Site").SetValue(converter, connection);
-            foreach (string member in new[] { "FrameworkType", "DbType", "ProviderType" })
+            // Browse Data on the EMPLOYEES node: the window with its rows.
+            OleCommandStatus status = views.ExecuteCommand(connection, employees, "BrowseData");
+            Application.DoEvents();
+            Form browse = Application.OpenForms.Cast<Form>().Last();
+            var grid = (DataGridView)browse.Controls[0];
+            Console.WriteLine("Browse data (enabled {0}): window {1}", status.Enabled, browse.Text);
+            foreach (DataRow row in ((DataTable)grid.DataSource).Rows)
             {
-                Console.WriteLine("NVARCHAR {0}: {1}", member, converter.ConvertToMappedMember("TableColumn", member, new object[] { "NVARCHAR" }, null));
+                Console.WriteLine("  " + string.Join(" | ", row.ItemArray));
             }
-
-            // The browse-data command on the EMPLOYEES node, with the handler the view support XML names.
-            XmlDocument views = ((DataViewSupport)support.GetService(typeof(DataViewSupport))).Document;
-            var binding = (XmlElement)views.SelectSingleNode("//*[local-name()='CommandBinding']");
-            var handler = (DataViewCommandHandler)Activator.CreateInstance(package.GetType(binding.GetAttribute("handler"), true), true);
-            handler.Initialize(new DataViewHierarchyAccessor(connection, new Dictionary<int, object[]> { { 1, full } }, new[] { 1 }));
-            var command = new OleCommand(new Guid(binding.GetAttribute("guid")), Convert.ToInt32(binding.GetAttribute("cmdid"), 16));
-            OleCommandStatus status = handler.GetCommandStatus(new[] { 1 }, command, OleCommandTextType.None, new OleCommandStatus());
-            handler.ExecuteCommand(1, command, OleCommandExecutionOption.DoDefault, null);
-            Console.WriteLine("Browse data: supported {0}, visible {1}, enabled {2}", status.Supported, status.Visible, status.Enabled);
             return 0;
         }
 
-        // Prints the objects of a type; returns the last one's name.
-        static string List(DataObjectEnumerator enumerator, string type, object[] restrictions)
+        static void Print(DataViewNode node, string indent)
         {
-            DataReader reader = enumerator.EnumerateObjects(type, null, restrictions, null, null);
-            var rows = new List<string>();
-            string name = null;
-            while (reader.Read())
+            Console.WriteLine(indent + node.DisplayName);
+            foreach (DataViewNode child in node.Children)
             {
-                name = Enumerable.Range(0, reader.ItemCount).Where(i => reader.GetName(i) == "Name").Select(i => reader.GetItem(i) as string).FirstOrDefault();
-                rows.Add("(" + string.Join(", ", Enumerable.Range(0, reader.ItemCount).Select(i => reader.GetName(i) + "=" + reader.GetItem(i))) + ")");
+                Print(child, indent + "  ");
             }
-            reader.Close();
-            Console.WriteLine("{0}: {1}", type.Length == 0 ? "Root" : type, string.Join(" ", rows));
-            return name;
+        }
+
+        static DataViewNode Find(DataViewNode node, string name)
+        {
+            return node.DisplayName == name ? node : node.Children.Select(c => Find(c, name)).FirstOrDefault(n => n != null);
         }
 
         // The user's database objects that Server Explorer shows.
@@ -128,6 +134,8 @@ namespace VSPackageHost
                 foreach (string sql in new[] {
                     "CREATE TABLE DEPARTMENTS (ID INTEGER PRIMARY KEY, NAME NVARCHAR(40) UNIQUE)",
                     "CREATE TABLE EMPLOYEES (ID INTEGER PRIMARY KEY, NAME NVARCHAR(40) NOT NULL, SALARY DECIMAL(10,2), DEPT_ID INTEGER REFERENCES DEPARTMENTS (ID))",
+                    "INSERT INTO DEPARTMENTS VALUES (1, 'Sales')",
+                    "INSERT INTO EMPLOYEES VALUES (1, 'Ann', 5000, 1), (2, 'Bob', 4200.50, 1)",
                     "CREATE VIEW STAFF AS SELECT E.NAME, D.NAME AS DEPARTMENT FROM EMPLOYEES E JOIN DEPARTMENTS D ON D.ID = E.DEPT_ID",
                     "CREATE PROCEDURE HEADCOUNT (IN DEPT INTEGER, OUT N INTEGER) AS BEGIN SELECT COUNT(*) INTO N FROM EMPLOYEES WHERE DEPT_ID = :DEPT; END",
                     "CREATE FUNCTION DOUBLED (X INTEGER) RETURNS INTEGER AS BEGIN SELECT 2 * :X FROM DUMMY; END" })

@@ -1,8 +1,9 @@
 // Stand-in for Visual Studio's data designer (DDEX): the base types a data provider's package
 // derives from and the host objects Visual Studio hands it. Visual Studio is not on these
 // machines; these are the types and members 012_SapVSPackageHana uses, plus the few entry points
-// through which the host reaches them. The AdoDotNet types do their work through the ADO.NET
-// provider that their invariant name names, found with DbProviderFactories.
+// through which the host reaches them, and the host's reading of the package's object and view
+// support XML (DataObjectSupport, DataViewSupport, DataViewNode). The AdoDotNet types do their work
+// through the ADO.NET provider that their invariant name names, found with DbProviderFactories.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -131,31 +132,226 @@ namespace Microsoft.VisualStudio.Data
         }
     }
 
-    /// <summary> The XML, embedded in the provider's package, that describes its data objects. </summary>
+    /// <summary>
+    /// The XML, embedded in the provider's package, that describes its data objects
+    /// (VSDataObjectSupport). The host reads it as Visual Studio does: the objects of a type come
+    /// from the handler of the type's Enumerate action, a concept's value from the property that
+    /// carries it, through the mapper its Conversion names.
+    /// </summary>
     public class DataObjectSupport
     {
+        // The members a mapper gives for the concepts of a column's generic types.
+        private static readonly Dictionary<string, string> s_mappedMembers = new Dictionary<string, string>
+        {
+            { "FrameworkDataType", "FrameworkType" }, { "ProviderDbType", "DbType" }, { "ProviderDataType", "ProviderType" },
+        };
+
+        private readonly Assembly _assembly;
+        private readonly XmlNamespaceManager _ns;
+
         public DataObjectSupport(string resourceName, Assembly assembly)
         {
-            Document = SupportXml.Load(resourceName, assembly);
+            Document = SupportXml.Load(resourceName, assembly, out _ns);
+            _assembly = assembly;
         }
 
         public XmlDocument Document { get; }
+
+        /// <summary> The element of a type; the empty name is the root type. </summary>
+        public XmlElement FindType(string typeName)
+        {
+            return (XmlElement)Document.SelectSingleNode(typeName.Length == 0 ? "//d:RootType" : "//d:Type[@name='" + typeName + "']", _ns);
+        }
+
+        /// <summary> The objects of a type, each its values by column, from the handler of its Enumerate action. </summary>
+        public List<Dictionary<string, object>> EnumerateObjects(DataConnection connection, string typeName, object[] restrictions)
+        {
+            var action = (XmlElement)FindType(typeName).SelectSingleNode("d:Actions/d:Action[@name='Enumerate']", _ns);
+            var enumerator = (DataObjectEnumerator)Activator.CreateInstance(_assembly.GetType(action.GetAttribute("handler"), true));
+            enumerator.Site = connection;
+            var parameters = new List<object>();
+            foreach (XmlElement parameter in action.SelectNodes("d:Parameter", _ns))
+            {
+                parameters.Add(parameter.GetAttribute("value"));
+            }
+            DataReader reader = enumerator.EnumerateObjects(typeName, null, restrictions, null, parameters.Count > 0 ? parameters.ToArray() : null);
+            var rows = new List<Dictionary<string, object>>();
+            while (reader.Read())
+            {
+                var row = new Dictionary<string, object>();
+                for (int i = 0; i < reader.ItemCount; i++)
+                {
+                    row[reader.GetName(i)] = reader.GetItem(i);
+                }
+                rows.Add(row);
+            }
+            reader.Close();
+            return rows;
+        }
+
+        /// <summary> The column that an identifier part or property of a type is read from. </summary>
+        public string GetItemName(string typeName, string name)
+        {
+            var element = (XmlElement)FindType(typeName).SelectSingleNode(
+                "d:Identifier/d:Part[@name='" + name + "']|d:Properties/d:Property[@name='" + name + "']", _ns);
+            return element != null && element.HasAttribute("itemName") ? element.GetAttribute("itemName") : name;
+        }
+
+        /// <summary> The identifier of an object of the type: its parts in order. </summary>
+        public object[] GetIdentifier(string typeName, Dictionary<string, object> row)
+        {
+            var identifier = new List<object>();
+            foreach (XmlElement part in FindType(typeName).SelectNodes("d:Identifier/d:Part", _ns))
+            {
+                identifier.Add(row[GetItemName(typeName, part.GetAttribute("name"))]);
+            }
+            return identifier.ToArray();
+        }
+
+        /// <summary> The value of a concept for an object of the type; null when no property carries it. </summary>
+        public object GetConceptValue(DataConnection connection, string typeName, Dictionary<string, object> row, string conceptName)
+        {
+            var concept = (XmlElement)FindType(typeName).SelectSingleNode("d:Properties/d:Property/d:Concepts/d:Concept[@name='" + conceptName + "']", _ns);
+            if (concept == null)
+            {
+                return null;
+            }
+            object value = row[GetItemName(typeName, ((XmlElement)concept.ParentNode.ParentNode).GetAttribute("name"))];
+            var conversion = (XmlElement)concept.SelectSingleNode("d:Conversion", _ns);
+            if (conversion == null)
+            {
+                return value;
+            }
+            object mapper = Activator.CreateInstance(_assembly.GetType(conversion.GetAttribute("mapper"), true));
+            mapper.GetType().GetProperty("Site").SetValue(mapper, connection);
+            return ((IDataMappedObjectConverter)mapper).ConvertToMappedMember(typeName, s_mappedMembers[conceptName], new[] { value }, null);
+        }
     }
 
-    /// <summary> The XML, embedded in the provider's package, that lays out its nodes in Server Explorer. </summary>
+    /// <summary> A node of Server Explorer: a folder, or a data object of a type with its identifier. </summary>
+    public class DataViewNode
+    {
+        internal DataViewNode(DataViewNode parent, string typeName, Dictionary<string, object> row, XmlElement element)
+        {
+            Parent = parent;
+            TypeName = typeName;
+            Row = row;
+            Element = element;
+            parent?.Children.Add(this);
+        }
+
+        public DataViewNode Parent { get; }
+
+        /// <summary> The type of the node's object; "" for the connection, null for a folder. </summary>
+        public string TypeName { get; }
+
+        public Dictionary<string, object> Row { get; }
+
+        public object[] Identifier { get; internal set; }
+
+        public string DisplayName { get; internal set; }
+
+        public List<DataViewNode> Children { get; } = new List<DataViewNode>();
+
+        internal XmlElement Element { get; }
+    }
+
+    /// <summary>
+    /// The XML, embedded in the provider's package, that lays out its nodes in Server Explorer
+    /// (VSDataViewSupport). The host builds the tree from it as Visual Studio does, and runs the
+    /// commands bound to a node through the handler the binding names.
+    /// </summary>
     public class DataViewSupport
     {
+        private readonly Assembly _assembly;
+        private readonly XmlNamespaceManager _ns;
+
         public DataViewSupport(string resourceName, Assembly assembly)
         {
-            Document = SupportXml.Load(resourceName, assembly);
+            Document = SupportXml.Load(resourceName, assembly, out _ns);
+            _assembly = assembly;
         }
 
         public XmlDocument Document { get; }
+
+        /// <summary>
+        /// The connection's node and those below it: a StaticNode is a folder; a Selection lists the
+        /// objects of its type, restricted by values of the nodes above, each shown by its SelectionNode.
+        /// </summary>
+        public DataViewNode CreateConnectionNode(DataConnection connection, DataObjectSupport objects)
+        {
+            var element = (XmlElement)Document.SelectSingleNode("//d:StaticConnectionNode", _ns);
+            var root = new DataViewNode(null, "", objects.EnumerateObjects(connection, "", null)[0], element);
+            root.DisplayName = Substitute(objects, element.SelectSingleNode("d:InitialDisplayName", _ns).InnerText, root);
+            AddChildren(connection, objects, root);
+            return root;
+        }
+
+        private void AddChildren(DataConnection connection, DataObjectSupport objects, DataViewNode parent)
+        {
+            foreach (XmlElement child in parent.Element.SelectNodes("d:Children/*", _ns))
+            {
+                if (child.LocalName == "StaticNode")
+                {
+                    var folder = new DataViewNode(parent, null, null, child) { DisplayName = child.SelectSingleNode("d:DisplayName", _ns).InnerText };
+                    AddChildren(connection, objects, folder);
+                    continue;
+                }
+                string type = child.GetAttribute("type");
+                object[] restrictions = Array.ConvertAll(child.GetAttribute("restrictions").Split(','),
+                    r => r.Trim() == "null" ? null : (object)Substitute(objects, r.Trim(), parent));
+                var selectionNode = (XmlElement)child.SelectSingleNode("d:SelectionNode", _ns);
+                foreach (Dictionary<string, object> row in objects.EnumerateObjects(connection, type, restrictions))
+                {
+                    var node = new DataViewNode(parent, type, row, selectionNode) { Identifier = objects.GetIdentifier(type, row) };
+                    node.DisplayName = Substitute(objects, selectionNode.SelectSingleNode("d:DisplayName", _ns).InnerText, node);
+                    AddChildren(connection, objects, node);
+                }
+            }
+        }
+
+        // Each {Type.Part} replaced by that part or property of the nearest node of the type, Root the connection.
+        private static string Substitute(DataObjectSupport objects, string text, DataViewNode node)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(text, @"\{(\w+)\.(\w+)\}", match =>
+            {
+                string type = match.Groups[1].Value == "Root" ? "" : match.Groups[1].Value;
+                DataViewNode owner = node;
+                while (owner.TypeName != type)
+                {
+                    owner = owner.Parent;
+                }
+                return Convert.ToString(owner.Row[objects.GetItemName(type, match.Groups[2].Value)]);
+            });
+        }
+
+        /// <summary>
+        /// Runs a command bound to a node as Visual Studio does when the user picks it on the node:
+        /// the binding's handler gets the node as the selection, and runs the command if its status
+        /// enables it. Gives back that status; null when the command is not bound to the node.
+        /// </summary>
+        public OleCommandStatus ExecuteCommand(DataConnection connection, DataViewNode node, string commandName)
+        {
+            var binding = (XmlElement)node.Element.SelectSingleNode("d:CommandBindings/d:CommandBinding[@name='" + commandName + "']", _ns);
+            if (binding == null)
+            {
+                return null;
+            }
+            var handler = (DataViewCommandHandler)Activator.CreateInstance(_assembly.GetType(binding.GetAttribute("handler"), true), true);
+            handler.Initialize(new DataViewHierarchyAccessor(connection, new Dictionary<int, object[]> { { 1, node.Identifier } }, new[] { 1 }));
+            var command = new OleCommand(new Guid(binding.GetAttribute("guid")), int.Parse(binding.GetAttribute("cmdid")));
+            OleCommandStatus status = handler.GetCommandStatus(new[] { 1 }, command, OleCommandTextType.None, new OleCommandStatus());
+            if (status.Enabled)
+            {
+                handler.ExecuteCommand(1, command, OleCommandExecutionOption.DoDefault, null);
+            }
+            return status;
+        }
     }
 
     internal static class SupportXml
     {
-        internal static XmlDocument Load(string resourceName, Assembly assembly)
+        internal static XmlDocument Load(string resourceName, Assembly assembly, out XmlNamespaceManager ns)
         {
             Stream stream = assembly.GetManifestResourceStream(resourceName + ".xml") ?? assembly.GetManifestResourceStream(resourceName);
             if (stream == null)
@@ -167,6 +363,8 @@ namespace Microsoft.VisualStudio.Data
             {
                 document.Load(stream);
             }
+            ns = new XmlNamespaceManager(document.NameTable);
+            ns.AddNamespace("d", document.DocumentElement.NamespaceURI);
             return document;
         }
     }

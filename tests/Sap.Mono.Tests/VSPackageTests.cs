@@ -47,20 +47,18 @@ public class VSPackageTests
         return support;
     }
 
+    // The objects of a type, listed by the Enumerate action of the package's object support XML.
     static List<string> Names(string type, params object[] restrictions)
     {
         DataConnection connection;
-        Support(out connection);
-        var enumerator = (DataObjectEnumerator)Activator.CreateInstance(typeof(HanaPackage).Assembly.GetType("Sap.VSPackage.Hana.HanaDataObjectEnumerator"));
-        enumerator.Site = connection;
-        DataReader reader = enumerator.EnumerateObjects(type, null, restrictions, null, null);
-        var names = new List<string>();
-        while (reader.Read())
-        {
-            int name = Enumerable.Range(0, reader.ItemCount).Last(i => reader.GetName(i) == "Name" || reader.GetName(i) == "Server");
-            names.Add(reader.GetItem(name) as string);
-        }
-        return names;
+        DataConnectionSupport support = Support(out connection);
+        return ((DataObjectSupport)support.GetService(typeof(DataObjectSupport))).EnumerateObjects(connection, type, restrictions)
+            .Select(row => (string)(row.ContainsKey("Name") ? row["Name"] : row["Server"])).ToList();
+    }
+
+    static DataViewNode Child(DataViewNode node, string name)
+    {
+        return node.Children.Single(c => c.DisplayName == name);
     }
 
     static string Key(string property)
@@ -109,6 +107,63 @@ public class VSPackageTests
     }
 
     [Fact]
+    public void ConnectionDialogOfTheProviderGivesBackTheEditedStringOrNothing()
+    {
+        // As HanaConnection does on a wrong password: the factory by name, the method by reflection.
+        object factory = typeof(HanaPackage).Assembly.CreateInstance("Sap.VSPackage.Hana.HanaDataObjectFactory");
+        MethodInfo create = factory.GetType().GetMethod("CreateConnectionDialog2");
+        foreach (string button in new[] { "okButton", "cancelButton" })
+        {
+            EventHandler user = null;
+            user = (sender, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (dialog != null)
+                {
+                    Application.Idle -= user;
+                    dialog.Controls.Find("textBoxPwd", true).Single().Text = "right";
+                    ((Button)dialog.Controls.Find(button, true).Single()).PerformClick();
+                }
+            };
+            Application.Idle += user;
+            object result = create.Invoke(factory, new object[] { null, "Server=myhost:30015;UserName=bob;Password=wrong" });
+            if (button == "okButton")
+            {
+                var edited = new HanaConnectionStringBuilder((string)result.GetType().GetProperty("ConnectionString").GetValue(result));
+                Assert.Equal("right", edited.Password);
+                Assert.Equal("myhost:30015", edited.Server);
+            }
+            else
+            {
+                Assert.Null(result);
+            }
+        }
+    }
+
+    [Fact]
+    public void ServerExplorerShowsTheTreeOfTheViewXmlWithMappedColumnTypes()
+    {
+        DataConnection connection;
+        DataConnectionSupport support = Support(out connection);
+        var objects = (DataObjectSupport)support.GetService(typeof(DataObjectSupport));
+        DataViewNode root = ((DataViewSupport)support.GetService(typeof(DataViewSupport))).CreateConnectionNode(connection, objects);
+        Assert.Equal("localhost", root.DisplayName);
+        DataViewNode schema = Child(root, "SYSTEM");
+        Assert.Equal(new[] { "Tables", "Views", "Procedures", "Functions" }, schema.Children.Select(c => c.DisplayName));
+        DataViewNode emp = Child(Child(schema, "Tables"), "EMP");
+        Assert.Equal(new object[] { "", "SYSTEM", "EMP" }, emp.Identifier);
+        Assert.Equal(new[] { "ID", "NAME", "PAY", "DEPT_ID", "PK_EMP", "FK_EMP_0" }, emp.Children.Select(c => c.DisplayName));
+        Assert.Equal(new[] { "DEPT", "N" }, Child(Child(schema, "Procedures"), "HEADCOUNT").Children.Select(c => c.DisplayName));
+        Assert.Equal(new[] { "NAME", "DEPARTMENT" }, Child(Child(schema, "Views"), "STAFF").Children.Select(c => c.DisplayName));
+
+        Dictionary<string, object> pay = Child(emp, "PAY").Row;
+        Assert.Equal("DECIMAL", objects.GetConceptValue(connection, "TableColumn", pay, "NativeDataType"));
+        Assert.Equal(typeof(decimal), objects.GetConceptValue(connection, "TableColumn", pay, "FrameworkDataType"));
+        Assert.Equal(DbType.Decimal, objects.GetConceptValue(connection, "TableColumn", pay, "ProviderDbType"));
+        Assert.Equal((int)HanaDbType.Decimal, Convert.ToInt32(objects.GetConceptValue(connection, "TableColumn", pay, "ProviderDataType")));
+    }
+
+    [Fact]
     public void EnumeratorListsEachObjectType()
     {
         Assert.Equal(new[] { "localhost" }, Names("", null, null));
@@ -149,23 +204,36 @@ public class VSPackageTests
     public void DataSourceInformationAndBrowseDataCommand()
     {
         DataConnection connection;
-        Support(out connection);
+        DataConnectionSupport support = Support(out connection);
         Assert.Equal("\"", connection.SourceInformation["IdentifierOpenQuote"]);
         Assert.Equal(":", connection.SourceInformation["ParameterPrefix"]);
         Assert.Equal(false, connection.SourceInformation["CatalogSupported"]);
         Assert.Equal(DataParameterDirection.In | DataParameterDirection.Out | DataParameterDirection.ReturnValue,
             connection.SourceInformation["CommandParameterSupport"]);
 
+        // Browse Data on a view's node, bound by the view support XML: a window with its rows.
+        using (var data = new HanaConnection(ConnectionString))
+        {
+            data.Open();
+            new HanaCommand("INSERT INTO DEPT VALUES (2, 'Support'); INSERT INTO EMP VALUES (5, 'Eve', 10, 2)", data).ExecuteNonQuery();
+        }
+        var views = (DataViewSupport)support.GetService(typeof(DataViewSupport));
+        DataViewNode root = views.CreateConnectionNode(connection, (DataObjectSupport)support.GetService(typeof(DataObjectSupport)));
+        DataViewNode staff = Child(Child(Child(root, "SYSTEM"), "Views"), "STAFF");
+        Assert.True(views.ExecuteCommand(connection, staff, "BrowseData").Enabled);
+        Form window = Application.OpenForms.Cast<Form>().Single(f => f.Text == "\"SYSTEM\".\"STAFF\"");
+        var rows = (DataTable)((DataGridView)window.Controls[0]).DataSource;
+        Assert.Equal(new object[] { "Eve", "Support" }, rows.Rows.Cast<DataRow>().Single(r => (string)r["NAME"] == "Eve").ItemArray);
+        window.Close();
+        Assert.Null(views.ExecuteCommand(connection, Child(Child(root, "SYSTEM"), "Procedures"), "BrowseData"));
+
         var handler = (DataViewCommandHandler)Activator.CreateInstance(typeof(HanaPackage).Assembly.GetType("Sap.VSPackage.Hana.DDEXDataViewCommandHandler"), true);
-        handler.Initialize(new DataViewHierarchyAccessor(connection, new Dictionary<int, object[]> { { 7, new object[] { "", "SYSTEM", "EMP" } } }, new[] { 7 }));
         var browse = new OleCommand(new Guid("501822E1-B5AF-11d0-B4DC-00A0C91506EF"), 0x2FE0);
-        Assert.True(handler.GetCommandStatus(new[] { 7 }, browse, OleCommandTextType.None, new OleCommandStatus()).Enabled);
-        Assert.Null(handler.ExecuteCommand(7, browse, OleCommandExecutionOption.DoDefault, null));
         Assert.False(handler.GetCommandStatus(new[] { 7 }, new OleCommand(browse.GroupGuid, 1), OleCommandTextType.None, new OleCommandStatus()).Enabled);
     }
 
     [Fact]
-    public void MappedObjectConverterGivesTheColumnTypesMembers()
+    public void MappedObjectConverterRejectsParametersAndUnnamedMembers()
     {
         DataConnection connection;
         Support(out connection);
@@ -173,9 +241,6 @@ public class VSPackageTests
             typeof(HanaPackage).Assembly.GetType("Sap.VSPackage.Hana.HanaMappedObjectConverter"));
         converter.Site = connection;
         var mapped = (IDataMappedObjectConverter)converter;
-        Assert.Equal(typeof(decimal), mapped.ConvertToMappedMember("TableColumn", "FrameworkType", new object[] { "DECIMAL" }, null));
-        Assert.Equal(DbType.Int32, mapped.ConvertToMappedMember("TableColumn", "DbType", new object[] { "INTEGER" }, null));
-        Assert.Equal((int)HanaDbType.NVarChar, Convert.ToInt32(mapped.ConvertToMappedMember("TableColumn", "ProviderType", new object[] { "NVARCHAR" }, null)));
         Assert.Throws<ArgumentException>(() => mapped.ConvertToMappedMember("TableColumn", "DbType", new object[] { "INTEGER" }, new object[0]));
         Assert.Throws<ArgumentNullException>(() => mapped.ConvertToMappedMember("TableColumn", null, new object[] { "INTEGER" }, null));
     }
