@@ -120,7 +120,7 @@ namespace Sap.MobiLink
                     return MLTypeUtils._byte_array_type;
 
                 case RP_TYPE.DOMAIN_TINY:
-                    return MLTypeUtils._s_byte_type;
+                    return typeof( System.Byte );
 
                 case RP_TYPE.DOMAIN_S_BIG:
                     return MLTypeUtils._int64_type;
