@@ -776,7 +776,7 @@ namespace Sap.Data.Hana
                 // the caller used originally.
                 oldDBName = HanaConnectionOptions.GetKeys(HanaConnectionOptions.s_databaseKeys)[0] as String;
 
-                ConnectionString = String.Format("{0};{1}={2}", remConnStr, oldDBName, database);
+                ConnectionString = String.Format("{0};{1}=\"{2}\"", remConnStr, oldDBName, database.Replace("\"", "\"\""));
                 Open();
             }
             finally
@@ -1652,8 +1652,8 @@ namespace Sap.Data.Hana
 
         /// <summary>
         /// Returns whatever follows the first '=' in the pair, trimmed. Matching outer single or
-        /// double quotes are removed only when asked, and {} braces are never removed here. A pair
-        /// that has no '=' gives "".
+        /// double quotes are removed only when asked, along with the doubling of that quote inside,
+        /// and {} braces are never removed here. A pair that has no '=' gives "".
         /// </summary>
         private static String GetValueFromKeyValuePair(String pair, Boolean removeQuotesFromValue)
         {
@@ -1669,11 +1669,11 @@ namespace Sap.Data.Hana
                     // remove quoted value
                     if (val.Length >= 2 && (val[0] == '\'' && val[val.Length - 1] == '\''))
                     {
-                        val = val.Substring(1, val.Length - 2);
+                        val = val.Substring(1, val.Length - 2).Replace("''", "'");
                     }
                     else if (val.Length >= 2 && (val[0] == '\"' && val[val.Length - 1] == '\"'))
                     {
-                        val = val.Substring(1, val.Length - 2);
+                        val = val.Substring(1, val.Length - 2).Replace("\"\"", "\"");
                     }
                 }
             }

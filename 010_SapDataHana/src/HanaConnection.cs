@@ -684,7 +684,7 @@ namespace Sap.Data.Hana
                 // are removed. The close and reopen act as a full reconnect, and Close disposes
                 // through the pool like any other close.
                 string keyString = HanaConnectionOptions.GetKeys(HanaConnectionOptions.s_databaseKeys)[0] as string;
-                ConnectionString = String.Format("{0};{1}={2}", strOut, keyString, database);
+                ConnectionString = String.Format("{0};{1}=\"{2}\"", strOut, keyString, database.Replace("\"", "\"\""));
                 Open();
             }
             finally
@@ -1394,11 +1394,11 @@ namespace Sap.Data.Hana
                 {
                     if (strOut.Length >= 2 && strOut[0] == '\'' && strOut[strOut.Length - 1] == '\'')
                     {
-                        strOut = strOut.Substring(1, strOut.Length - 2);
+                        strOut = strOut.Substring(1, strOut.Length - 2).Replace("''", "'");
                     }
                     else if (strOut.Length >= 2 && strOut[0] == '\"' && strOut[strOut.Length - 1] == '\"')
                     {
-                        strOut = strOut.Substring(1, strOut.Length - 2);
+                        strOut = strOut.Substring(1, strOut.Length - 2).Replace("\"\"", "\"");
                     }
                 }
             }
