@@ -244,6 +244,8 @@ namespace Sap.Data.Hana
                 new ConnectionOptions(c_SQLDBC_SSLSNIHostname, c_SQLDBC_SSLSNIHostname, null, ConnectionOptionType.String, "");
             s_ConnOptions[c_SQLDBC_SSLSNIRequest] =
                 new ConnectionOptions(c_SQLDBC_SSLSNIRequest, c_SQLDBC_SSLSNIRequest, null, ConnectionOptionType.Bool, true);
+            s_ConnOptions[c_SQLDBC_SSLTrustStore] =
+                new ConnectionOptions(c_SQLDBC_SSLTrustStore, c_SQLDBC_SSLTrustStore, null, ConnectionOptionType.String, "");
             s_ConnOptions[c_SQLDBC_SSLUseDefaultTrustStore] =
                 new ConnectionOptions(c_SQLDBC_SSLUseDefaultTrustStore, c_SQLDBC_SSLUseDefaultTrustStore, null, ConnectionOptionType.Bool, true);
             // Defaults to true.
