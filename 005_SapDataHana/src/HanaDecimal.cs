@@ -106,7 +106,8 @@ namespace Sap.Data.Hana
 
         double IConvertible.ToDouble(IFormatProvider provider)
         {
-            return Convert.ToDouble(ToString());
+            return _hasDecimalValue ? Convert.ToDouble(_decimalValue)
+                                    : Double.Parse(_stringRepresentation, NumberStyles.Any, CultureInfo.InvariantCulture);
         }
 
         Int16 IConvertible.ToInt16(IFormatProvider provider)
@@ -131,7 +132,8 @@ namespace Sap.Data.Hana
 
         float IConvertible.ToSingle(IFormatProvider provider)
         {
-            return Convert.ToSingle(ToString());
+            return _hasDecimalValue ? Convert.ToSingle(_decimalValue)
+                                    : Single.Parse(_stringRepresentation, NumberStyles.Any, CultureInfo.InvariantCulture);
         }
 
         string IConvertible.ToString(IFormatProvider provider)
