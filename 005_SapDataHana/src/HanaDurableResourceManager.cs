@@ -129,7 +129,7 @@ namespace Sap.Data.Hana
         /// <summary>
         /// _prepared is set only when the native prepare succeeds. Commit uses it to pick a
         /// one-phase or two-phase XA commit. Failures go back as ForceRollback instead of being
-        /// thrown, and the connection is not freed here.
+        /// thrown; the branch is then rolled back and the connection freed here.
         /// </summary>
         public void Prepare(PreparingEnlistment preparingEnlistment) {
             bool success = true;
@@ -159,48 +159,65 @@ namespace Sap.Data.Hana
             if (success)
                 // return success to the Transaction Manager
                 preparingEnlistment.Prepared();
-            else
-                // return failure to the Transaction Manager
-                preparingEnlistment.ForceRollback(lastException);
-        }
-
-        /// <summary>
-        /// Unlike the single-phase path, errors from XA end or XA commit are thrown, and they skip
-        /// Done and FreeConnection. If XaEnd returns false, no commit is sent.
-        /// </summary>
-        public void Commit(Enlistment enlistment) {
-            // If this wasn't a single phase commit, then we were using XA to control the commits.  
-            lock (this) {
-                HanaException lastException = null;
-                if (XaEnd(/*throwEx=*/true, out lastException)) {
-                    // commit the local transaction, doing a 1 phase commit if we aren't in 2-phase mode (token/prepared)
-                    int commitStatus = (IntPtr.Size == 8) ?
-                                        PInvokeMethods64.HanaConnection_XaCommit(this._idConn, !(_prepared)) :
-                                        PInvokeMethods32.HanaConnection_XaCommit(this._idConn, !(_prepared));
-                    HanaException.CheckException(commitStatus);
-                }
-            }
-            enlistment.Done();
-            FreeConnection();
-        }
-
-        /// <summary>
-        /// This mirrors Commit. A thrown native error skips Done and FreeConnection.
-        /// </summary>
-        public void Rollback(Enlistment enlistment) {
-            // If this wasn't a single phase commit, then we were using XA to control the commits.  
-            lock (this) {
-                HanaException lastException = null;
-                if (XaEnd(/*throwEx=*/true, out lastException)) {
-                    // abort the XA branch
+            else {
+                // no rollback notification follows this vote, so abort the XA branch here
+                lock (this) {
                     int rollbackStatus = (IntPtr.Size == 8) ?
                                           PInvokeMethods64.HanaConnection_XaRollback(_idConn) :
                                           PInvokeMethods32.HanaConnection_XaRollback(_idConn);
-                    HanaException.CheckException(rollbackStatus);
+                }
+                // return failure to the Transaction Manager
+                preparingEnlistment.ForceRollback(lastException);
+                FreeConnection();
+            }
+        }
+
+        /// <summary>
+        /// Unlike the single-phase path, errors from XA end or XA commit are thrown, after Done
+        /// and FreeConnection have run. If XaEnd returns false, no commit is sent.
+        /// </summary>
+        public void Commit(Enlistment enlistment) {
+            // If this wasn't a single phase commit, then we were using XA to control the commits.  
+            try {
+                lock (this) {
+                    HanaException lastException = null;
+                    if (XaEnd(/*throwEx=*/true, out lastException)) {
+                        // commit the local transaction, doing a 1 phase commit if we aren't in 2-phase mode (token/prepared)
+                        int commitStatus = (IntPtr.Size == 8) ?
+                                            PInvokeMethods64.HanaConnection_XaCommit(this._idConn, !(_prepared)) :
+                                            PInvokeMethods32.HanaConnection_XaCommit(this._idConn, !(_prepared));
+                        HanaException.CheckException(commitStatus);
+                    }
                 }
             }
-            enlistment.Done();
-            FreeConnection();
+            finally {
+                enlistment.Done();
+                FreeConnection();
+            }
+        }
+
+        /// <summary>
+        /// This follows the XA steps of Commit. A thrown native error comes after Done and
+        /// FreeConnection have run.
+        /// </summary>
+        public void Rollback(Enlistment enlistment) {
+            // If this wasn't a single phase commit, then we were using XA to control the commits.  
+            try {
+                lock (this) {
+                    HanaException lastException = null;
+                    if (XaEnd(/*throwEx=*/true, out lastException)) {
+                        // abort the XA branch
+                        int rollbackStatus = (IntPtr.Size == 8) ?
+                                              PInvokeMethods64.HanaConnection_XaRollback(_idConn) :
+                                              PInvokeMethods32.HanaConnection_XaRollback(_idConn);
+                        HanaException.CheckException(rollbackStatus);
+                    }
+                }
+            }
+            finally {
+                enlistment.Done();
+                FreeConnection();
+            }
         }
 
         /// <summary>
