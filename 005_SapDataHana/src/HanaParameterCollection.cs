@@ -873,14 +873,14 @@ namespace Sap.Data.Hana
 		// Parameter Names in SQL command text
 		internal unsafe void GetParameterInfo(out int count, HanaParameterDM** ppParmsDM, bool addValues, bool namedParms, string[] parmNames)
 		{
-			// Only parameters marked Rebind are counted, so when none are marked nothing is
-			// allocated and *ppParmsDM is left untouched. Callers must then pass the same count of
-			// zero to FreeParameterInfo.
+			// When no parameter is marked Rebind, nothing is allocated and *ppParmsDM is left
+			// untouched. Callers must then pass the same count of zero to FreeParameterInfo.
 			count = GetRebindParameterCount();
 			if (count < 1)
 			{
 				return;
 			}
+			count = namedParms ? parmNames.GetLength(0) : _parms.Count;
 			if (addValues)
 			{
 				// Null mapping has to run before any value is packed. It rewrites Value to 1 or 0
