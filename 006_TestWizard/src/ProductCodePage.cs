@@ -64,6 +64,9 @@ namespace TestWizard
 
         [DllImport("msi.dll", CharSet = CharSet.Unicode)]
         private static extern int MsiRecordGetString(IntPtr hRecord, int iField, StringBuilder szValueBuf, ref int pcchValueBuf);
+
+        [DllImport("msi.dll")]
+        private static extern uint MsiCloseHandle(IntPtr hAny);
         #endregion
 
 
@@ -287,6 +290,9 @@ namespace TestWizard
             //Open database read-only
             iStatus = (int)MsiOpenDatabase(msiName, iRecordHandle, out iWindowsInstallerDatabase);
 
+            try
+            {
+
             // Property is the key of the Property table, so this returns at most one row. Field 1
             // is the property name and field 2 its value.
             string sqlQuery = "SELECT * FROM Property WHERE Property='ProductCode'";
@@ -326,6 +332,10 @@ namespace TestWizard
             //
             // Get Product Name
             //
+            MsiCloseHandle(iRecordHandle);
+            iRecordHandle = IntPtr.Zero;
+            MsiCloseHandle(iRecord);
+            iRecord = IntPtr.Zero;
             sqlQuery = "SELECT * FROM Property WHERE Property='ProductName'";
             iStatus = MsiDatabaseOpenView(iWindowsInstallerDatabase, sqlQuery, out iRecord);
 
@@ -354,6 +364,10 @@ namespace TestWizard
             //
             // Get Upgrade Code
             //
+            MsiCloseHandle(iRecordHandle);
+            iRecordHandle = IntPtr.Zero;
+            MsiCloseHandle(iRecord);
+            iRecord = IntPtr.Zero;
             sqlQuery = "SELECT * FROM Property WHERE Property='UpgradeCode'";
             iStatus = MsiDatabaseOpenView(iWindowsInstallerDatabase, sqlQuery, out iRecord);
 
@@ -379,6 +393,13 @@ namespace TestWizard
             upgradeCode = value3.ToString();
 
             return 0;
+            }
+            finally
+            {
+                MsiCloseHandle(iRecordHandle);
+                MsiCloseHandle(iRecord);
+                MsiCloseHandle(iWindowsInstallerDatabase);
+            }
         }
 
         /// <summary>
