@@ -45,7 +45,7 @@ namespace TestWizard
 
             msiNameBox.Text = parent.wizData.msiName;
 
-            this.SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
+            msiNameBox_TextChanged(this, EventArgs.Empty);
 
             this.Banner.Title = parent.wizData.res.GetString("destination_title");
             this.Banner.Subtitle = parent.wizData.res.GetString("destination_subtitle");
