@@ -978,6 +978,7 @@ namespace Sap.Data.Hana
 
         try
         {
+          _canceled = false;
           cmd.DataAdapter = this;
 
           do
@@ -1906,14 +1907,25 @@ namespace Sap.Data.Hana
         closeConnection = false;
       }
 
-      if (schemaOnly)
+      try
       {
-        // A schema-only reader describes the columns without returning data rows.
-        return selectCommand.ExecuteReader(CommandBehavior.SchemaOnly);
+        if (schemaOnly)
+        {
+          // A schema-only reader describes the columns without returning data rows.
+          return selectCommand.ExecuteReader(CommandBehavior.SchemaOnly);
+        }
+        else
+        {
+          return selectCommand.ExecuteReader();
+        }
       }
-      else
+      catch
       {
-        return selectCommand.ExecuteReader();
+        if (closeConnection)
+        {
+          selectCommand.Connection.Close();
+        }
+        throw;
       }
     }
 
@@ -2331,7 +2343,7 @@ namespace Sap.Data.Hana
                 rowsUpdatedAttempt = cmd.ExecuteNonQuery();
                 // Zero affected rows leaves the row pending and is then raised below as a
                 // concurrency violation.
-                if (rowsUpdatedAttempt != 0)
+                if (rowsUpdatedAttempt != 0 && AcceptChangesDuringUpdate)
                 {
                   row.AcceptChanges();
                 }
@@ -2344,7 +2356,8 @@ namespace Sap.Data.Hana
                 {
                   // Changes are accepted before the output values are copied in, so those copied
                   // values leave the row Modified.
-                  row.AcceptChanges();
+                  if (AcceptChangesDuringUpdate)
+                    row.AcceptChanges();
                   CopyOutputParmsToDataRow(cmd, row, srcColMapToDataCol);
                 }
               }
@@ -2354,7 +2367,7 @@ namespace Sap.Data.Hana
                 HanaDataReader  dataReader = cmd.ExecuteReader();
                 // The affected count is read after the reader is opened but before it is consumed.
                 rowsUpdatedAttempt = cmd.RecordsAffected;
-                if (rowsUpdatedAttempt != 0)
+                if (rowsUpdatedAttempt != 0 && AcceptChangesDuringUpdate)
                 {
                   row.AcceptChanges();
                 }
@@ -2377,7 +2390,8 @@ namespace Sap.Data.Hana
                 rowsUpdatedAttempt = cmd.RecordsAffected;
                 if (rowsUpdatedAttempt != 0)
                 {
-                  row.AcceptChanges();
+                  if (AcceptChangesDuringUpdate)
+                    row.AcceptChanges();
                   CopyOutputParmsToDataRow(cmd, row, srcColMapToDataCol);
                 }
 
@@ -2754,23 +2768,33 @@ namespace Sap.Data.Hana
     {
       int rowsAffected = 0;
       int rows = 0;
-      // Slices are sent until the cursor reaches the end of the queue, which happens when
-      // ExecuteBatch succeeds or exits early via break.
+      // Slices are sent until the cursor reaches the end of the queue, or the loop exits early
+      // via break.
       while (_currentBatchCommand < _batchInsertCommands.Count)
       {
         DataRow lastRow = null;
+        int sliceStart = _currentBatchCommand;
 
         // First: execute the current batch
         try
         {
           rows = ExecuteBatch(srcColMapToDataCol, out lastRow);
           rowsAffected += rows;
+          if (AcceptChangesDuringUpdate)
+          {
+            for (int k = sliceStart; k < _currentBatchCommand; k++)
+            {
+              _batchInsertCommands[k].Row.AcceptChanges();
+            }
+          }
         }
         catch (Exception e)
         {
-          // If ExecuteBatch throws, the cursor does not advance, so the loop can only end through
-          // one of the breaks below.
+          // If ExecuteBatch throws, the cursor is moved past the failed slice, so the loop still
+          // reaches the end of the queue.
           updateEx = e;
+          _currentBatchCommand = Math.Min(sliceStart + UpdateBatchSize, _batchInsertCommands.Count);
+          lastRow = _batchInsertCommands[_currentBatchCommand - 1].Row;
         }
 
         // With no RowUpdated handler, the first failure stops the loop unless
@@ -2812,8 +2836,7 @@ namespace Sap.Data.Hana
               lastRow.RowError = updateEx.Message;
             }
 
-            // With ContinueUpdateOnError set, the loop retries. A slice that keeps throwing never
-            // advances the cursor.
+            // With ContinueUpdateOnError set, the loop goes on with the next slice.
             if (!ContinueUpdateOnError)
             {
               // Exit
