@@ -192,7 +192,7 @@ namespace Sap.Data.Hana
             s_ConnOptions[c_SQLDBC_PacketSize] = new ConnectionOptions(c_SQLDBC_PacketSize, c_SQLDBC_PacketSize,
                 null, ConnectionOptionType.UInt32, (uint)1048576);
             s_ConnOptions[c_SQLDBC_PacketSizeLimit] = new ConnectionOptions(c_SQLDBC_PacketSizeLimit, c_SQLDBC_PacketSizeLimit,
-                null, ConnectionOptionType.UInt32, int.MaxValue);
+                null, ConnectionOptionType.UInt32, (uint)int.MaxValue);
             s_ConnOptions[c_SQLDBC_ProxyHostname] = new ConnectionOptions(c_SQLDBC_ProxyHostname, c_SQLDBC_ProxyHostname,
                 null, ConnectionOptionType.String, "");
             s_ConnOptions[c_SQLDBC_ProxyHTTP] = new ConnectionOptions(c_SQLDBC_ProxyHTTP, c_SQLDBC_ProxyHTTP,
@@ -244,6 +244,8 @@ namespace Sap.Data.Hana
             s_ConnOptions[c_SQLDBC_SSLKeyStorePassword] = new ConnectionOptions(c_SQLDBC_SSLKeyStorePassword, c_SQLDBC_SSLKeyStorePassword,
                 null, ConnectionOptionType.String, "");
             s_ConnOptions[c_SQLDBC_SSLSNIHostname] = new ConnectionOptions(c_SQLDBC_SSLSNIHostname, c_SQLDBC_SSLSNIHostname,
+                null, ConnectionOptionType.String, "");
+            s_ConnOptions[c_SQLDBC_SSLTrustStore] = new ConnectionOptions(c_SQLDBC_SSLTrustStore, c_SQLDBC_SSLTrustStore,
                 null, ConnectionOptionType.String, "");
             // SNI request, use of the default trust store and certificate validation all default
             // to true, while encrypt defaults to false.
