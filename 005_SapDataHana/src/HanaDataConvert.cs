@@ -756,7 +756,8 @@ class HanaDataConvert
           else
           {
             parm.SetHanaDataItemLength(0);
-            parm.SetHanaDataItemValue((IntPtr)0);
+            if (parm.GetHanaDataItemBufferLength() == 0)
+              parm.SetHanaDataItemValue((IntPtr)0);
           }
           break;
         }
@@ -1018,7 +1019,8 @@ class HanaDataConvert
         else
         {
           parm.SetHanaDataItemLength(0);
-          parm.SetHanaDataItemValue((IntPtr)0);
+          if (parm.GetHanaDataItemBufferLength() == 0)
+            parm.SetHanaDataItemValue((IntPtr)0);
         }
         break;
 

@@ -682,7 +682,8 @@ namespace Sap.Data.Hana
                         else
                         {
                             parm.SetHanaDataItemLength(0);
-                            parm.SetHanaDataItemValue(IntPtr.Zero);
+                            if (parm.GetHanaDataItemBufferLength() == 0)
+                                parm.SetHanaDataItemValue(IntPtr.Zero);
                         }
 					}
 					else
@@ -912,7 +913,8 @@ namespace Sap.Data.Hana
                         else
                         {
                             parm.SetHanaDataItemLength(0);
-                            parm.SetHanaDataItemValue(IntPtr.Zero);
+                            if (parm.GetHanaDataItemBufferLength() == 0)
+                                parm.SetHanaDataItemValue(IntPtr.Zero);
                         }
 
                     }
