@@ -138,7 +138,8 @@ namespace Sap.Data.Hana
     }
     double IConvertible.ToDouble(IFormatProvider provider)
     {
-      return System.Convert.ToDouble(ToString());
+      return _hasDecimalValue ? System.Convert.ToDouble(_decimalValue)
+                              : double.Parse(_stringRepresentation, NumberStyles.Any, CultureInfo.InvariantCulture);
     }
     short IConvertible.ToInt16(IFormatProvider provider)
     {
@@ -158,7 +159,8 @@ namespace Sap.Data.Hana
     }
     float IConvertible.ToSingle(IFormatProvider provider)
     {
-      return System.Convert.ToSingle(ToString());
+      return _hasDecimalValue ? System.Convert.ToSingle(_decimalValue)
+                              : float.Parse(_stringRepresentation, NumberStyles.Any, CultureInfo.InvariantCulture);
     }
     string IConvertible.ToString(IFormatProvider provider)
     {
