@@ -150,27 +150,40 @@ namespace Sap.Data.Hana
             else
             {
                 preparingEnlistment.ForceRollback(error);
+
+                // release connection
+
+                FreeConnection();
             }
         }
 
         public void Commit(Enlistment enlistment)
         {
-            lock (this)
+            try
             {
-                HanaException ex = null;
-
-                // If XaEnd fails, the transaction is ForceRollback() by Prepare
-                if (XaEnd(true, out ex))
+                lock (this)
                 {
-                    // If the transaction has been prepared, we are responsible for commit,
-                    // otherwise, the connection pool is.
+                    HanaException ex = null;
 
-                    int ret = IntPtr.Size == 8 ? PInvokeMethods64.HanaConnection_XaCommit(_idConn, !_prepared)
-                                               : PInvokeMethods32.HanaConnection_XaCommit(_idConn, !_prepared);
+                    // If XaEnd fails, the transaction is ForceRollback() by Prepare
+                    if (XaEnd(true, out ex))
+                    {
+                        // If the transaction has been prepared, we are responsible for commit,
+                        // otherwise, the connection pool is.
 
-                    // A failure throws here, before Done and FreeConnection are reached.
-                    HanaException.CheckException(ret);
+                        int ret = IntPtr.Size == 8 ? PInvokeMethods64.HanaConnection_XaCommit(_idConn, !_prepared)
+                                                   : PInvokeMethods32.HanaConnection_XaCommit(_idConn, !_prepared);
+
+                        // A failure throws here; Done and FreeConnection still run before it propagates.
+                        HanaException.CheckException(ret);
+                    }
                 }
+            }
+            catch
+            {
+                enlistment.Done();
+                FreeConnection();
+                throw;
             }
 
             enlistment.Done();
@@ -182,17 +195,26 @@ namespace Sap.Data.Hana
 
         public void Rollback(Enlistment enlistment)
         {
-            lock (this)
+            try
             {
-                HanaException ex = null;
-
-                // If XaEnd fails, the transaction has been ForceRollback() by Prepare
-                if (XaEnd(true, out ex))
+                lock (this)
                 {
-                    int ret = IntPtr.Size == 8 ? PInvokeMethods64.HanaConnection_XaRollback(_idConn)
-                                               : PInvokeMethods32.HanaConnection_XaRollback(_idConn);
-                    HanaException.CheckException(ret);
+                    HanaException ex = null;
+
+                    // If XaEnd fails, the transaction has been ForceRollback() by Prepare
+                    if (XaEnd(true, out ex))
+                    {
+                        int ret = IntPtr.Size == 8 ? PInvokeMethods64.HanaConnection_XaRollback(_idConn)
+                                                   : PInvokeMethods32.HanaConnection_XaRollback(_idConn);
+                        HanaException.CheckException(ret);
+                    }
                 }
+            }
+            catch
+            {
+                enlistment.Done();
+                FreeConnection();
+                throw;
             }
 
             enlistment.Done();
