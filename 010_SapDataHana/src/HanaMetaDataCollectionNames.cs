@@ -1619,7 +1619,13 @@ ORDER BY VIEW_SCHEMA, VIEW_NAME, ORDINAL_POSITION";
 
             // The positional server-column array for this collection. A null entry means the
             // collection accepts no restrictions.
-            string[] restrictionEntry = s_RestrictionsTable[collection];
+            // AllColumns shares the Columns entry. An unknown name is left to the switch in
+            // GetSchema, which reports it.
+            string[] restrictionEntry;
+            if (!s_RestrictionsTable.TryGetValue(collection == c_AllColumnKey ? c_ColumnKey : collection, out restrictionEntry))
+            {
+                return;
+            }
             int numRestrictions = (restrictionEntry == null) ? 0 : restrictionEntry.Length;
             // Fewer restrictions than the entry allows is fine, and missing trailing ones mean no
             // filter. Passing more is rejected here, before any SQL is built.
