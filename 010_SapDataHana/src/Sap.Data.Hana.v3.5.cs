@@ -56,11 +56,11 @@ namespace Sap.Data.Hana
 			_cmdType = other._cmdType;
 			_updatedRowSrc = other._updatedRowSrc;
 			_isExecuting = other._isExecuting;
-			_idCmd = other._idCmd;
 			_parms = new HanaParameterCollection(this);
 			_statementHash = "";
 
 			CommandText = other._cmdText;
+			_idCmd = other._idCmd;
 
 			if (copyParms)
 			{
@@ -606,12 +606,14 @@ namespace Sap.Data.Hana
 				if (beginReturnPoint > 0 && _cmdText.EndsWith("<INSERT_RETURN_SQL_END>"))
 				{
 					string insertSql = _cmdText.Substring(0, beginReturnPoint);
-					HanaCommand insertCommand = new HanaCommand(insertSql, _conn, _conn.Transaction);
-					foreach (HanaParameter parm in Parameters)
+					using (HanaCommand insertCommand = new HanaCommand(insertSql, _conn, _conn.Transaction))
 					{
-						insertCommand.Parameters.Add(parm);
+						foreach (HanaParameter parm in Parameters)
+						{
+							insertCommand.Parameters.Add(parm);
+						}
+						insertCommand.ExecuteNonQuery();
 					}
-					insertCommand.ExecuteNonQuery();
 
 					// Length of the follow-up query is the total length minus the insert part and
 					// both markers. For example, with 100 characters of text, an insert part of
@@ -646,7 +648,15 @@ namespace Sap.Data.Hana
 								efcoreCommand.Parameters.Add(newParm);
 							}
 						}
-						int result = efcoreCommand.ExecuteNonQuery();
+						int result;
+						try
+						{
+							result = efcoreCommand.ExecuteNonQuery();
+						}
+						finally
+						{
+							efcoreCommand.Dispose();
+						}
 
 						string currentEfcoreSql = _cmdText.Substring(beginReturnPoint + "<EFCORE_RETURN_SQL_BEGIN>".Length,
 							endReturnPoint - beginReturnPoint - "<EFCORE_RETURN_SQL_BEGIN>".Length);
@@ -933,10 +943,16 @@ namespace Sap.Data.Hana
 
 				_exeMethodName = "Prepare";
 				CheckAlreadyExecuting();
-				CheckExistingDataReader();
-				Validate();
-				_Prepare();
-				_isExecuting = false;
+				try
+				{
+					CheckExistingDataReader();
+					Validate();
+					_Prepare();
+				}
+				finally
+				{
+					_isExecuting = false;
+				}
 			}
 			finally
 			{
@@ -1103,8 +1119,8 @@ namespace Sap.Data.Hana
 			{
 				_exeMethodName = "ExecuteReader";
 			}
-			CheckAlreadyExecuting();
 			CheckExistingDataReader();
+			CheckAlreadyExecuting();
 			Validate();
 			VerifyParameterType();
 			AdjustParameterValueEF();
@@ -1292,8 +1308,10 @@ namespace Sap.Data.Hana
 					{
 						try
 						{
-							HanaCommand command = new HanaCommand(sqlCmds[i], _conn, _conn.Transaction);
-							result = command.ExecuteNonQuery();
+							using (HanaCommand command = new HanaCommand(sqlCmds[i], _conn, _conn.Transaction))
+							{
+								result = command.ExecuteNonQuery();
+							}
 						}
 						catch (HanaException ex)
 						{
@@ -1349,8 +1367,8 @@ namespace Sap.Data.Hana
 				{
 					_exeMethodName = "ExecuteNonQuery";
 				}
-				CheckAlreadyExecuting();
 				CheckExistingDataReader();
+				CheckAlreadyExecuting();
 				Validate();
 				VerifyParameterType();
 				AdjustParameterValueEF();
