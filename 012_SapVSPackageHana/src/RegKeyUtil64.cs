@@ -16,6 +16,7 @@ namespace Sap.VSPackage.Hana {
         /// Standard read access with the synchronize bit masked out.
         /// </summary>
         const int KEY_READ = (0x00020000 | 0x0001 | 0x0008 | 0x0010) & ~0x00100000;
+        const int KEY_WRITE = (0x00020000 | 0x0002 | 0x0004) & ~0x00100000;
         const int KEY_WOW64_32KEY = 0x0200;
         const int KEY_WOW64_64KEY = 0x0100;
         [DllImport("advapi32.dll", EntryPoint = "RegOpenKeyEx", CharSet = CharSet.Auto)]
@@ -40,11 +41,11 @@ namespace Sap.VSPackage.Hana {
             return false;
         }
         public static RegistryKey RegKeyOpenEx64(UIntPtr hKeyRoot, string strKey, bool writable) {
-            return RegKeyOpenEx(hKeyRoot, strKey, KEY_READ | KEY_WOW64_64KEY, writable);
+            return RegKeyOpenEx(hKeyRoot, strKey, KEY_READ | KEY_WOW64_64KEY | (writable ? KEY_WRITE : 0), writable);
         }
 
         public static RegistryKey RegKeyOpenEx32(UIntPtr hKeyRoot, string strKey, bool writable) {
-            return RegKeyOpenEx(hKeyRoot, strKey, KEY_READ | KEY_WOW64_32KEY, writable);
+            return RegKeyOpenEx(hKeyRoot, strKey, KEY_READ | KEY_WOW64_32KEY | (writable ? KEY_WRITE : 0), writable);
         }
         /// <summary>
         /// Returns null when the native open fails. On success the handle is given to a
@@ -65,10 +66,10 @@ namespace Sap.VSPackage.Hana {
 
                 t = typeof(RegistryKey);
                 ci = FindConstructorInfo(t, "SafeRegistryHandle", "Boolean", "RegistryView");
-                // Where RegistryKey takes a RegistryView, the key is marked Registry64; otherwise
+                // Where RegistryKey takes a RegistryView, the key is marked with the view it was opened in; otherwise
                 // the two-argument constructor is used.
                 if (HasRegistryView(ci)) {
-                    Object rv = Enum.Parse(asm.GetType("Microsoft.Win32.RegistryView"), "Registry64");
+                    Object rv = Enum.Parse(asm.GetType("Microsoft.Win32.RegistryView"), (samDesired & KEY_WOW64_32KEY) != 0 ? "Registry32" : "Registry64");
                     obj = ci.Invoke(new Object[] { swh, writable, rv });
                 }
                 else {
