@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading.Tasks;
 using Sap.Data.Hana;
 using Xunit;
 
@@ -126,6 +127,45 @@ public class AdapterTests
             Assert.Equal(7, adapter.Update(table));
             Assert.Equal(12L, new HanaCommand("SELECT COUNT(*) FROM ITEM", conn).ExecuteScalar());
             Assert.Equal("b16", new HanaCommand("SELECT NAME FROM ITEM WHERE ID = 16", conn).ExecuteScalar());
+            Assert.Null(table.GetChanges());
+
+            // A failing slice is passed over: the slices after it are still sent.
+            adapter.ContinueUpdateOnError = true;
+            foreach (int id in new[] { 20, 21, 22, 1, 23, 24, 25 })
+            {
+                table.Rows.Add(id, "c" + id, id);
+            }
+            Task<int> update = Task.Run(() => adapter.Update(table));
+            Assert.Throws<AggregateException>(() => update.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(16L, new HanaCommand("SELECT COUNT(*) FROM ITEM", conn).ExecuteScalar());
+            Assert.Equal(3, table.GetChanges().Rows.Count);
+        }
+    }
+
+    [Fact]
+    public void KeepsChangesPendingWhenAskedAndClosesWhatFillOpened()
+    {
+        using (var conn = OpenWithTable())
+        {
+            var adapter = new HanaDataAdapter("SELECT ID, NAME, QTY FROM ITEM", conn);
+            new HanaCommandBuilder(adapter);
+            adapter.InsertCommand = new HanaCommand("INSERT INTO ITEM VALUES (?, ?, ?)", conn);
+            adapter.InsertCommand.Parameters.Add(new HanaParameter("ID", HanaDbType.Integer, 0, "ID"));
+            adapter.InsertCommand.Parameters.Add(new HanaParameter("NAME", HanaDbType.NVarChar, 20, "NAME"));
+            adapter.InsertCommand.Parameters.Add(new HanaParameter("QTY", HanaDbType.Integer, 0, "QTY"));
+            adapter.AcceptChangesDuringUpdate = false;
+            var table = new DataTable();
+            adapter.Fill(table);
+            table.Rows[0]["NAME"] = "kept";
+            table.Rows.Add(6, "new", 60);
+            Assert.Equal(2, adapter.Update(table));
+            Assert.Equal(DataRowState.Modified, table.Rows[0].RowState);
+            Assert.Equal(DataRowState.Added, table.Rows[5].RowState);
+
+            conn.Close();
+            var failing = new HanaDataAdapter("SELECT NOPE FROM ITEM", conn);
+            Assert.Throws<HanaException>(() => failing.Fill(new DataTable()));
+            Assert.Equal(ConnectionState.Closed, conn.State);
         }
     }
 }

@@ -102,6 +102,24 @@ public class CommandTests
     }
 
     [Fact]
+    public void StaysUsableAfterAFailedPrepareAndWhileItsReaderIsOpen()
+    {
+        using (var conn = Db.Open())
+        {
+            var cmd = new HanaCommand("SELEC 1 FROM DUMMY", conn);
+            Assert.Throws<HanaException>(() => cmd.Prepare());
+            cmd.CommandText = "SELECT 'a' FROM DUMMY";
+            Assert.Equal("a", cmd.ExecuteScalar());
+
+            HanaDataReader reader = cmd.ExecuteReader();
+            Assert.Throws<InvalidOperationException>(() => cmd.ExecuteNonQuery());
+            Assert.Throws<InvalidOperationException>(() => cmd.ExecuteReader());
+            reader.Close();
+            Assert.Equal("a", cmd.ExecuteScalar());
+        }
+    }
+
+    [Fact]
     public void ReadsTextInPiecesAcrossSurrogatePairs()
     {
         using (var conn = Db.Open())

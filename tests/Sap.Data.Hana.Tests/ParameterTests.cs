@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Sap.Data.Hana;
 using Xunit;
 
@@ -41,6 +42,39 @@ public class ParameterTests
             Assert.Equal(10, new HanaCommand("SELECT QTY FROM P WHERE ID = 1", conn).ExecuteScalar());
             Assert.Equal("one", new HanaCommand("SELECT NAME FROM P WHERE ID = 1", conn).ExecuteScalar());
             Assert.Equal(5, new HanaCommand("SELECT QTY FROM P WHERE ID = 3", conn).ExecuteScalar());
+        }
+    }
+
+    [Fact]
+    public void ReusesAParameterAfterAnEmptyValue()
+    {
+        using (var conn = Db.Open())
+        {
+            conn.Execute("CREATE TABLE B (V VARBINARY(10))");
+            var insert = new HanaCommand("INSERT INTO B VALUES (?)", conn);
+            HanaParameter value = insert.Parameters.Add(new HanaParameter("v", HanaDbType.VarBinary));
+            foreach (byte[] bytes in new[] { new byte[] { 1, 2 }, new byte[0], new byte[] { 3 } })
+            {
+                value.Value = bytes;
+                insert.ExecuteNonQuery();
+            }
+            Assert.Equal(new byte[] { 3 }, new HanaCommand("SELECT V FROM B WHERE LENGTH(V) = 1", conn).ExecuteScalar());
+        }
+    }
+
+    [Fact]
+    public void ConvertsDecimalTextWhateverTheCulture()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(1.5, Convert.ToDouble(new HanaDecimal("1.5")));
+            Assert.Equal(1.5f, Convert.ToSingle(new HanaDecimal("1.5")));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
         }
     }
 }
