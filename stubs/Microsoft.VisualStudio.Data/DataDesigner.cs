@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio's data designer (DDEX): the base types a data provider's package
 // derives from and the host objects Visual Studio hands it. Visual Studio is not on these
-// machines; these are the types and members 012_SapVSPackageHana uses, plus the few entry points
+// machines; these are the types and members Sap.VSPackage.Hana uses, plus the few entry points
 // through which the host reaches them, and the host's reading of the package's object and view
 // support XML (DataObjectSupport, DataViewSupport, DataViewNode). The AdoDotNet types do their work
 // through the ADO.NET provider that their invariant name names, found with DbProviderFactories.

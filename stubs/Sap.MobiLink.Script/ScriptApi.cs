@@ -1,6 +1,6 @@
 // Stand-in for the synchronization server's .NET script API, the assembly Sap.MobiLink.Script
 // that the server loads and hands to scripts. The server is not on these machines; these are the
-// types and members the plug-in in 002_SapMobiLink uses and overrides, written from its calls.
+// types and members the plug-in in Sap.MobiLink uses and overrides, written from its calls.
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,6 @@
 // Stand-in for the wizard framework (Wizard.UI) that the install wizard's pages derive from; no
 // registry serves it. A WizardSheet is a form that shows its pages one at a time with Back, Next,
-// Finish and Cancel; these are the types and members the pages in 006_TestWizard use.
+// Finish and Cancel; these are the types and members the pages in TestWizard use.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for dnetodbc17, the synchronization server's native ODBC bridge that the .NET script
- * plug-in (002_SapMobiLink) calls. The server is not on these machines; this bridge hands the
+ * plug-in (Sap.MobiLink) calls. The server is not on these machines; this bridge hands the
  * SQL to unixODBC, so a script runs on whatever ODBC connection the host opened (the tests and
  * the example use Debian's SQLite ODBC driver).
  *

@@ -1,6 +1,6 @@
 /*
  * Stand-in for mldnet17, the synchronization server's native library that the .NET script
- * plug-in (002_SapMobiLink) calls for the server's message log, to give back a connection, and
+ * plug-in (Sap.MobiLink) calls for the server's message log, to give back a connection, and
  * for the tables of a download. The server is not on these machines; this library does what the
  * plug-in asks of it:
  *   - DNetPrintError writes the message id and its arguments as a line of the log: the file

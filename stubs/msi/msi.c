@@ -1,5 +1,5 @@
 /*
- * Stand-in for Windows Installer's msi.dll, for the calls the install wizard (006_TestWizard)
+ * Stand-in for Windows Installer's msi.dll, for the calls the install wizard (TestWizard)
  * makes to read a package (MsiOpenDatabase, MsiDatabaseOpenView, MsiViewExecute, MsiViewFetch,
  * MsiRecordGetString) and to create one (MsiCreateRecord, MsiRecordSetString,
  * MsiRecordSetInteger, MsiGetSummaryInformation, MsiSummaryInfoSetProperty,
