@@ -170,7 +170,7 @@ namespace Sap.Data.Hana
 		// Return true if this command has been canceled.
 		private bool IsCommandCanceled(HanaException ex)
 		{
-			// CA-57961, only Cancel as error -299, other errors is only critical for client to judge.
+			// Only Cancel as error -299, other errors is only critical for client to judge.
 			if (ex.Errors[0].NativeError == -299)
 				return true;
 			return false;
@@ -1375,7 +1375,7 @@ namespace Sap.Data.Hana
 
 				try
 				{
-					// CA-31536 : Parameter affecting batch which needs to be changed along with
+					// Parameter affecting batch which needs to be changed along with
 					// HanaCommand_ExecuteReader() if Parameter logic is modified
 					if (isAsync)
 					{
