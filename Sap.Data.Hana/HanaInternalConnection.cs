@@ -170,7 +170,7 @@ namespace Sap.Data.Hana
                 HanaUnmanagedMemory.Free(props[i].Name);
                 HanaUnmanagedMemory.Free(props[i].Value);
             }
-			HanaUnmanagedMemory.Free((nint)props);
+			HanaUnmanagedMemory.Free((IntPtr)props);
 
 			CheckException(handle, true);
         }

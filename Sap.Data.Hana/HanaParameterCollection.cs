@@ -110,8 +110,8 @@ namespace Sap.Data.Hana
 		{
 			// Callers that go on to look up the index call FindIndex a second time, so the name is
 			// scanned twice.
-			int num = FindIndex(parameterName);
-			if (num < 0)
+			int index = FindIndex(parameterName);
+			if (index < 0)
 			{
 				IndexOutOfRangeException ex = new IndexOutOfRangeException(HanaRes.GetString(11012, parameterName));
 				HanaTrace.Exception(ex);
@@ -172,10 +172,10 @@ namespace Sap.Data.Hana
 		{
 			CheckIndex(parameterName);
 			CheckArgumentNull("value", value);
-			int num = FindIndex(parameterName);
+			int index = FindIndex(parameterName);
 			(value as HanaParameter).ParameterCollection = this;
-			_parms[num] = value;
-			(_parms[num] as HanaParameter).ParameterName = parameterName;
+			_parms[index] = value;
+			(_parms[index] as HanaParameter).ParameterName = parameterName;
 			_cmd.NotifyParameterChange();
 		}
 
@@ -798,17 +798,17 @@ namespace Sap.Data.Hana
 
 		internal int GetRebindParameterCount()
 		{
-			int num = 0;
+			int count = 0;
 			HanaParameter hanaParameter;
 			for (int i = 0; i < _parms.Count; i++)
 			{
 				hanaParameter = (HanaParameter)_parms[i];
 				if (hanaParameter.Rebind)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		//
@@ -819,16 +819,16 @@ namespace Sap.Data.Hana
 		// Count of input parameters in this collection.
 		internal int GetInputParameterCount()
 		{
-			int num = 0;
+			int count = 0;
 			for (int i = 0; i < _parms.Count; i++)
 			{
 				HanaParameter hanaParameter = _parms[i] as HanaParameter;
 				if (hanaParameter.IsInputParameter())
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		//
@@ -839,16 +839,16 @@ namespace Sap.Data.Hana
 		// Count of output parameters in this collection.
 		internal int GetOutputParameterCount()
 		{
-			int num = 0;
+			int count = 0;
 			for (int i = 0; i < _parms.Count; i++)
 			{
 				HanaParameter hanaParameter = _parms[i] as HanaParameter;
 				if (hanaParameter.IsOutputParameter())
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		//
@@ -888,9 +888,9 @@ namespace Sap.Data.Hana
 				// mapped value.
 				MapNullParameters();
 			}
-			*(nint*)ppParmsDM = HanaUnmanagedMemory.Alloc(count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(HanaParameterDM)));
+			*ppParmsDM = (HanaParameterDM*)HanaUnmanagedMemory.Alloc(count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(HanaParameterDM)));
 			HanaParameter hanaParameter;
-			HanaParameterDM* ptr = (HanaParameterDM*)(*(nint*)ppParmsDM);
+			HanaParameterDM* ptr = *ppParmsDM;
 			if (namedParms)
 			{
 				// In named mode the native slots follow the order of the names in the SQL text,
@@ -939,7 +939,7 @@ namespace Sap.Data.Hana
 					HanaUnmanagedMemory.Free(ptr->Name);
 					ptr++;
 				}
-				HanaUnmanagedMemory.Free((nint)pParmsDM);
+				HanaUnmanagedMemory.Free((IntPtr)pParmsDM);
 			}
 		}
 
@@ -965,9 +965,9 @@ namespace Sap.Data.Hana
 			// The null mapping runs here too, because values can be packed without
 			// GetParameterInfo having been called with addValues set.
 			MapNullParameters();
-			*(nint*)ppValues = HanaUnmanagedMemory.Alloc(count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(HanaValue)));
+			*ppValues = (HanaValue*)HanaUnmanagedMemory.Alloc(count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(HanaValue)));
 			HanaParameter hanaParameter;
-			HanaValue* ptr = (HanaValue*)(*(nint*)ppValues);
+			HanaValue* ptr = *ppValues;
 			int i;
 			if (_namedParms)
 			{
@@ -1106,7 +1106,7 @@ namespace Sap.Data.Hana
 			// nothing to free.
 			if (count > 0)
 			{
-				HanaUnmanagedMemory.Free((nint)pValues);
+				HanaUnmanagedMemory.Free((IntPtr)pValues);
 			}
 		}
 
