@@ -73,8 +73,8 @@ namespace Sap.Data.Hana
 
             // the call the XA-Start so that the engine initiates a XA trasficking protocol
             set_xaid_status = (IntPtr.Size == 8) ?
-                               PInvokeMethods64.HanaConnection_XaStart(conn.ConnectionId, 0) :
-                               PInvokeMethods32.HanaConnection_XaStart(conn.ConnectionId, 0);
+                               PInvokeMethods64.HanaConnection_XaStart(conn.ConnectionId, XA_TMNOFLAGS) :
+                               PInvokeMethods32.HanaConnection_XaStart(conn.ConnectionId, XA_TMNOFLAGS);
             HanaException.CheckException(set_xaid_status);
 
             // EnlistDuringPrepareRequired lets the transaction manager ask for further enlistments
