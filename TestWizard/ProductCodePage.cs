@@ -282,8 +282,8 @@ namespace TestWizard
             productName = "";
             upgradeCode = "";
 
-            IntPtr iWindowsInstallerDatabase, iRecord, iRecordHandle;
-            iRecord = new System.IntPtr(0);
+            IntPtr iWindowsInstallerDatabase, iView, iRecordHandle;
+            iView = new System.IntPtr(0);
             iRecordHandle = new System.IntPtr(0);
             Int32 iStatus = 0;
 
@@ -296,18 +296,18 @@ namespace TestWizard
             // Property is the key of the Property table, so this returns at most one row. Field 1
             // is the property name and field 2 its value.
             string sqlQuery = "SELECT * FROM Property WHERE Property='ProductCode'";
-            iStatus = MsiDatabaseOpenView(iWindowsInstallerDatabase, sqlQuery, out iRecord);
+            iStatus = MsiDatabaseOpenView(iWindowsInstallerDatabase, sqlQuery, out iView);
 
             if (iStatus != 0)
                 return 1;
 
             // On this first call iRecordHandle is zero, so the query runs with no parameters.
-            iStatus = MsiViewExecute(iRecord, iRecordHandle);
+            iStatus = MsiViewExecute(iView, iRecordHandle);
 
             if (iStatus != 0)
                 return 1;
 
-            iStatus = (int)MsiViewFetch(iRecord, out iRecordHandle);
+            iStatus = (int)MsiViewFetch(iView, out iRecordHandle);
 
             if (iStatus != 0)
                 return 1;
@@ -334,20 +334,20 @@ namespace TestWizard
             //
             MsiCloseHandle(iRecordHandle);
             iRecordHandle = IntPtr.Zero;
-            MsiCloseHandle(iRecord);
-            iRecord = IntPtr.Zero;
+            MsiCloseHandle(iView);
+            iView = IntPtr.Zero;
             sqlQuery = "SELECT * FROM Property WHERE Property='ProductName'";
-            iStatus = MsiDatabaseOpenView(iWindowsInstallerDatabase, sqlQuery, out iRecord);
+            iStatus = MsiDatabaseOpenView(iWindowsInstallerDatabase, sqlQuery, out iView);
 
             if (iStatus != 0)
                 return 1;
 
-            iStatus = MsiViewExecute(iRecord, iRecordHandle);
+            iStatus = MsiViewExecute(iView, iRecordHandle);
 
             if (iStatus != 0)
                 return 1;
 
-            iStatus = (int)MsiViewFetch(iRecord, out iRecordHandle);
+            iStatus = (int)MsiViewFetch(iView, out iRecordHandle);
 
             if (iStatus != 0)
                 return 1;
@@ -366,20 +366,20 @@ namespace TestWizard
             //
             MsiCloseHandle(iRecordHandle);
             iRecordHandle = IntPtr.Zero;
-            MsiCloseHandle(iRecord);
-            iRecord = IntPtr.Zero;
+            MsiCloseHandle(iView);
+            iView = IntPtr.Zero;
             sqlQuery = "SELECT * FROM Property WHERE Property='UpgradeCode'";
-            iStatus = MsiDatabaseOpenView(iWindowsInstallerDatabase, sqlQuery, out iRecord);
+            iStatus = MsiDatabaseOpenView(iWindowsInstallerDatabase, sqlQuery, out iView);
 
             if (iStatus != 0)
                 return 1;
 
-            iStatus = MsiViewExecute(iRecord, iRecordHandle);
+            iStatus = MsiViewExecute(iView, iRecordHandle);
 
             if (iStatus != 0)
                 return 1;
 
-            iStatus = (int)MsiViewFetch(iRecord, out iRecordHandle);
+            iStatus = (int)MsiViewFetch(iView, out iRecordHandle);
 
             if (iStatus != 0)
                 return 1;
@@ -397,7 +397,7 @@ namespace TestWizard
             finally
             {
                 MsiCloseHandle(iRecordHandle);
-                MsiCloseHandle(iRecord);
+                MsiCloseHandle(iView);
                 MsiCloseHandle(iWindowsInstallerDatabase);
             }
         }
