@@ -756,8 +756,6 @@ class HanaDataConvert
           else
           {
             parm.SetHanaDataItemLength(0);
-            if (parm.GetHanaDataItemBufferLength() == 0)
-              parm.SetHanaDataItemValue((IntPtr)0);
           }
           break;
         }
@@ -1019,8 +1017,6 @@ class HanaDataConvert
         else
         {
           parm.SetHanaDataItemLength(0);
-          if (parm.GetHanaDataItemBufferLength() == 0)
-            parm.SetHanaDataItemValue((IntPtr)0);
         }
         break;
 
