@@ -19,6 +19,15 @@ public class AdapterTests
         return conn;
     }
 
+    static HanaCommand InsertItem(HanaConnection conn)
+    {
+        var insert = new HanaCommand("INSERT INTO ITEM VALUES (?, ?, ?)", conn);
+        insert.Parameters.Add(new HanaParameter("ID", HanaDbType.Integer, 0, "ID"));
+        insert.Parameters.Add(new HanaParameter("NAME", HanaDbType.NVarChar, 20, "NAME"));
+        insert.Parameters.Add(new HanaParameter("QTY", HanaDbType.Integer, 0, "QTY"));
+        return insert;
+    }
+
     [Fact]
     public void FillsDataSetsAndTablesWithPagingSeveralResultsAndSchema()
     {
@@ -112,10 +121,7 @@ public class AdapterTests
         using (var conn = OpenWithTable())
         {
             var adapter = new HanaDataAdapter("SELECT ID, NAME, QTY FROM ITEM", conn);
-            adapter.InsertCommand = new HanaCommand("INSERT INTO ITEM VALUES (?, ?, ?)", conn);
-            adapter.InsertCommand.Parameters.Add(new HanaParameter("ID", HanaDbType.Integer, 0, "ID"));
-            adapter.InsertCommand.Parameters.Add(new HanaParameter("NAME", HanaDbType.NVarChar, 20, "NAME"));
-            adapter.InsertCommand.Parameters.Add(new HanaParameter("QTY", HanaDbType.Integer, 0, "QTY"));
+            adapter.InsertCommand = InsertItem(conn);
             adapter.InsertCommand.UpdatedRowSource = UpdateRowSource.None;
             adapter.UpdateBatchSize = 3;
             var table = new DataTable();
@@ -149,10 +155,7 @@ public class AdapterTests
         {
             var adapter = new HanaDataAdapter("SELECT ID, NAME, QTY FROM ITEM", conn);
             new HanaCommandBuilder(adapter);
-            adapter.InsertCommand = new HanaCommand("INSERT INTO ITEM VALUES (?, ?, ?)", conn);
-            adapter.InsertCommand.Parameters.Add(new HanaParameter("ID", HanaDbType.Integer, 0, "ID"));
-            adapter.InsertCommand.Parameters.Add(new HanaParameter("NAME", HanaDbType.NVarChar, 20, "NAME"));
-            adapter.InsertCommand.Parameters.Add(new HanaParameter("QTY", HanaDbType.Integer, 0, "QTY"));
+            adapter.InsertCommand = InsertItem(conn);
             adapter.AcceptChangesDuringUpdate = false;
             var table = new DataTable();
             adapter.Fill(table);
