@@ -46,12 +46,10 @@ namespace Sap.MobiLink
 				{
 					_table_data_array[i].ResetData();
 				}
+				_native_table_data = IntPtr.Zero;
+				_num_tables = 0;
+				_table_data_array = null;
 			}
-			// These fields are cleared outside the lock, so a concurrent lookup may see a count
-			// above zero with a null array.
-			_native_table_data = IntPtr.Zero;
-			_num_tables = 0;
-			_table_data_array = null;
 		}
 
 		public override DownloadTableData[] GetDownloadTables()
