@@ -59,7 +59,11 @@ namespace Sap.Data.Hana {
             {
                 connPool = FindConnectionPool(connection.ConnectionString, connection.Credential);
             } // lock
-            connPool.ReturnConnection(connection);
+            // a cleared pool is gone from the list, so its connection is closed here
+            if (connPool == null)
+                connection.Close();
+            else
+                connPool.ReturnConnection(connection);
         } // ReturnConnection
 
         // empty all connections in the pools
