@@ -1410,7 +1410,7 @@ namespace Sap.VSPackage.Hana
             // select list.
             sqlFormat.Append(GenerateWhereClause(" IS_PRIMARY_KEY = 'TRUE'", restrictions, "SCHEMA_NAME", "TABLE_NAME"));
             sqlFormat.Append("   UNION ALL"
-                + "    SELECT TOP 1 SCHEMA_NAME, TABLE_NAME, CONSTRAINT_NAME, COLUMN_NAME, \"POSITION\""
+                + "    SELECT SCHEMA_NAME, TABLE_NAME, CONSTRAINT_NAME, COLUMN_NAME, \"POSITION\""
                 + "    FROM SYS.CONSTRAINTS"
                 + "    WHERE "
                 );

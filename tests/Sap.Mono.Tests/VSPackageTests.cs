@@ -31,6 +31,7 @@ public class VSPackageTests
             foreach (string sql in new[] {
                 "CREATE TABLE DEPT (ID INTEGER PRIMARY KEY, NAME NVARCHAR(40) UNIQUE)",
                 "CREATE TABLE EMP (ID INTEGER PRIMARY KEY, NAME NVARCHAR(40) NOT NULL, PAY DECIMAL(10,2), DEPT_ID INTEGER REFERENCES DEPT (ID))",
+                "CREATE TABLE SHIFT (DAY INTEGER NOT NULL, HOUR INTEGER NOT NULL, UNIQUE (DAY, HOUR))",
                 "CREATE VIEW STAFF AS SELECT E.NAME, D.NAME AS DEPARTMENT FROM EMP E JOIN DEPT D ON D.ID = E.DEPT_ID",
                 "CREATE PROCEDURE HEADCOUNT (IN DEPT INTEGER, OUT N INTEGER) AS BEGIN SELECT COUNT(*) INTO N FROM EMP WHERE DEPT_ID = :DEPT; END",
                 "CREATE FUNCTION DOUBLED (X INTEGER) RETURNS INTEGER AS BEGIN SELECT 2 * :X FROM DUMMY; END" })
@@ -168,7 +169,7 @@ public class VSPackageTests
     {
         Assert.Equal(new[] { "localhost" }, Names("", null, null));
         Assert.Equal(new[] { "SYSTEM" }, Names("Schema", null, null));
-        Assert.Equal(new[] { "DEPT", "EMP" }, Names("Table", null, "SYSTEM", null));
+        Assert.Equal(new[] { "DEPT", "EMP", "SHIFT" }, Names("Table", null, "SYSTEM", null));
         Assert.Equal(new[] { "ID", "NAME", "PAY", "DEPT_ID" }, Names("TableColumn", null, "SYSTEM", "EMP", null));
         Assert.Equal(new[] { "STAFF" }, Names("View", null, "SYSTEM", null));
         Assert.Equal(new[] { "NAME", "DEPARTMENT" }, Names("ViewColumn", null, "SYSTEM", "STAFF", null));
@@ -178,6 +179,7 @@ public class VSPackageTests
         Assert.Equal(new[] { "DEPT", "N" }, Names("ProcedureColumn", null, "SYSTEM", "HEADCOUNT", null));
         Assert.Equal(new[] { "PK_DEPT" }, Names("TableUniqueKey", null, "SYSTEM", "DEPT", null).Take(1));
         Assert.Equal(new[] { "ID" }, Names("TableUniqueKeyColumn", null, "SYSTEM", "EMP", null, null));
+        Assert.Equal(new[] { "DAY", "HOUR" }, Names("TableUniqueKeyColumn", null, "SYSTEM", "SHIFT", null, null));
         Assert.Single(Names("TableForeignKey", null, "SYSTEM", "EMP", null));
         Assert.Equal(new[] { "DEPT_ID" }, Names("TableForeignKeyColumn", null, "SYSTEM", "EMP", null, null));
         Assert.Empty(Names("Table", null, "SYSTEM", "NOPE"));
