@@ -1159,8 +1159,7 @@ namespace Sap.MobiLink
 						{
 							throw new OutOfMemoryException();
 						}
-						// Here the no-data return ends the read with null before handleError is
-						// ever called, so other codes from this call are not reported.
+						handleError(retVal);
 						if(retVal == SQLRetCode.SQL_NO_DATA_FOUND)
 						{
 							return null;
