@@ -309,7 +309,7 @@ public class HanaQuerySqlGenerator(
         
         Visit(jsonScalarExpression.Json);
         Sql.Append(", ");
-        GenerateJsonPath(jsonScalarExpression.Path, jsonScalarExpression.TypeMapping.StoreType);
+        GenerateJsonPath(jsonScalarExpression.Path);
         Sql.Append(")");
 
         // The " AS type)" suffix is appended for every CLR type except JsonElement.
@@ -326,7 +326,7 @@ public class HanaQuerySqlGenerator(
     /// This builds a quoted path from '$'. Property "Items" with constant index 2 gives
     /// '$.Items[2]'.
     /// </summary>
-    private void GenerateJsonPath(IReadOnlyList<PathSegment> path, string storeType)
+    private void GenerateJsonPath(IReadOnlyList<PathSegment> path)
     {
         Sql.Append("'$");
 
@@ -342,14 +342,11 @@ public class HanaQuerySqlGenerator(
                     if(arrayIndex is SqlConstantExpression){
                         Visit(arrayIndex);
                     }else{
-                        // A non-constant index closes the literal, adds the index cast to the
-                        // scalar's store type, then reopens it: '$.Items[' + CAST(@i AS type) +
-                        // ']'.
-                        Sql.Append("' + CAST(");
+                        // A non-constant index closes the literal, adds the index cast to text,
+                        // then reopens it: '$.Items[' || CAST(@i AS NVARCHAR) || ']'.
+                        Sql.Append("' || CAST(");
                         Visit(arrayIndex);
-                        Sql.Append(" AS ")
-                            .Append(storeType)
-                            .Append(") + '");
+                        Sql.Append(" AS NVARCHAR) || '");
                     }
                     Sql.Append("]");
                     break;
